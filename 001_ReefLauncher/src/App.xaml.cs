@@ -1,0 +1,35 @@
+using System.Threading;
+using System.Windows;
+
+using ReefLauncher.Services;
+
+namespace ReefLauncher
+{
+    /// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public partial class App : Application
+    {
+        private Mutex myMutex;
+
+        private void Application_Startup(object sender, StartupEventArgs e)
+        {
+            DependencyResolver.Instance.Initialize();
+        }
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+
+            bool ret;
+
+            myMutex = new Mutex(true, "ReefLauncherApplication", out ret);
+
+            if (!ret)
+            {
+                MessageBox.Show("REEF Launcher is already running. Exit the launcher and try again.");
+                App.Current.Shutdown();
+            }
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using System.Diagnostics;
+using System.Reflection;
+using Reef.Utilities;
+
+namespace Reef
+{
+    public class AboutWindowViewModel : ObservableValidationObject
+    {
+        public string ApplicationVersion
+        {
+            get { return ReefAppInfo.AppVersion; }
+        }
+
+        public string Copyright
+        {
+            get {
+                FileVersionInfo fileInfo = FileVersionInfo.GetVersionInfo(Assembly.GetEntryAssembly().Location);
+                return fileInfo.LegalCopyright;
+            }
+        }
+
+    }
+}

@@ -1,0 +1,7 @@
+/*
+ * Parameterless void callback type; any matching method can serve as handler.
+ */
+namespace Reef
+{
+    public delegate void ParticipantAnswerAdapterUIChangeCallback();
+}

@@ -1,0 +1,22 @@
+/*
+ * Stateless sub-model for the add-course page; a parent change needs no refresh.
+ */
+using Pellenix.Utilities;
+
+namespace Pellenix
+{
+    public class AddCourseModel : SubModelBase
+    {
+        public override void OnParentModelChanged()
+        {
+        }
+
+        #region Constructors
+
+        public AddCourseModel()
+        {
+        }
+
+        #endregion
+    }
+}

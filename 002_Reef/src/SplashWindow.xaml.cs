@@ -1,0 +1,28 @@
+using System;
+using System.Windows;
+
+namespace Reef
+{
+	/// <summary>
+	/// SplashWindow.xaml 的交互逻辑
+	/// </summary>
+	public partial class SplashWindow : Window
+	{
+		private SplashWindowViewModel MyContext
+		{
+			get { return DataContext as SplashWindowViewModel; }
+		}
+
+		public SplashWindow(string version, string copyright)
+		{
+			InitializeComponent();
+
+			this.MyContext.Version = version ?? "";
+			this.MyContext.Copyright = copyright ?? "";
+		}
+
+		public void StartUpdate() { }
+
+		public void UpdateDownloadProgress(int current, int total) { }
+	}
+}

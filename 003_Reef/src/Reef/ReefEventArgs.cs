@@ -1,0 +1,26 @@
+using System;
+
+namespace Reef
+{
+
+    /// <summary>
+    /// RequestDispatched event arg.
+    /// </summary>
+    public class ReefEventArgs : EventArgs
+    {
+        public ReefRequest Request { get; set; }
+
+        public Guid Guid { get; set; }
+
+        public ReefEventArgs(ReefRequest req)
+        {
+            this.Request = req;
+        }
+
+        public ReefEventArgs(Guid guid)
+        {
+            this.Guid = guid;
+        }
+    }
+
+}

@@ -1,0 +1,9 @@
+using Reef;
+
+namespace ReefClientAPI.Services.Interfaces
+{
+	public interface ICredentialsService
+	{
+		Credentials Credentials { get; set; }
+	}
+}
