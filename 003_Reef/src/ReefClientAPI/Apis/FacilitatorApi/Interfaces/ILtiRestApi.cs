@@ -1,3 +1,7 @@
+/*
+ * Contract for exchanging a launch-token Guid for Credentials, which are delivered through a
+ * NetworkRequestCallback.
+ */
 using System;
 using Reef;
 using ReefClientAPI.Services.Implementations;
