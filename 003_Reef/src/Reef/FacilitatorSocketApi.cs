@@ -185,7 +185,7 @@ namespace Reef
                 }
             });
         }
-        public void GradeTargetQuestion(Guid questionId, TargetGradedRequest targetGradedRequest, NetworkRequestCallback<TargetQuestionGradeResponseDataV1> callback) 
+        public void GradeTargetQuestion(Guid questionId, TargetGradedRequest targetGradedRequest, NetworkRequestCallback<TargetGradedResultsData> callback) 
         {
             var path = ServerPath.GET_HTTP_BASE("v1") + "/question/target/grade/" + questionId.ToString();
             SessionRequest("POST", path, null, targetGradedRequest,
@@ -195,7 +195,7 @@ namespace Reef
                     return;
                 }
                 try {
-                    var targetGradedAnswerResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<TargetQuestionGradeResponseDataV1>(result);
+                    var targetGradedAnswerResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<TargetGradedResultsData>(result);
                     callback(targetGradedAnswerResponse, null, eventPayload);
                 } catch (Newtonsoft.Json.JsonReaderException e) {
                     ReefEventLogExceptionPayload exceptionPayload = new ReefEventLogExceptionPayload(e);

@@ -25,12 +25,12 @@ namespace Reef
             this.ReefSessionSocketState = ReefSessionSocketState.NotStarted;
         }
         #region Events
-        public event Action<SessionResponse> SessionEvent;
+        public event Action<SessionState> SessionEvent;
         public event Action EndSessionEvent;
-        public event Action<QuestionResponse> QuestionEvent;
-        public event Action<QuestionResponse> QuestionUpdateEvent;
-        public event Action<QuestionResponse> QuestionEndEvent;
-        public event Action<List<QuestionResponse>> StartQuizEvent;
+        public event Action<QuestionV5> QuestionEvent;
+        public event Action<QuestionV5> QuestionUpdateEvent;
+        public event Action<QuestionV5> QuestionEndEvent;
+        public event Action<List<QuestionV5>> StartQuizEvent;
         public event Action EndQuizEvent;
 
         #endregion
@@ -111,7 +111,7 @@ namespace Reef
                     byte[] response = reqs.Last().Body;
                     string responseBody = System.Text.Encoding.UTF8.GetString(response);
 
-                    var sessionData = JsonConvert.DeserializeObject<SessionResponse>(responseBody);
+                    var sessionData = JsonConvert.DeserializeObject<SessionState>(responseBody);
 
                     if (this.SessionEvent != null)
                     {
@@ -142,7 +142,7 @@ namespace Reef
                     byte[] response = reqs.Last().Body;
                     string responseBody = System.Text.Encoding.UTF8.GetString(response);
 
-                    var questionResponse = JsonConvert.DeserializeObject<QuestionResponse>(responseBody);
+                    var questionResponse = JsonConvert.DeserializeObject<QuestionV5>(responseBody);
 
                     if (this.QuestionEvent != null)
                     {
@@ -162,7 +162,7 @@ namespace Reef
                     byte[] response = reqs.Last().Body;
                     string responseBody = System.Text.Encoding.UTF8.GetString(response);
 
-                    var questionResponse = JsonConvert.DeserializeObject<QuestionResponse>(responseBody);
+                    var questionResponse = JsonConvert.DeserializeObject<QuestionV5>(responseBody);
 
                     if (this.QuestionUpdateEvent != null)
                     {
@@ -182,7 +182,7 @@ namespace Reef
                     byte[] response = reqs.Last().Body;
                     string responseBody = System.Text.Encoding.UTF8.GetString(response);
 
-                    var questionResponse = JsonConvert.DeserializeObject<QuestionResponse>(responseBody);
+                    var questionResponse = JsonConvert.DeserializeObject<QuestionV5>(responseBody);
 
                     if (this.QuestionEndEvent != null)
                     {
@@ -204,7 +204,7 @@ namespace Reef
                     byte[] response = reqs.Last().Body;
                     string responseBody = System.Text.Encoding.UTF8.GetString(response);
 
-                    var questionResponses = JsonConvert.DeserializeObject<List<QuestionResponse>>(responseBody);
+                    var questionResponses = JsonConvert.DeserializeObject<List<QuestionV5>>(responseBody);
 
                     if (this.StartQuizEvent != null)
                     {

@@ -19,7 +19,7 @@ namespace Reef
         void EndQuestion(Guid questionId, NetworkRequestCallback<string> callback);
         void EndQuiz(Guid sessionId, NetworkRequestCallback<string> callback);
         void GetQuestionHistory(Guid sessionId, NetworkRequestCallback<QuestionListResponseDataV5> callback);
-        void GradeTargetQuestion(Guid questionId, TargetGradedRequest targetGradedRequest, NetworkRequestCallback<TargetQuestionGradeResponseDataV1> callback);
+        void GradeTargetQuestion(Guid questionId, TargetGradedRequest targetGradedRequest, NetworkRequestCallback<TargetGradedResultsData> callback);
         void LoadFullSessionState(Guid sessionId, NetworkRequestCallback<FullSessionState> callback);
         void PutQuestion(Guid sessionId, QuestionV5 question, NetworkRequestCallback<QuestionV5> callback);
         void SendClickerMessage(string message);

@@ -11,6 +11,6 @@ namespace ReefClientAPI.ParticipantApi
 		void SubmitQuiz(NetworkRequestCallback<String> callback);
 		void AnswerQuestion(Guid questionId, Int32 questionType, String answer, NetworkRequestCallback<String> callback);
 		void TargetAnswerQuestion(Guid questionId, Double x, Double y, NetworkRequestCallback<String> callback);
-		void LoadQuestionHistory(Guid sessionId, NetworkRequestCallback<QuestionListResponse> callback);
+		void LoadQuestionHistory(Guid sessionId, NetworkRequestCallback<QuestionListResponseDataV5> callback);
 	}
 }

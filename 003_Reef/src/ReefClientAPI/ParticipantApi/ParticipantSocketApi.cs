@@ -41,7 +41,7 @@ namespace ReefClientAPI.ParticipantApi
             this.SessionRequest("PUT", null, new string[] { "answer", questionId.ToString() }, data, callback);
         }
 
-        public void LoadQuestionHistory(Guid sessionId, NetworkRequestCallback<QuestionListResponse> callback)
+        public void LoadQuestionHistory(Guid sessionId, NetworkRequestCallback<QuestionListResponseDataV5> callback)
         {
             this.SessionRequest("GET", null, new string[] { "questionHistory", sessionId.ToString() }, null,
                 (result, error, eventPayload) =>
@@ -54,7 +54,7 @@ namespace ReefClientAPI.ParticipantApi
 
                         try
                         {
-                            var questionListResponse = JsonConvert.DeserializeObject<QuestionListResponse>(result);
+                            var questionListResponse = JsonConvert.DeserializeObject<QuestionListResponseDataV5>(result);
                             callback(questionListResponse, error, eventPayload);
                         }
                         catch (JsonReaderException e)

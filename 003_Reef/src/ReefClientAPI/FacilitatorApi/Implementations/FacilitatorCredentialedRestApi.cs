@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Net;
 using System.IO;
-using System.Management;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ReefClientAPI.FacilitatorApi.Interfaces;
@@ -261,11 +260,11 @@ namespace ReefClientAPI.FacilitatorApi.Implementations
             RestRequestService.HttpRequest<object>(request, jsonData, callback);
         }
 
-        public void RequestPRINONIXGatewayCourseToolLink(Guid courseId, Guid userId, NetworkRequestCallback<PRINONIXGatewayToolLaunchLink> callback)
+        public void RequestMNVGatewayCourseToolLink(Guid courseId, Guid userId, NetworkRequestCallback<MNVGatewayToolLaunchLink> callback)
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ServerPath.GET_HTTP_BASE("v1") + "/mnvgatewaytoolurl/polling?instructorId=" + userId + "&courseId=" + courseId);
             request.Method = "GET";
-            RestRequestService.HttpRequest<PRINONIXGatewayToolLaunchLink>(request, null, callback);
+            RestRequestService.HttpRequest<MNVGatewayToolLaunchLink>(request, null, callback);
         }
 
         public void DeleteCourse(Guid courseId, NetworkRequestCallback<object> callback)

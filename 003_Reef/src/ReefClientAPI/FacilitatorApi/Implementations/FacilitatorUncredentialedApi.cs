@@ -3,7 +3,6 @@ using Reef;
 using ReefClientAPI.FacilitatorApi.Interfaces;
 using ReefClientAPI.Services.Interfaces;
 using ReefClientAPI.Services.Implementations;
-using System.Management;
 using System.Net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -32,7 +32,7 @@ namespace ReefClientAPI.FacilitatorApi.Interfaces
 		void ProfileUpdate(String firstName, String lastName, String email, String instructorRemote, Guid institutionId, NetworkRequestCallback<ProfileErrorResponse> callback);
 		void LoadProfile(NetworkRequestCallback<ProfileV3> callback);
 		void PasswordUpdate(String oldPassword, String newPassword, String confirmPassword, NetworkRequestCallback<object> callback);
-		void RequestPRINONIXGatewayCourseToolLink(Guid courseId, Guid userId, NetworkRequestCallback<PRINONIXGatewayToolLaunchLink> callback);
+		void RequestMNVGatewayCourseToolLink(Guid courseId, Guid userId, NetworkRequestCallback<MNVGatewayToolLaunchLink> callback);
 		void DeleteCourse(Guid courseId, NetworkRequestCallback<object> callback);
 		void LoadCreatedCourses(NetworkRequestCallback<CourseListV7> callback);
 		void LoadCourse(Guid courseId, NetworkRequestCallback<CourseV7> callback);
