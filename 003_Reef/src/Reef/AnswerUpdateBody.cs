@@ -48,6 +48,7 @@ namespace Reef
         {
             this.QuestionAnswerBucket = new Dictionary<string, QuestionAnswerBucket>();
 			this.userAnswers = new List<AnswerUpdateUser> ();
+			this.TargetGradedAnswers = new List<TargetGradedAnswerDataV1>();
         }
 
 

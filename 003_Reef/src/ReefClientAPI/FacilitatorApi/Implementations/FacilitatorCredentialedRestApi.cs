@@ -340,6 +340,12 @@ namespace ReefClientAPI.FacilitatorApi.Implementations
             formatsRequest.Timeout = 60 * 1000;
             RestRequestService.HttpProgressRequest(formatsRequest, null, null, (byte[] result, Exception error, IReefEventLogNetworkErrorPayload eventPayload)  =>
             {
+                if (error != null)
+                {
+                    completionCallback(null, error, eventPayload);
+                    return;
+                }
+
                 var anon = new { formats = new List<ProgressDownload>() };
 
                 try
