@@ -36,6 +36,7 @@ namespace ReefClientAPI.FacilitatorApi.Interfaces
 		void DeleteCourse(Guid courseId, NetworkRequestCallback<object> callback);
 		void LoadCreatedCourses(NetworkRequestCallback<CourseListV7> callback);
 		void LoadCourse(Guid courseId, NetworkRequestCallback<CourseV7> callback);
+		void ArchiveCourse(Guid courseId, NetworkRequestCallback<CourseV7> callback);
 		void UnarchiveCourse(Guid courseId, NetworkRequestCallback<CourseV7> callback);
 		void CreateCourse(CourseV7 course, Boolean applyToSessions, NetworkRequestCallback<CourseV7> callback);
 		void GetInstructorWebLaunchToken(NetworkRequestCallback<UuidToken> callback);
