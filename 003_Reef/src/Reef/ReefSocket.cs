@@ -711,6 +711,18 @@ namespace Reef
 
         private void SendAsyncRequest(ReefRequest req, Callback handler)
         {
+            // debug: fail the first request to every resource
+            if (ReefSession.debugFailSocketOnce)
+            {
+                string resource = string.Join("/", req.Resource);
+                if (!ReefSession.debugFailedResources.Contains(resource))
+                {
+                    ReefSession.debugFailedResources.Add(resource);
+                    handler(null, new System.Exception("Socket request failed once for debugging: " + resource));
+                    return;
+                }
+            }
+
             // Map the callback to the request
             RequestCallbackMap.Add(req.RequestId, handler);
 
