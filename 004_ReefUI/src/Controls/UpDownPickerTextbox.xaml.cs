@@ -182,7 +182,7 @@ namespace ReefUI.Controls {
                 e.Handled = true;
             }
 
-            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("^[0-9]+");
+            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("^[0-9]+$");
             if(!regex.IsMatch(e.Text)) {
                 e.Handled = true;
             } else {
