@@ -1,6 +1,8 @@
 using System.Threading;
 using System.Windows;
 
+using Reef;
+using ReefLauncher.Properties;
 using ReefLauncher.Services;
 
 namespace ReefLauncher
@@ -15,6 +17,24 @@ namespace ReefLauncher
         private void Application_Startup(object sender, StartupEventArgs e)
         {
             DependencyResolver.Instance.Initialize();
+            SetupConfiguration();
+        }
+
+        private void SetupConfiguration()
+        {
+            if (!string.IsNullOrEmpty(Settings.Default.Default_Server))
+            {
+                string serverName = Settings.Default.Default_Server.ToUpper();
+                bool useSSL = Settings.Default.Use_SSL;
+                switch (serverName)
+                {
+                    case "DEV":    ServerPath.SetDev(useSSL);           break;
+                    case "QA":     ServerPath.SetQA(useSSL);            break;
+                    case "BETA":   ServerPath.SetBeta(useSSL);          break;
+                    case "PROD":   ServerPath.SetProduction(useSSL);    break;
+                    case "LOCAL":  ServerPath.SetLocal(useSSL);         break;
+                }
+            }
         }
 
         protected override void OnStartup(StartupEventArgs e)

@@ -196,7 +196,11 @@ namespace ReefLauncher
                 SoftwareUpdateWindow.OnDownloadFinished();
             }
             
-            MyContext.CopyReefToRunLocation();
+            if (!MyContext.CopyReefToRunLocation())
+            {
+                return;
+            }
+
             String[] arguments = Environment.GetCommandLineArgs();
             Dictionary<string, string> launcherArgsDictionary = new Dictionary<string, string>();
             launcherArgsDictionary["launcherFlag"] = "true";

@@ -86,7 +86,7 @@ namespace ReefLauncher
             PathToCachedFile = pathToCache;
         }
 
-        public void CopyReefToRunLocation()
+        public bool CopyReefToRunLocation()
         {
             try
             {
@@ -106,7 +106,7 @@ namespace ReefLauncher
                         {
                             CacheCopyFailed("A problem prevented REEF from launching. Check that the program is not already in use and try again.");
                         }
-                        return;
+                        return false;
                     }
 
                     Directory.CreateDirectory(exeInfo.Directory.FullName);
@@ -116,6 +116,7 @@ namespace ReefLauncher
                         sourceStream.CopyTo(destStream);
                     }
                 }
+                return true;
             }
             catch (Exception)
             {
@@ -123,7 +124,7 @@ namespace ReefLauncher
                 {
                     CacheCopyFailed("A problem prevented REEF from launching. Check that the program is not already in use and try again.");
                 }
-                return;
+                return false;
             }
         }
 

@@ -24,5 +24,29 @@ namespace ReefLauncher.Properties {
                 this["IgnoreOptionalVersion"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string Default_Server {
+            get {
+                return ((string)(this["Default_Server"]));
+            }
+            set {
+                this["Default_Server"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool Use_SSL {
+            get {
+                return ((bool)(this["Use_SSL"]));
+            }
+            set {
+                this["Use_SSL"] = value;
+            }
+        }
     }
 }

@@ -1,0 +1,11 @@
+using ReefClientAPI.FacilitatorApi.Interfaces;
+
+namespace ReefLauncher.Services
+{
+    internal interface IDependencyResolver
+    {
+        IFacilitatorUncredentialedApi UncredentialedRestApi { get; }
+
+        void Initialize();
+    }
+}
