@@ -16,6 +16,7 @@ using ReefClientAPI.Services;
 using ReefClientAPI.FacilitatorApi.Models;
 using Reef.Services;
 using Reef.Utilities;
+using ModifierKeys = System.Windows.Input.ModifierKeys;
 
 namespace Reef
 {

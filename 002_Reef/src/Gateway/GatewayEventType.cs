@@ -3,7 +3,6 @@
  * codes for answers and navigation, and handlers receive GatewayEventArgs through
  * GatewayEventHandler.
  */
-using Gateway = GatewayDotNET;
 
 
 namespace Reef.Gateway

@@ -3,7 +3,6 @@
  * returns a login, start-poll or start-quiz token as a nullable Guid.
  */
 using ReefClientAPI.Apis.FacilitatorApi.Interfaces;
-using ReefClientAPI.Common.Models;
 using ReefClientAPI.FacilitatorApi.Interfaces;
 using ReefClientAPI.Services.Interfaces;
 using System;
