@@ -23,15 +23,15 @@ namespace Reef
         {
             if (sender.Equals(PrivacyPolicyLink))
             {	// Link to the Privacy Policy page
-				Process.Start(ServerPath.GET_HTTP_BASE() + "/portal/privacy-policy");
+				Process.Start(new ProcessStartInfo(ServerPath.GET_HTTP_BASE() + "/portal/privacy-policy") { UseShellExecute = true });
             }
 			else if (sender.Equals(TermsOfServiceLink))
 			{	// Link to the Terms of Service page
-				Process.Start(ServerPath.GET_HTTP_BASE() + "/portal/terms-of-use");
+				Process.Start(new ProcessStartInfo(ServerPath.GET_HTTP_BASE() + "/portal/terms-of-use") { UseShellExecute = true });
 			}
             else if (sender.Equals(SupportLink))
             {	// Link to the support page
-                Process.Start("http://support.example/");
+                Process.Start(new ProcessStartInfo("http://support.example/") { UseShellExecute = true });
             }
         }
     }

@@ -9,7 +9,6 @@ using System.Net;
 using System.Diagnostics;
 using Reef.Properties;
 using ReefUI.Windows;
-using Reef.Gateway.Monitor;
 using ReefClientAPI.Services;
 using ReefClientAPI.FacilitatorApi.Models;
 using ReefClientAPI.FacilitatorApi.Interfaces;
@@ -246,7 +245,7 @@ namespace Reef
 
         private void DownloadNowEvent(ReefVersionInfo reefVersionInfo)
         {
-            Process.Start(reefVersionInfo.downloadURL);
+            Process.Start(new ProcessStartInfo(reefVersionInfo.downloadURL) { UseShellExecute = true });
         }
 
         private void UpdateWindowClosing(object sender, CancelEventArgs e)
@@ -269,7 +268,7 @@ namespace Reef
 
         private void RemindMeLaterEvent()
         {
-            Settings.Default.UpdateReminderDate = DateTime.Now;
+            Settings.Default.UpdateReminderDate = DateTime.Now.AddDays(1);
             Settings.Default.Save();
         }
 
@@ -300,6 +299,7 @@ namespace Reef
 
         private void Application_Startup(object sender, StartupEventArgs e)
         {
+            this.Args = DecodeLauncherArgs(e.Args.FirstOrDefault(arg => arg.StartsWith(LAUNCHER_ARG_PREFIX)) ?? "");
             string webArgs = this.Args != null && this.Args.ContainsKey(WEB_ARGS_KEY) ? this.Args[WEB_ARGS_KEY] : null;
 
             //Initialize all of the services

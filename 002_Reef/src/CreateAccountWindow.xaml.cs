@@ -118,7 +118,7 @@ namespace Reef
         /// </summary>
         private void OpenBrowser(string url)
         {
-            Process.Start(url);
+            Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
         }
 
         public event Action<Credentials> AccountCreated;

@@ -1003,7 +1003,7 @@ namespace Reef
         }
 
         private void AboutMenu_Click(object sender, RoutedEventArgs e) {
-            AboutWindow aboutMenuWindow = new AboutWindow();
+            AboutWindow aboutMenuWindow = new AboutWindow() { DataContext = new AboutWindowViewModel() };
             aboutMenuWindow.Closed += AboutMenuWindow_Closed;
             aboutMenuWindow.Owner = this;
             aboutMenuWindow.ShowDialog();

@@ -153,14 +153,14 @@ namespace Reef
         private void createAccountButton_Click(object sender, RoutedEventArgs e)
         {
             MyContext.ClearSubmitError();
-            this.CreateAccountWindow = new CreateAccountWindow();
+            this.CreateAccountWindow = new CreateAccountWindow() { DataContext = new CreateAccountViewModel() };
             this.CreateAccountWindow.ShowDialog();
         }
 
         private void ForgotPassword_Click(object sender, RoutedEventArgs e)
         {
             MyContext.ClearSubmitError();
-            PasswordResetWindow passwordResetWindow = new PasswordResetWindow();
+            PasswordResetWindow passwordResetWindow = new PasswordResetWindow() { DataContext = new PasswordResetModel() };
             passwordResetWindow.Owner = this;
             passwordResetWindow.WindowStartupLocation = this.WindowStartupLocation;
             passwordResetWindow.ShowDialog();

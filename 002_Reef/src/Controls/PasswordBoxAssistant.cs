@@ -21,7 +21,7 @@ namespace Reef.Controls
         {
             var box = d as PasswordBox;
 
-            if (d == null || !GetBindPassword(d))
+            if (box == null || !GetBindPassword(d))
             {
                 return;
             }
