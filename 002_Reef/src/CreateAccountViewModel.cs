@@ -6,7 +6,6 @@ using ReefClientAPI.Services.Implementations;
 
 using Reef.Services;
 using Reef.Utilities;
-using EventLogger;
 
 namespace Reef
 {
@@ -378,7 +377,7 @@ namespace Reef
                             return;
                         }
                         payload.ApplicationContext = System.Reflection.MethodBase.GetCurrentMethod().Name;
-                        Logger.LogEventPayload(payload);
+                        EventLogger.Logger.LogEventPayload(payload);
                         ErrorMessage.Show(err);
                         return;
                     }
