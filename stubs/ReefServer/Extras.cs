@@ -51,7 +51,7 @@ namespace ReefServer
             if (ans.Points != null)
                 return GradedTargets(q).Any(g => g["answerLocations"].AsArray().Any(l => Bool(l, "answerCorrect")
                     && ans.Points.Any(p => Num(p, "x") == Num(l, "x") && Num(p, "y") == Num(l, "y"))));
-            var correct = (q.Data["correctAnswerData"] as JsonArray ?? new JsonArray()).Select(n => (string)n);
+            var correct = (q.Data["correctAnswerData"] as JsonArray ?? new JsonArray()).Select(Store.Text);
             return Bool(q.Data, "correctAnswerOther") || correct.Any(c => string.Equals(c, ans.Raw, StringComparison.OrdinalIgnoreCase));
         }
 
@@ -101,7 +101,7 @@ namespace ReefServer
 
         public static Reply Export(Account a, JsonNode b, string baseUrl)
         {
-            var sessions = (b?["sessions"] as JsonArray ?? new JsonArray()).Select(n => OwnSession(a, Guid.Parse((string)n))).Where(s => s != null).ToList();
+            var sessions = (b?["sessions"] as JsonArray ?? new JsonArray()).Select(n => OwnSession(a, Guid.Parse(Text(n)))).Where(s => s != null).ToList();
             if (OwnCourse(a, Id(b, "course")) == null || sessions.Count == 0) return NotFound("Course or session");
             var id = Guid.NewGuid();
             Files[id] = new Blob { Bytes = Str(b, "format") == "lms" ? TotalsCsv(sessions) : DetailCsv(sessions), Type = "text/csv", Name = a.Id.ToString() };

@@ -147,7 +147,7 @@ namespace ReefServer
             if (end < 0) return null;
             var header = JsonNode.Parse(Encoding.UTF8.GetString(data, 0, end));
             var body = data.Length > end + 2 ? data[(end + 2)..] : null;
-            var resource = (header["resource"] as JsonArray)?.Select(n => (string)n).ToArray() ?? Array.Empty<string>();
+            var resource = (header["resource"] as JsonArray)?.Select(Store.Text).ToArray() ?? Array.Empty<string>();
             Reply reply;
             lock (Store.Lock)
             {

@@ -2,6 +2,7 @@
 // the REST endpoints and the socket requests share. Every answer is built from what earlier calls stored.
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 
 namespace ReefServer
@@ -36,7 +37,7 @@ namespace ReefServer
         public JsonObject Data;
         public Session Session;
         public Dictionary<Guid, Answer> Answers = new();
-        public Guid Id => Guid.Parse((string)Data["id"]);
+        public Guid Id => Store.Id(Data, "id");
         public bool Ended => Data["endDate"] is JsonValue;
     }
 
@@ -106,9 +107,12 @@ namespace ReefServer
             try { return JsonNode.Parse(body); } catch { return null; }
         }
 
-        public static string Str(JsonNode n, string key) => n?[key] is JsonValue v && v.TryGetValue(out string s) ? s : null;
-        public static double Num(JsonNode n, string key, double def = 0) => n?[key] is JsonValue v && v.TryGetValue(out double d) ? d : def;
-        public static bool Bool(JsonNode n, string key) => n?[key] is JsonValue v && v.TryGetValue(out bool b) && b;
+        // values read through their JSON kind, so that parsed and server-made values read alike
+        public static string Text(JsonNode v) => v is JsonValue && v.GetValueKind() == JsonValueKind.String ? JsonSerializer.Deserialize<string>(v.ToJsonString()) : null;
+        public static string Str(JsonNode n, string key) => Text(n?[key]);
+        public static double Num(JsonNode n, string key, double def = 0) =>
+            n?[key] is JsonValue v && v.GetValueKind() == JsonValueKind.Number ? double.Parse(v.ToJsonString(), System.Globalization.CultureInfo.InvariantCulture) : def;
+        public static bool Bool(JsonNode n, string key) => n?[key] is JsonValue v && v.GetValueKind() == JsonValueKind.True;
         public static Guid Id(JsonNode n, string key) => Guid.TryParse(Str(n, key), out var g) ? g : Guid.Empty;
         public static JsonNode Ms(long? ms) => ms == null ? null : JsonValue.Create(ms.Value);
 
@@ -330,7 +334,7 @@ namespace ReefServer
             if (c == null) return NotFound("Course");
             foreach (var n in b?["ids"]?.AsArray() ?? new JsonArray())
             {
-                var id = Guid.Parse((string)n);
+                var id = Guid.Parse(Text(n));
                 if (block) c.Blocked.Add(id); else c.Blocked.Remove(id);
             }
             return Ok();
@@ -530,7 +534,7 @@ namespace ReefServer
             if (s == null) return NotFound("Session");
             foreach (var n in b?["deletedQuestionIds"]?.AsArray() ?? new JsonArray())
             {
-                var id = Guid.Parse((string)n);
+                var id = Guid.Parse(Text(n));
                 s.Questions.RemoveAll(q => q.Id == id);
                 Questions.Remove(id);
             }
