@@ -1,9 +1,9 @@
 /*
  * Stateless sub-model for the add-course page; a parent change needs no refresh.
  */
-using Pellenix.Utilities;
+using Reef.Utilities;
 
-namespace Pellenix
+namespace Reef
 {
     public class AddCourseModel : SubModelBase
     {

@@ -6,9 +6,9 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Pellenix.Utilities;
+using Reef.Utilities;
 
-namespace Pellenix
+namespace Reef
 {
     /// <summary>
     /// Interaction logic for AddCoursePage.xaml

@@ -10,12 +10,12 @@
 using System;
 using System.Linq;
 using System.Windows;
-using Pellenix.Utilities;
+using Reef.Utilities;
 
-using PellenixUI.Utilities;
-using Pellenix.Gateway;
+using ReefUI.Utilities;
+using Reef.Gateway;
 
-namespace Pellenix
+namespace Reef
 {
     public class CourseInfoModel : SubModelBase
     {

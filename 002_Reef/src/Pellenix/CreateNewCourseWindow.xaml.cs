@@ -14,9 +14,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using Pellenix.Utilities;
+using Reef.Utilities;
 
-namespace Pellenix
+namespace Reef
 {
     /// <summary>
     /// Interaction logic for CreateNewCourseWindow.xaml

@@ -5,9 +5,9 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Media;
-using PellenixUI.Utilities;
+using ReefUI.Utilities;
 
-namespace Pellenix
+namespace Reef
 {
     public class ResultsWindowViewModel : Utilities.ViewModelBase, INotifyPropertyChanged
     {
