@@ -4,29 +4,11 @@ using System.Windows.Controls;
 using System.Collections.ObjectModel;
 using System.Security.Cryptography;
 using System.Net;
-using ReefCore.Utilities;
-using Reef.Pages;
 using ReefUI.Utilities;
-using Reef.Models.WebLaunchTokens;
 using System.Collections.Generic;
-using Reef.Utilities.Adapters;
-using ReefCore.Messages;
-using ReefCore.Strings;
-using ReefCore.Messages.Models.V1;
-using ReefCore.Messages.Models.V3;
-using ReefCore.Messages.Models.V7;
-using ReefCore.Messages.Models.V3.Responses;
-using ReefCore.Messages.Models.V1.Responses;
-using ReefCore.Messages.Models.V2.Responses;
-using ReefCore.Messages.Models.V7.Content;
-using Reef.Utilities.ObservableModels;
 using System.Windows.Threading;
-using ReefCore.Utilities.Http;
 using Reef.Utilities;
 using Reef.Services;
-using ReefCore.Messages.Payloads;
-using ReefCore.Models.Enums;
-using ReefCore.Logging;
 
 namespace Reef
 {
@@ -671,7 +653,7 @@ namespace Reef
             if (SelectedCourseAdapter != null)
             {
                 var findCourseWithId = Courses.FirstOrDefault(x => x.Identifier == SelectedCourseAdapter.CourseId);
-                if (findCourseWithId != null)
+                if (findCourseWithId == null)
                 {
                     SelectedCourseAdapter = null;
                 }
@@ -680,7 +662,7 @@ namespace Reef
             if (SelectedArchivedCourseAdapter != null)
             {
                 var findCourseWithId = Courses.FirstOrDefault(x => x.Identifier == SelectedArchivedCourseAdapter.CourseId);
-                if (findCourseWithId != null)
+                if (findCourseWithId == null)
                 {
                     SelectedArchivedCourseAdapter = null;
                 }
@@ -739,7 +721,7 @@ namespace Reef
                         AttendanceCheckInProgress = false;
 
                         InvokeAfterDelay(
-                            delayTime: 1000,
+                            milliseconds: 1000,
                             action: () =>
                             {
                                 adapter.IsCheckingForAttendance = false; // Spinner on course item gets disabled in view
@@ -1364,6 +1346,7 @@ namespace Reef
             CredentialsCache.ClearAccountCredentials();
             Reef.Properties.Settings.Default.RememberMeCheckBox = false;
             Reef.Properties.Settings.Default.Save();
+            DependencyResolver.Instance.EndCredentialsService();
 
             InvokeEvent(SignedOut);
         }

@@ -59,6 +59,14 @@ namespace Reef
         }
 
         /// <summary>
+        /// An empty property name tells bindings that every property may have changed.
+        /// </summary>
+        private void NotifyPropertiesChanged()
+        {
+            this.OnPropertyChanged(string.Empty);
+        }
+
+        /// <summary>
         /// Returns null when no parent model is set; otherwise it returns the cached course or
         /// looks one up.
         /// </summary>
@@ -512,10 +520,10 @@ namespace Reef
 
         protected void InitializeCommands()
         {
-            // Both commands run StartPollingSession, which ignores the command parameter and
-            // raises StartPollingSessionEvent whatever SelectedSessionModeIndex holds.
+            // The legacy command always starts a poll; StartSessionCommand follows
+            // SelectedSessionModeIndex.
             this.LegacyStartPollingSessionCommand = new RelayCommand(this.StartPollingSession);
-            this.StartSessionCommand = new RelayCommand(this.StartPollingSession);
+            this.StartSessionCommand = new RelayCommand(this.StartSession);
         }
 
         #endregion
