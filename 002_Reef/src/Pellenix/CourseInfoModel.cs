@@ -10,12 +10,12 @@
 using System;
 using System.Linq;
 using System.Windows;
-using Pellenix.Utilities;
+using Reef.Utilities;
 
-using PellenixUI.Utilities;
-using Pellenix.Gateway;
+using ReefUI.Utilities;
+using Reef.Gateway;
 
-namespace Pellenix
+namespace Reef
 {
     public class CourseInfoModel : SubModelBase
     {
@@ -56,6 +56,14 @@ namespace Pellenix
         {
             this.selectedCourse = null;
             this.NotifyPropertiesChanged();
+        }
+
+        /// <summary>
+        /// An empty property name tells bindings that every property may have changed.
+        /// </summary>
+        private void NotifyPropertiesChanged()
+        {
+            this.OnPropertyChanged(string.Empty);
         }
 
         /// <summary>
@@ -512,10 +520,10 @@ namespace Pellenix
 
         protected void InitializeCommands()
         {
-            // Both commands run StartPollingSession, which ignores the command parameter and
-            // raises StartPollingSessionEvent whatever SelectedSessionModeIndex holds.
+            // The legacy command always starts a poll; StartSessionCommand follows
+            // SelectedSessionModeIndex.
             this.LegacyStartPollingSessionCommand = new RelayCommand(this.StartPollingSession);
-            this.StartSessionCommand = new RelayCommand(this.StartPollingSession);
+            this.StartSessionCommand = new RelayCommand(this.StartSession);
         }
 
         #endregion
