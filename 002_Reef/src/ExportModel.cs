@@ -126,7 +126,7 @@ namespace Reef
 
         public void RemoveProgressDownload(ProgressDownload download)
         {
-            ExportModel.currentDownloads.TryTake(out download);
+            ExportModel.currentDownloads = new ConcurrentBag<ProgressDownload>(ExportModel.currentDownloads.Where(x => x != download));
             if (ExportModel.currentDownloads.IsEmpty)
             {
                 this.DownloadInProgress = false;
@@ -292,6 +292,9 @@ namespace Reef
                 ErrorMessage.Show("Export failed", "Export error");
                 return selected;
             }
+
+            // Only exports with a description and an extension are offered, so FilterIndex counts in this list
+            exports = exports.Where(x => x.Description != null && x.Extension != null).ToList();
 
             // Build the filter string, ie, "Excel file (.xlsx)|*.xlsx|Text file (.txt)|*.txt|Comma-separated values file (.csv)|*.csv|Tab-delimited file (.txt)|*.txt"
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Reef.ChannelingClasses;
 using System.ComponentModel;
 using System.Windows.Threading;
 using System.Threading;
