@@ -81,7 +81,7 @@ namespace Reef
             {
                 if (ScoreSettingsData != null)
                 {
-                    switch (ScoreSettingsData.ParticipantDropSelection)
+                    switch ((ParticipantDropSelection)ScoreSettingsData.ParticipantDropSelection)
                     {
                         case ParticipantDropSelection.NoDrops:
                             return 0;
@@ -122,9 +122,9 @@ namespace Reef
                             break;
                     }
 
-                    if (ScoreSettingsData.ParticipantDropSelection != selection)
+                    if (ScoreSettingsData.ParticipantDropSelection != (int)selection)
                     {
-                        ScoreSettingsData.ParticipantDropSelection = selection;
+                        ScoreSettingsData.ParticipantDropSelection = (int)selection;
                         OnPropertyChanged(() => ParticipationPointsSelectedIndex);
                     }
                 }

@@ -7,8 +7,8 @@ namespace Reef.Controls
     public partial class NetworkSpinner : UserControl
     {
         public static DependencyProperty SpinnerOverlayColorProperty = DependencyProperty.Register("SpinnerOverlayColor", typeof(Brush), typeof(NetworkSpinner), new UIPropertyMetadata(null));
-        public static DependencyProperty SpinnerWidthProperty  = DependencyProperty.Register("SpinnerWidth", typeof(int), typeof(NetworkSpinner), new UIPropertyMetadata(null));
-        public static DependencyProperty SpinnerHeightProperty = DependencyProperty.Register("SpinnerHeight", typeof(int), typeof(NetworkSpinner), new UIPropertyMetadata(null));
+        public static DependencyProperty SpinnerWidthProperty  = DependencyProperty.Register("SpinnerWidth", typeof(int), typeof(NetworkSpinner), new UIPropertyMetadata(0));
+        public static DependencyProperty SpinnerHeightProperty = DependencyProperty.Register("SpinnerHeight", typeof(int), typeof(NetworkSpinner), new UIPropertyMetadata(0));
 
         public Brush SpinnerOverlayColor
         {

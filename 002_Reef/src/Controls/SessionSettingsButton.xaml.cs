@@ -10,18 +10,18 @@ namespace Reef.Controls
     public partial class SessionSettingsButton : UserControl
     {
         public static DependencyProperty ButtonCommandProperty = DependencyProperty.Register("ButtonCommand", typeof(ICommand), typeof(SessionSettingsButton), new UIPropertyMetadata(null));
-        public static DependencyProperty ButtonIsEnabledProperty = DependencyProperty.Register("ButtonIsEnabled", typeof(bool), typeof(SessionSettingsButton), new UIPropertyMetadata(null));
+        public static DependencyProperty ButtonIsEnabledProperty = DependencyProperty.Register("ButtonIsEnabled", typeof(bool), typeof(SessionSettingsButton), new UIPropertyMetadata(true));
 
         public ICommand ButtonCommand
         {
-            get { return Gear.Command; }
-            set { Gear.Command = value; }
+            get { return (ICommand)GetValue(ButtonCommandProperty); }
+            set { SetValue(ButtonCommandProperty, value); }
         }
 
         public bool ButtonIsEnabled
         {
-            get { return Gear.IsEnabled; }
-            set { Gear.IsEnabled = value; }
+            get { return (bool)GetValue(ButtonIsEnabledProperty); }
+            set { SetValue(ButtonIsEnabledProperty, value); }
         }
 
         public SessionSettingsButton()

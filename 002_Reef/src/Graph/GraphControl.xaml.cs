@@ -40,7 +40,7 @@ namespace Reef.Graph
         public static DependencyProperty AnswersProperty = DependencyProperty.Register("Answers", typeof(Dictionary<string, int>), typeof(GraphControl), new UIPropertyMetadata(null));
         public static DependencyProperty RendererProperty = DependencyProperty.Register("Renderer", typeof(IGraphRenderer), typeof(GraphControl), new UIPropertyMetadata(null));
         public static DependencyProperty CorrectAnswersProperty = DependencyProperty.Register("CorrectAnswers", typeof(List<string>), typeof(GraphControl), new UIPropertyMetadata(null));
-        public static DependencyProperty IsGraphEnabledProperty = DependencyProperty.Register("IsGraphEnabled", typeof(bool), typeof(GraphControl), new UIPropertyMetadata(null));
+        public static DependencyProperty IsGraphEnabledProperty = DependencyProperty.Register("IsGraphEnabled", typeof(bool), typeof(GraphControl), new UIPropertyMetadata(false));
 
         /// <summary>
         /// -1 means no bar is hovered; mouseDownIndex holds the bar hovered when the button went
