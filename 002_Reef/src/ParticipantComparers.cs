@@ -5,11 +5,6 @@ using System.ComponentModel;
 using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Markup;
-using Reef.DataSourcesTableAdapters;
-using Ans = Reef.DataSourcesTableAdapters.AnswersTableAdapter;
-using Pcs = Reef.DataSourcesTableAdapters.ParticipantsTableAdapter;
-using ReefQuery = Reef.DataSourcesTableAdapters.ReefQueries;
-using ParticipantTable = Reef.DataSources.JoinedParticipantsV2DataTable;
 
 namespace Reef
 {
@@ -17,7 +12,7 @@ namespace Reef
     /// This is a comparator to be used with the list view to sort the participants by their names.  The participant
     /// names are placed in alphabetical order with any unassociated clicker codes afterwards.
     /// </summary>
-    public class ParticipantNameComparerGeneric : IComparer<JoinedParticipantsV2TableAdapter>
+    public class ParticipantNameComparerGeneric : IComparer<QuizzingParticipantsDataGridAdapter>
     {
         private ListSortDirection direction;
 
@@ -39,7 +34,7 @@ namespace Reef
         /// <param name="x">The first participant row</param>
         /// <param name="y">The second participant row</param>
         /// <returns>-1,0,1 depending on the sort direction and the participant names</returns>
-        public int Compare(JoinedParticipantsV2TableAdapter x, JoinedParticipantsV2TableAdapter y)
+        public int Compare(QuizzingParticipantsDataGridAdapter x, QuizzingParticipantsDataGridAdapter y)
         {
             if (direction == ListSortDirection.Ascending)
             {
@@ -104,7 +99,7 @@ namespace Reef
 
         public int Compare(object a, object b)
         {
-            return comparer.Compare((JoinedParticipantsV2TableAdapter)a, (JoinedParticipantsV2TableAdapter)b);
+            return comparer.Compare((QuizzingParticipantsDataGridAdapter)a, (QuizzingParticipantsDataGridAdapter)b);
         }
     }
 
@@ -112,7 +107,7 @@ namespace Reef
     /// This is a comparator to be used with the list view to sort the participants by their progress.  Participants
     /// with the same progress are ordered by their names.
     /// </summary>
-    public class ParticipantProgressComparerGeneric : IComparer<JoinedParticipantsV2TableAdapter>
+    public class ParticipantProgressComparerGeneric : IComparer<QuizzingParticipantsDataGridAdapter>
     {
         public ListSortDirection direction;
 
@@ -133,7 +128,7 @@ namespace Reef
         /// <param name="x">The first participant row to compare</param>
         /// <param name="y">The second participant row to compare</param>
         /// <returns>-1,0,1 based on the participants' progresses and names</returns>
-        public int Compare(JoinedParticipantsV2TableAdapter x, JoinedParticipantsV2TableAdapter y)
+        public int Compare(QuizzingParticipantsDataGridAdapter x, QuizzingParticipantsDataGridAdapter y)
         {
             if (direction == ListSortDirection.Ascending)
             {
@@ -171,7 +166,7 @@ namespace Reef
 
         public int Compare(object a, object b)
         {
-            return comparer.Compare((JoinedParticipantsV2TableAdapter)a, (JoinedParticipantsV2TableAdapter)b);
+            return comparer.Compare((QuizzingParticipantsDataGridAdapter)a, (QuizzingParticipantsDataGridAdapter)b);
         }
     }
 }

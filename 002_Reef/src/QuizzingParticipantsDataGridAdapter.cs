@@ -12,8 +12,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
-using Reef.Client.Shared.API;
-using Reef.Client.Shared.Utilities;
 using Reef.Utilities;
 
 namespace Reef
@@ -35,6 +33,25 @@ namespace Reef
         /// </summary>
         [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
+
+        public QuizzingParticipantsDataGridAdapter()
+        {
+        }
+
+        /// <summary>
+        /// A row of the quiz participant table; progressChanged runs whenever the row's sort value changes afterwards.
+        /// </summary>
+        public QuizzingParticipantsDataGridAdapter(Participant participant, bool quizStarted, bool hasSubmitted, bool isLastVoteFromClicker,
+            int questionsAnswered, int totalQuestions, bool currentlyConnected, Action progressChanged)
+        {
+            Update(participant);
+            Update(quizStarted, hasSubmitted, isLastVoteFromClicker, questionsAnswered, totalQuestions, currentlyConnected);
+            PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == "QuestionsAnsweredSortValue" && progressChanged != null)
+                    progressChanged();
+            };
+        }
 
         public Guid UserId
         {

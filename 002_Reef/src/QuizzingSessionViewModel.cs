@@ -226,7 +226,7 @@ namespace Reef
                 {
                     quizzingOpen = value;
                     OnPropertyChanged(() => QuizzingOpen);
-                    QuizzingWindowVisibleEvent(quizzingOpen);
+                    InvokeEvent(QuizzingWindowVisibleEvent, quizzingOpen);
                 }
             }
         }
@@ -241,7 +241,7 @@ namespace Reef
                 {
                     resultsOpen = value;
                     OnPropertyChanged(() => ResultsOpen);
-                    ResultsWindowVisibleEvent(resultsOpen);
+                    InvokeEvent(ResultsWindowVisibleEvent, resultsOpen);
                 }
             }
         }
@@ -256,7 +256,7 @@ namespace Reef
                 {
                     participantsOpen = value;
                     OnPropertyChanged(() => ParticipantsOpen);
-                    ParticipantsWindowVisibleEvent(participantsOpen);
+                    InvokeEvent(ParticipantsWindowVisibleEvent, participantsOpen);
                 }
             }
         }
@@ -271,7 +271,7 @@ namespace Reef
                 {
                     reconnectingWindowOpen = value;
                     OnPropertyChanged(() => ReconnectingWindowOpen);
-                    ReconnectingWindowVisibleEvent(reconnectingWindowOpen);
+                    InvokeEvent(ReconnectingWindowVisibleEvent, reconnectingWindowOpen);
                 }
             }
         }
@@ -435,8 +435,8 @@ namespace Reef
             }
         }
 
-        public List<JoinedParticipantsV2TableAdapter> allJoinedParticipantsV2TableAdapterList;
-        public List<JoinedParticipantsV2TableAdapter> AllJoinedParticipantsV2TableAdapterList
+        public List<QuizzingParticipantsDataGridAdapter> allJoinedParticipantsV2TableAdapterList;
+        public List<QuizzingParticipantsDataGridAdapter> AllJoinedParticipantsV2TableAdapterList
         {
             get { return allJoinedParticipantsV2TableAdapterList; }
             set
@@ -1004,45 +1004,6 @@ namespace Reef
             // Results
             AllQuestions = new Dictionary<Guid, QuestionV5>();
             AttendingParticipantList = new List<Guid>();
-
-
-
-
-            var q1 = new QuestionV5()
-            {
-                QuestionType = 1,
-                QuestionNumber = 1
-            };
-            var q2 = new QuestionV5()
-            {
-                QuestionType = 1,
-                QuestionNumber = 2
-            };
-            var q3 = new QuestionV5()
-            {
-                QuestionType = 1,
-                QuestionNumber = 3
-            };
-            q3.InstructorFeedback = "asdf asd fasd fas dfasdfasdf asdf asdf asd fasd fas dfasdfasdf asdf asdf asd fasd fas dfasdfasdf asdf asdf asd fasd fas dfasdfasdf asdf asdf asd fasd fas dfasdfasdf asdf asdf asd fasd fas dfasdfasdf asdf asdf asd fasd fas dfasdfasdf asdf asdf asd fasd fas dfasdfasdf asdf asdf asd fasd fas dfasdfasdf asdf asdf asd fasd fas dfasdfasdf asdf asdf asd fasd fas dfasdfasdf asdf asdf asd fasd fas dfasdfasdf asdf asdf asd fasd fas dfasdfasdf asdf asdf asd fasd fas dfasdfasdf asdf asdf asd fasd fas dfasdfasdf asdf asdf asd fasd fas dfasdfasdf asdf asdf asd fasd fas dfasdfasdf asdf asdf asd fasd fas dfasdfasdf asdf asdf asd fasd fas dfasdfasdf asdf asdf asd fasd fas dfasdfasdf asdf ";
-            var questionList = new List<QuestionV5> { q3, q1, q2 };
-            var questionDict = new Dictionary<Guid, QuestionV5>();
-            foreach (var q in questionList)
-            {
-                questionDict[q.Identifier] = q;
-            }
-            AllQuestions = questionDict;
-            SelectedQuestion = q3;
-
-            // add an answer on each question
-            QuestionAnswerDictionary[q1.Identifier] = new QuizzingQuestionAnswerGraphAdapter(q1, OnQuestionAnswerChanged);
-            var qa = QuestionAnswerDictionary[q1.Identifier];
-            qa.QuestionScore = new Dictionary<string, float>() { { "a", 1 } };
-            QuestionAnswerDictionary[q2.Identifier] = new QuizzingQuestionAnswerGraphAdapter(q2, OnQuestionAnswerChanged);
-            QuestionAnswerDictionary[q3.Identifier] = new QuizzingQuestionAnswerGraphAdapter(q3, new Dictionary<string, int> { { "a", 1 }, { "b", 2 } }, OnQuestionAnswerChanged);
-            var qa3 = QuestionAnswerDictionary[q3.Identifier];
-            qa3.CorrectAnswers = new List<string> { "a", "c" };
-
-            QuestionAnswerDictionary = QuestionAnswerDictionary;
         }
         #endregion
 
@@ -1211,13 +1172,13 @@ namespace Reef
             if ((Session == null) || (Session.Quiz == null) || (CurrentParticipants == null) || (AllJoinedParticipants == null) || (SubmittedParticipants == null) || (CurrentParticipantProgress == null))
                 return;
 
-            var allJoinedParticipantsAdapter_Tmp = new List<JoinedParticipantsV2TableAdapter>();
+            var allJoinedParticipantsAdapter_Tmp = new List<QuizzingParticipantsDataGridAdapter>();
 
             // calculate some weighted percentage based on clickers vs everyone else
             int clientParticipantCount = 0, clickerParticipantCount = 0;
-            foreach (var progress in CurrentParticipantProgress.Values)
+            foreach (var participantProgress in CurrentParticipantProgress.Values)
             {
-                if (progress.IsVoteFromClicker)
+                if (participantProgress.IsVoteFromClicker)
                     clickerParticipantCount++;
                 else
                     clientParticipantCount++;
@@ -1254,7 +1215,7 @@ namespace Reef
                     inReefSessionList = false; 
                 }
                 
-                var participantAnswerAdapter = new JoinedParticipantsV2TableAdapter(participant, quizzingWindows, submitted, isClicker, progressCounter,
+                var participantAnswerAdapter = new QuizzingParticipantsDataGridAdapter(participant, quizzingWindows, submitted, isClicker, progressCounter,
                     Session.Quiz.NumberOfQuestions, inReefSessionList, OnParticipantProgressChanged);
 
                 allJoinedParticipantsAdapter_Tmp.Add(participantAnswerAdapter);

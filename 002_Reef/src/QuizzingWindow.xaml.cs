@@ -43,7 +43,7 @@ namespace Reef
 
         /// <summary>
         /// The window always hides when told the reconnecting window is visible, but shows again
-        /// only if ParticipantsOpen is set.
+        /// only if QuizzingOpen is set.
         /// </summary>
         private void MyContext_ReconnectingWindowVisibleEvent(bool visible)
         {
@@ -51,7 +51,7 @@ namespace Reef
             {
                 Hide();
             }
-            else if (MyContext.ParticipantsOpen)
+            else if (MyContext.QuizzingOpen)
             {
                 Show();
             }
