@@ -7,11 +7,8 @@
  * question are edited as text and copied into the float only when the text parses. Setters and
  * OnSubmitErrorChanged re-raise StartSessionButtonIsActive.
  */
-using Reef.DataAccess.DTO;
 using Reef.Services;
 using Reef.Utilities;
-using ReefClientAPI.DTO;
-using ReefClientAPI.DTO.Annotation;
 using ReefClientAPI.Services.Implementations;
 using System;
 using System.ComponentModel;

@@ -5,7 +5,6 @@
  * QuizzingSessionCreated, both raised through the Dispatcher. Closing clears DataContext, which
  * unsubscribes and disposes the model, and removes the paste handlers.
  */
-using Reef.DataAccess.DTO;
 using System;
 using System.ComponentModel;
 using System.Linq;
