@@ -9,7 +9,7 @@ namespace ReefServer
 {
     public static partial class Store
     {
-        // keys of 003 models whose JSON names the client defines elsewhere
+        // JSON keys of the 003 models that the code here builds or reads in more than one place
         public const string SETTINGS_KEY = "settings";
         public const string TOOL_LINK_KEY = "toolLink";
         public const string STRING_PAYLOAD_KEY = "value";
@@ -17,8 +17,8 @@ namespace ReefServer
         public const string GRADE_CORRECT_KEY = "correctAnswerData";
         public const string GRADE_SCORES_KEY = "answerScoring";
         public const string GRADE_OTHER_KEY = "correctAnswerOther";
-        public const string BUCKET_LABEL_KEY = "label";
-        public const string BUCKET_COUNT_KEY = "count";
+        public const string BUCKET_LABEL_KEY = "bucketLabel";
+        public const string BUCKET_COUNT_KEY = "countValue";
         public const string PARTICIPANT_ID_KEY = "userId";
         public const string PARTICIPANT_NAME_KEY = "name";
         public const string LTI_TOKEN_KEY = "token";
@@ -167,6 +167,7 @@ namespace ReefServer
         public static Reply LogEvents(JsonNode b)
         {
             if (b != null) EventLogs.Add(b);
+            Console.WriteLine("Event log upload: " + (b as JsonArray)?.Count + " events");
             return Ok();
         }
 

@@ -61,8 +61,8 @@ app.MapPut("/trogon/v2/account/create/facilitator", (HttpContext c) => U(c, Stor
 app.MapPut("/trogon/v1/account/password/reset", (HttpContext c) => U(c, Store.ResetPassword));
 app.MapGet("/trogon/v1/attachment/{id:guid}", (HttpContext c, Guid id) => U(c, b => Store.Attachment(id)));
 app.MapGet("/trogon/v1/mnvgatewaytool/{courseId:guid}", (HttpContext c, Guid courseId) => U(c, b => Store.ToolPage(courseId)));
-app.MapGet("/trogon/v1/institution/search", (HttpContext c, string query, int? limit) => U(c, b => Store.SearchInstitutions(query, limit ?? 0)));
-app.MapPost("/dev/eventlog", (HttpContext c) => U(c, Store.LogEvents));
+app.MapGet("/trogon/v1/institution/autocomplete", (HttpContext c, string input, int? limit) => U(c, b => Store.SearchInstitutions(input, limit ?? 0)));
+app.MapPost("/{env}/events", (HttpContext c) => U(c, Store.LogEvents));
 lti.MapGet("/account/autologintoken/{token:guid}", (HttpContext c, Guid token) => U(c, b => Store.LtiToken(token)));
 lti.MapPost("/account/autologin", (HttpContext c) => U(c, Store.LtiLogin));
 

@@ -88,7 +88,7 @@ namespace ReefServer
                 var s = Store.Sessions[conn.SessionId];
                 if (participant)
                 {
-                    Push(new[] { conn }, "session", Store.FullState(s));
+                    Push(new[] { conn }, "session", Store.SessionStateJson(s));
                     Store.Join(s, conn.Acct);
                 }
                 else
