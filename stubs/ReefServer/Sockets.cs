@@ -118,7 +118,7 @@ namespace ReefServer
                     if (reply != null) conn.Out.Writer.TryWrite(reply);
                 }
             }
-            catch (WebSocketException) { }
+            catch (Exception) { }
             finally
             {
                 lock (Store.Lock)
@@ -130,7 +130,7 @@ namespace ReefServer
                 conn.Out.Writer.TryComplete();
                 try { await writer; } catch (Exception) { }
                 if (ws.State == WebSocketState.CloseReceived)
-                    await ws.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
+                    await ws.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None).ContinueWith(t => { });
             }
         }
 
