@@ -10,7 +10,6 @@ using System.Diagnostics;
 using Reef.Properties;
 using ReefUI.Windows;
 using ReefClientAPI.Services;
-using ReefClientAPI.FacilitatorApi.Models;
 using ReefClientAPI.FacilitatorApi.Interfaces;
 using Reef.Services;
 using Reef.Utilities;

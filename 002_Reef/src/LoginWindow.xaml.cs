@@ -13,7 +13,6 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using Reef.Gateway;
 using ReefClientAPI.Services;
-using ReefClientAPI.FacilitatorApi.Models;
 using Reef.Services;
 using Reef.Utilities;
 using ModifierKeys = System.Windows.Input.ModifierKeys;
