@@ -9,13 +9,10 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using ReefUI.Utilities;
 
-using ReefClientAPI.Services.Abstractions;
-using ReefClientAPI.Classes;
 using Reef;
 using System.Linq;
 using ReefClientAPI.Services.Implementations;
 using ReefClientAPI.Services;
-using EventLogger;
 using Reef.Services;
 using Newtonsoft.Json;
 using ReefUI;

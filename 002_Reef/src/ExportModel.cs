@@ -7,7 +7,6 @@ using ReefClientAPI;
 using System.IO;
 using System.Windows;
 using Microsoft.Win32;
-using ReefClientAPI.FacilitatorApi.Core;
 using Reef.Utilities;
 using System.Windows.Controls;
 using System.Collections.Generic;

@@ -13,7 +13,6 @@ using Reef.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ReefClientAPI.Http.Message.Restful;
 
 namespace Reef
 {

@@ -1,4 +1,3 @@
-using Reef.Util;
 using System.Windows;
 using System.Windows.Controls;
 

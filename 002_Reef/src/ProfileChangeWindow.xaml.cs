@@ -1,4 +1,3 @@
-using Reef.Util;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -6,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Text.RegularExpressions;
 using System.Diagnostics;
-using Xceed.Wpf.Toolkit.Primitives;
 using System.Windows.Controls.Primitives;
 using System.ComponentModel;
 

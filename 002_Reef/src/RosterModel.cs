@@ -15,7 +15,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
-using ReefClientAPI.Clients;
 using ReefClientAPI.Services.Implementations;
 using Reef.Services;
 using Reef.Utilities;

@@ -4,7 +4,6 @@
  */
 using Application = System.Windows.Forms.Application;
 using Timer = System.Windows.Forms.Timer;
-using Gateway = GatewayDotNET;
 using Reef.Gateway;
 
 
