@@ -7,7 +7,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using Microsoft.Win32;
-using System.IO;
 using System.Windows.Ink;
 using System.ComponentModel;
 using System.Windows.Documents;

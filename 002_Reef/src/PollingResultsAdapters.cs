@@ -602,9 +602,9 @@ PropertyChangedNotificationInterceptor.Intercept(this, onPropertyChanged, proper
 
             this.IsOtherAnswer = isOtherAnswer;
             if (!isOtherAnswer) {
-                this.Votes = pollingQuestionAnswerAdapter.QuestionAnswers[answer];
-                this.Score = pollingQuestionAnswerAdapter.QuestionScore[answer];
-                this.IsCorrect = pollingQuestionAnswerAdapter.CorrectAnswers.Contains(answer);
+                this.Votes = pollingQuestionAnswerAdapter.QuestionAnswers[this.Answer];
+                this.Score = pollingQuestionAnswerAdapter.QuestionScore[this.Answer];
+                this.IsCorrect = pollingQuestionAnswerAdapter.CorrectAnswers.Contains(this.Answer);
             }
             else {
                 this.IsCorrect = pollingQuestionAnswerAdapter.OtherSelected;

@@ -1210,7 +1210,7 @@ namespace Reef {
       IgnoreInstructorRemoteEvents = EndSessionRequestInProgress;
     }
     public void OnEndSessionRequestFailedChanged() {
-      EndSessionRequestInProgress = EndSessionRequestFailed;
+      EndSessionRequestInProgress = !EndSessionRequestFailed;
     }
 
     public void OnCurrentQuestionParticipantProgressChanged() {
@@ -2002,7 +2002,7 @@ namespace Reef {
 
             //update target graded answers
             if (answeredQuestionIsRecentlyActive) {
-              Dictionary<string, int> answers = GetAnswersFromBuckets(MostRecentQuestion, body.QuestionAnswerBucket.Values);
+              Dictionary<string, int> answers = GetAnswersFromBuckets(responseQuestion, body.QuestionAnswerBucket.Values);
               if (QuestionAnswerDictionary.ContainsKey(body.QuestionId)) {
                 QuestionAnswerDictionary[body.QuestionId].QuestionAnswers = answers;
                 QuestionAnswerDictionary[body.QuestionId].TargetPoints = body.TargetGradedAnswers;

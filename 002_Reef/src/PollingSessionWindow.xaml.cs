@@ -13,7 +13,6 @@ using System.Windows.Media.Imaging;
 using Control = System.Windows.Controls.Control;
 using System.Windows.Interop;
 using Reef.Gateway;
-using Reef.Cloud;
 
 namespace Reef
 {
@@ -316,7 +315,7 @@ namespace Reef
 
         private void MyContext_SettingsOpened()
         {
-            SettingsWindow = new CourseSettingsWindow(MyContext.Course, showPrivateNotice: true, settingsLocked: MyContext.CurrentQuestionIsActive);
+            SettingsWindow = new CourseSettingsWindow(MyContext.Course, isSessionActive: true, isCurrentQuestionIsActive: MyContext.CurrentQuestionIsActive);
 
             MyContext.IsCourseSettingsWindowOpen = true;
             this.ontoppifier.DisableOnTop = true;
@@ -663,7 +662,7 @@ namespace Reef
                     }
                     else
                     {
-                        Client.SendKeyTap((int)Keys.Right);
+                        Gateway.Client.SendKeyTap((int)Keys.Right);
                     }
                     break;
 
@@ -678,7 +677,7 @@ namespace Reef
                     }
                     else
                     {
-                        Client.SendKeyTap((int)Keys.Left);
+                        Gateway.Client.SendKeyTap((int)Keys.Left);
                     }
                     break;
 
