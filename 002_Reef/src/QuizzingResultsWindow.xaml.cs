@@ -25,7 +25,7 @@ namespace Reef
             DataContext = model;
 
             // Students may see the instructor's screen while a live quiz runs
-            if (!model.IsSavedSession && UserAccountData.Instance.Settings != null)
+            if (!model.IsSavedSession)
             {
                 model.ScreenShareWarningIsShowing = !UserAccountData.Instance.Settings.ResultsWarningMessageHidden;
             }
