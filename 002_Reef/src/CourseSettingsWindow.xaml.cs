@@ -247,7 +247,7 @@ namespace Reef
 
         private void NotSureLMSLink_Click(object sender, RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start(NEED_HELP_HYPERLINK);
+            System.Diagnostics.Process.Start(new ProcessStartInfo(NEED_HELP_HYPERLINK) { UseShellExecute = true });
         }
 
         private void LMSLink_GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)

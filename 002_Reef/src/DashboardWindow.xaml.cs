@@ -593,14 +593,14 @@ namespace Reef
                 Hyperlink link = sender as Hyperlink;
                 link.RequestNavigate -= Link_RequestNavigate;
             }
-            Process.Start(e.Uri.AbsoluteUri);
+            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
             CustomErrorWindow.Close();
         }
 
         private void LaunchGradebookEvent(UuidToken token, Guid? courseId) {
             if (token != null)
             {
-                Process.Start(ServerPath.GET_INSTRUCTOR_WEB_BASE() + "/launch/" + token.Token + "?=gradebook&courseId=" + courseId);
+                Process.Start(new ProcessStartInfo(ServerPath.GET_INSTRUCTOR_WEB_BASE() + "/launch/" + token.Token + "?=gradebook&courseId=" + courseId) { UseShellExecute = true });
             }
             else
             {

@@ -296,7 +296,7 @@ namespace Reef
                         {
                             payload2.ApplicationContext = System.Reflection.MethodBase.GetCurrentMethod().Name;
                             payload2.SessionId = pastSession != null ? pastSession.Identifier.ToString() : "missing";
-                            payload2.SessionType = EventLogger.PAYLOAD_SESSION_TYPE_QUIZ;
+                            payload2.SessionType = EventLogger.PAYLOAD_SESSION_TYPE_POLL;
                             payload2.CourseId = CourseId.ToString();
                             EventLogger.Logger.LogEventPayload(payload2);
 

@@ -58,7 +58,7 @@ namespace Reef
 
 		private void ChangePictureClick(object sender, RoutedEventArgs e)
 		{
-			System.Diagnostics.Process.Start(GRAVATAR_URL);
+			System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(GRAVATAR_URL) { UseShellExecute = true });
 		}
 
 		public event Action<ProfileModel> EditProfile;

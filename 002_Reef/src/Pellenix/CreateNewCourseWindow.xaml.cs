@@ -127,7 +127,7 @@ namespace Reef
         {
             // Starting a process with a URL hands it to the shell, which opens it in the default
             // browser.
-            Process.Start(url);
+            Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
         }
 
 
