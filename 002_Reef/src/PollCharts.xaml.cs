@@ -13,6 +13,66 @@ using ReefUI;
 
 namespace Reef
 {
+	/// <summary>
+	/// The answers of the results window's selected question: a bar chart and a table whose rows
+	/// grade the answers and, in a past session, change their scores.
+	/// </summary>
+	public partial class PollCharts : UserControl
+	{
+		private ResultsWindowViewModel MyContext { get { return DataContext as ResultsWindowViewModel; } }
+
+		public PollCharts()
+		{
+			InitializeComponent();
+			graph.Renderer = new Graph.GraphBarChartRenderer();
+		}
+
+		private void OnError(Exception error)
+		{
+			MessageBox.Show(Window.GetWindow(this), error.Message, "Results", MessageBoxButton.OK, MessageBoxImage.Error);
+		}
+
+		private void Graph_ClickOption(object sender, Graph.GraphClickEventArgs e)
+		{
+			MyContext.ParentModel.ToggleCorrectAnswerForSelectedQuestion(OnError, MyContext.SelectedQuestionAnswerAdapter.QuestionId, graph.sortedAnswers[e.Index]);
+		}
+
+		private void Correct_Click(object sender, RoutedEventArgs e)
+		{
+			PollingBucketedAnswerDataGridAdapter row = (PollingBucketedAnswerDataGridAdapter)((FrameworkElement)sender).DataContext;
+			if (row.IsOtherAnswer)
+			{
+				MyContext.ParentModel.ToggleOtherAnswerForSelectedQuestion(OnError, MyContext.SelectedQuestionAnswerAdapter.QuestionId);
+			}
+			else
+			{
+				MyContext.ParentModel.ToggleCorrectAnswerForSelectedQuestion(OnError, MyContext.SelectedQuestionAnswerAdapter.QuestionId, row.Answer);
+			}
+		}
+
+		private void Score_LostFocus(object sender, RoutedEventArgs e)
+		{
+			TextBox textBox = (TextBox)sender;
+			PollingBucketedAnswerDataGridAdapter row = (PollingBucketedAnswerDataGridAdapter)textBox.DataContext;
+			float score;
+			if (!row.IsOtherAnswer && float.TryParse(textBox.Text, out score))
+			{
+				MyContext.ParentModel.SetScoreForSelectedQuestion(OnError, MyContext.SelectedQuestionAnswerAdapter.QuestionId, row.Answer, score);
+			}
+		}
+
+		private void AnswersGrid_Sorting(object sender, DataGridSortingEventArgs e)
+		{
+			e.Handled = true;
+			System.ComponentModel.ListSortDirection direction = e.Column.SortDirection == System.ComponentModel.ListSortDirection.Ascending
+				? System.ComponentModel.ListSortDirection.Descending : System.ComponentModel.ListSortDirection.Ascending;
+			e.Column.SortDirection = direction;
+
+			System.Windows.Data.ListCollectionView view = (System.Windows.Data.ListCollectionView)System.Windows.Data.CollectionViewSource.GetDefaultView(answersGrid.ItemsSource);
+			view.CustomSort = e.Column.SortMemberPath == "Votes" ? (IComparer)new VotesComparer(direction) : new ResponseComparer(direction);
+		}
+	}
+
 	public class VotesComparer : IComparer
 	{
 		private System.ComponentModel.ListSortDirection direction;

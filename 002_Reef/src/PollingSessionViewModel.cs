@@ -8,8 +8,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.IO;
 using System.Windows.Forms;
-using EdgeDevices;
-using ReefClientAPI.FacilitatorApi.Classes.V1;
 using System.Windows.Threading;
 using ReefUI.Utilities;
 using ReefClientAPI;
