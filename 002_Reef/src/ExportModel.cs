@@ -7,7 +7,6 @@ using ReefClientAPI;
 using System.IO;
 using System.Windows;
 using Microsoft.Win32;
-using ReefClientAPI.FacilitatorApi.Core;
 using Reef.Utilities;
 using System.Windows.Controls;
 using System.Collections.Generic;
@@ -126,7 +125,7 @@ namespace Reef
 
         public void RemoveProgressDownload(ProgressDownload download)
         {
-            ExportModel.currentDownloads.TryTake(out download);
+            ExportModel.currentDownloads = new ConcurrentBag<ProgressDownload>(ExportModel.currentDownloads.Where(x => x != download));
             if (ExportModel.currentDownloads.IsEmpty)
             {
                 this.DownloadInProgress = false;
@@ -292,6 +291,9 @@ namespace Reef
                 ErrorMessage.Show("Export failed", "Export error");
                 return selected;
             }
+
+            // Only exports with a description and an extension are offered, so FilterIndex counts in this list
+            exports = exports.Where(x => x.Description != null && x.Extension != null).ToList();
 
             // Build the filter string, ie, "Excel file (.xlsx)|*.xlsx|Text file (.txt)|*.txt|Comma-separated values file (.csv)|*.csv|Tab-delimited file (.txt)|*.txt"
 
