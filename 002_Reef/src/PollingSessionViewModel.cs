@@ -1644,7 +1644,7 @@ namespace Reef {
         gradeReq.CorrectLocations.Add(data);
       }
       ResultsNetworkActivityCount += 1;
-      ISocketApi.GradeTargetQuestion(questionId, gradeReq, (TargetQuestionGradeResponseDataV1 result, Exception error, IReefEventLogNetworkErrorPayload eventPayload) => {
+      ISocketApi.GradeTargetQuestion(questionId, gradeReq, (TargetGradedResultsData result, Exception error, IReefEventLogNetworkErrorPayload eventPayload) => {
         ResultsNetworkActivityCount -= 1;
         if (error != null) {
           eventPayload.ApplicationContext = System.Reflection.MethodBase.GetCurrentMethod().Name;
