@@ -1,6 +1,6 @@
 /*
  * Shown in place of the session window while the session's socket reconnects; ending the session
- * from here leaves it, and the window closes for good when the session closes.
+ * from here leaves it, and the window closes for good when the session ends.
  */
 using System.ComponentModel;
 using System.Windows;
@@ -20,9 +20,17 @@ namespace Reef
             model.PropertyChanged += MyContext_PropertyChanged;
         }
 
+        /// <summary>
+        /// The session is closed, or the view model was disposed without closing it.
+        /// </summary>
+        private bool SessionEnded
+        {
+            get { return model.IsSessionClosed || model.Session == null; }
+        }
+
         private void MyContext_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "IsSessionClosed" && model.IsSessionClosed)
+            if (SessionEnded)
             {
                 Close();
             }
@@ -35,7 +43,7 @@ namespace Reef
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            if (!model.IsSessionClosed)
+            if (!SessionEnded)
             {
                 e.Cancel = true;
                 model.LeaveSession();

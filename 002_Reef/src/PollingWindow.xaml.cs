@@ -1,6 +1,6 @@
 /*
  * The polling toolbar: question type, start/stop with the timer and the response count. It shows
- * while the view model's PollingWindowOpen is set, and closes for good when the session closes.
+ * while the view model's PollingWindowOpen is set, and closes for good when the session ends.
  */
 using System.ComponentModel;
 using System.Windows;
@@ -25,6 +25,14 @@ namespace Reef
             model.TogglePolling(null);
         }
 
+        /// <summary>
+        /// The session is closed, or the view model was disposed without closing it.
+        /// </summary>
+        private bool SessionEnded
+        {
+            get { return model.IsSessionClosed || model.Session == null; }
+        }
+
         private void MyContext_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "PollingWindowOpen")
@@ -38,7 +46,7 @@ namespace Reef
                     Hide();
                 }
             }
-            else if (e.PropertyName == "IsSessionClosed" && model.IsSessionClosed)
+            else if (SessionEnded)
             {
                 Close();
             }
@@ -46,7 +54,7 @@ namespace Reef
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            if (!model.IsSessionClosed)
+            if (!SessionEnded)
             {
                 e.Cancel = true;
                 model.PollingWindowOpen = false;
