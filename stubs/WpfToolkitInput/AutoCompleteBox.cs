@@ -96,7 +96,7 @@ namespace System.Windows.Controls
             if (textBox != null)
                 textBox.TextChanged -= TextBox_TextChanged;
             if (list != null)
-                list.PreviewMouseLeftButtonUp -= List_Picked;
+                list.PreviewMouseLeftButtonDown -= List_Picked;
 
             textBox = GetTemplateChild("PART_TextBox") as TextBox;
             popup = GetTemplateChild("PART_Popup") as Popup;
@@ -108,7 +108,7 @@ namespace System.Windows.Controls
                 textBox.TextChanged += TextBox_TextChanged;
             }
             if (list != null)
-                list.PreviewMouseLeftButtonUp += List_Picked;
+                list.PreviewMouseLeftButtonDown += List_Picked;
         }
 
         protected override void OnPreviewKeyDown(KeyEventArgs e)
@@ -148,8 +148,13 @@ namespace System.Windows.Controls
 
         private void List_Picked(object sender, MouseButtonEventArgs e)
         {
-            if (list.SelectedItem != null)
-                Pick((string)list.SelectedItem);
+            // Picked before the list item takes the focus away from the text box.
+            var element = e.OriginalSource as FrameworkElement;
+            if (element != null && element.DataContext is string)
+            {
+                Pick((string)element.DataContext);
+                e.Handled = true;
+            }
         }
 
         private void Pick(string value)
