@@ -22,7 +22,7 @@ namespace ReefTests
             Assert.NotEqual(QuestionV5.QUESTION_TYPE_SHORT_TEXT, Constants.QUIZ_SHORT_ANSWER);
 
             // a quiz that StartQuiz accepts can be saved unchanged in the quiz settings
-            Assert.Equal(200, Constants.QUIZZING_MAX_QUESTIONS);
+            Assert.Equal(StartQuizViewModel.MAX_ALLOWED_QUESTIONS, Constants.QUIZZING_MAX_QUESTIONS);
             Assert.Equal(1, Constants.QUIZZING_MIN_POINTS);
             Assert.Equal(999, Constants.QUIZZING_MAX_POINTS);
         }
