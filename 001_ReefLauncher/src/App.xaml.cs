@@ -1,7 +1,6 @@
 using System.Threading;
 using System.Windows;
 
-using Reef;
 using ReefLauncher.Properties;
 using ReefLauncher.Services;
 
@@ -17,24 +16,7 @@ namespace ReefLauncher
         private void Application_Startup(object sender, StartupEventArgs e)
         {
             DependencyResolver.Instance.Initialize();
-            SetupConfiguration();
-        }
-
-        private void SetupConfiguration()
-        {
-            if (!string.IsNullOrEmpty(Settings.Default.Default_Server))
-            {
-                string serverName = Settings.Default.Default_Server.ToUpper();
-                bool useSSL = Settings.Default.Use_SSL;
-                switch (serverName)
-                {
-                    case "DEV":    ServerPath.SetDev(useSSL);           break;
-                    case "QA":     ServerPath.SetQA(useSSL);            break;
-                    case "BETA":   ServerPath.SetBeta(useSSL);          break;
-                    case "PROD":   ServerPath.SetProduction(useSSL);    break;
-                    case "LOCAL":  ServerPath.SetLocal(useSSL);         break;
-                }
-            }
+            Reef.App.SetServer(Settings.Default.Default_Server, Settings.Default.Use_SSL);
         }
 
         protected override void OnStartup(StartupEventArgs e)

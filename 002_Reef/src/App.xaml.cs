@@ -158,10 +158,19 @@ namespace Reef
         private void SetupConfiguration()
         {
             // This is for developers to be able to set the server for what ever they want.
-            if (!string.IsNullOrEmpty(Settings.Default.Default_Server))
+            SetServer(Settings.Default.Default_Server, Settings.Default.Use_SSL);
+
+            RestRequestService.initClientType(ReefAppInfo.AppVersionWithBuildNumber);
+        }
+
+        /// <summary>
+        /// Points ServerPath at the server named by the Default_Server setting (the launcher's too).
+        /// </summary>
+        public static void SetServer(string defaultServer, bool useSSL)
+        {
+            if (!string.IsNullOrEmpty(defaultServer))
             {
-                string serverName = Settings.Default.Default_Server.ToUpper();
-                bool useSSL = Settings.Default.Use_SSL;
+                string serverName = defaultServer.ToUpper();
                 switch (serverName)
                 {
                     case "DEV":    ServerPath.SetDev(useSSL);           break;
@@ -171,8 +180,6 @@ namespace Reef
                     case "LOCAL":  ServerPath.SetLocal(useSSL);         break;
                 }
             }
-
-            RestRequestService.initClientType(ReefAppInfo.AppVersionWithBuildNumber);
         }
 
         private void CheckForUpdate()
