@@ -353,7 +353,7 @@ namespace Reef
 
             string killBatFile = string.Empty;
 
-            string thisAssemblyFile = "\"" + System.Reflection.Assembly.GetExecutingAssembly().CodeBase.Replace("file:///", string.Empty).Replace("/", "\\") + "\"";
+            string thisAssemblyFile = "\"" + Environment.ProcessPath + "\"";
             string cleanupReefFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\REEF Launcher\\";
             string cleanupReefFile = cleanupReefFolder + "cleanupReef.bat";
             string cleanupReefFileWithQuotes = "\"" + cleanupReefFile + "\"";
