@@ -13,10 +13,7 @@ namespace Reef
 
         public string Copyright
         {
-            get {
-                FileVersionInfo fileInfo = FileVersionInfo.GetVersionInfo(Assembly.GetEntryAssembly().Location);
-                return fileInfo.LegalCopyright;
-            }
+            get { return ReefAppInfo.Copyright; }
         }
 
     }
