@@ -484,7 +484,7 @@ namespace ReefServer
                 Data = new JsonObject
                 {
                     ["id"] = Guid.NewGuid(), ["dateAdded"] = Now, ["sessionId"] = s.Id, ["questionNumber"] = 0,
-                    ["questionType"] = s.DefaultQuestionType, ["correctAnswerOther"] = false, ["correctAnswerData"] = new JsonArray(),
+                    ["questionType"] = QuizQuestionType(s.DefaultQuestionType), ["correctAnswerOther"] = false, ["correctAnswerData"] = new JsonArray(),
                     ["endDate"] = null, ["answerLengthLimit"] = 140, ["answerSignificant"] = 8, ["questionAnswerBuckets"] = new JsonObject(),
                     ["answerScoring"] = new JsonArray(), ["instructorFeedback"] = null, ["imageURL"] = null,
                     ["targetData"] = new JsonObject { ["correctLocations"] = new JsonArray(), ["gradedAnswers"] = new JsonArray() }
@@ -495,6 +495,9 @@ namespace ReefServer
             Renumber(s);
             return q;
         }
+
+        // a quiz's default type counts 1 multiple choice, 2 short answer, 3 numeric; a question's type counts 1, 2 numeric, 3 short text
+        static int QuizQuestionType(int defaultType) => defaultType == 2 ? 3 : defaultType == 3 ? 2 : 1;
 
         static void Renumber(Session s)
         {
