@@ -43,14 +43,11 @@ namespace Reef
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
+            model.PropertyChanged -= MyContext_PropertyChanged;
             if (!SessionEnded)
             {
-                e.Cancel = true;
                 model.LeaveSession();
-                return;
             }
-
-            model.PropertyChanged -= MyContext_PropertyChanged;
         }
     }
 }
