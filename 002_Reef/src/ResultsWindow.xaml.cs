@@ -81,7 +81,7 @@ namespace Reef
         {
             if (!open)
             {
-                Close();
+                TimingUtils.NextTick(() => Close());
             }
             else if (reconnecting)
             {
