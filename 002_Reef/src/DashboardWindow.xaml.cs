@@ -882,6 +882,7 @@ namespace Reef
         private void QuizzingResultsWindow_Closed(Object sender, EventArgs e) {
             this.CurrentHistoryPage.ReloadSessions();
             QuizResultsWindow = null;
+            this.Show();
         }
 
         #endregion
