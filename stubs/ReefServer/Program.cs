@@ -137,6 +137,7 @@ class ReplyResult(Reply r) : IResult
         c.Response.StatusCode = r.Status;
         c.Response.ContentType = r.ContentType;
         c.Response.Headers["Content-MD5"] = Store.Md5Hex(r.Body);
+        c.Response.ContentLength = r.Body.Length;
         return c.Response.Body.WriteAsync(r.Body, 0, r.Body.Length);
     }
 }
