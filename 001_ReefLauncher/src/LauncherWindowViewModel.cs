@@ -228,8 +228,15 @@ namespace ReefLauncher
                 }
             });
 
+            HttpWebRequest request = null;
             NetworkRequestCallback<byte[]> netReqCallback = new NetworkRequestCallback<byte[]>((bytes, err, payload) =>
             {
+                // A cancelled download still ends here: Abort() does not stop a running synchronous request on .NET.
+                if (request != CurrentDownloadRequest)
+                {
+                    return;
+                }
+
                 CurrentDownloadRequest = null;
 
                 if (err == null)
@@ -245,6 +252,7 @@ namespace ReefLauncher
                             return;
                         }
 
+                        Directory.CreateDirectory(Path.GetDirectoryName(PathToCachedFile));
                         using (var fs = new FileStream(PathToCachedFile, FileMode.Create, FileAccess.Write))
                         {
                             fs.Write(bytes, 0, bytes.Length);
@@ -282,7 +290,7 @@ namespace ReefLauncher
                 return;
             }
 
-            CurrentDownloadRequest = DependencyResolver.Instance.UncredentialedRestApi.DownloadFile(reefVersionInfo.reefWinLauncherURL, progressUpdater, netReqCallback);
+            CurrentDownloadRequest = request = DependencyResolver.Instance.UncredentialedRestApi.DownloadFile(reefVersionInfo.reefWinLauncherURL, progressUpdater, netReqCallback);
         }
 
         private static bool HashMatches(byte[] data, string expectedHash)
