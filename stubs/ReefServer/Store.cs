@@ -23,6 +23,7 @@ namespace ReefServer
         public JsonObject Data;
         public List<Guid> Roster = new();
         public HashSet<Guid> Blocked = new();
+        public bool Unarchived;
     }
 
     public class Answer
@@ -266,6 +267,8 @@ namespace ReefServer
         {
             var j = (JsonObject)c.Data.DeepClone();
             j["institutionName"] = InstitutionName(Id(j, "institutionId"));
+            // a course is archived once its end date has passed, until the instructor unarchives it
+            if (j["dateArchived"] == null && !c.Unarchived && j["endDate"] is JsonValue end && end.GetValue<long>() < Now) j["dateArchived"] = end.DeepClone();
             return j;
         }
 
@@ -300,6 +303,7 @@ namespace ReefServer
             var c = OwnCourse(a, id);
             if (c == null) return NotFound("Course");
             c.Data["dateArchived"] = archive ? Now : null;
+            c.Unarchived = !archive;
             return Ok();
         }
 
