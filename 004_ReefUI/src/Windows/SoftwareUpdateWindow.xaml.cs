@@ -77,9 +77,7 @@ namespace ReefUI.Windows {
             Mode = mode;
             IgnoreApplicationClose = ignoreApplicationClose;
             MyContext.UpdateVersion = updateVersion;
-            if (!string.IsNullOrEmpty(updateVersion.notesURL)) {
-                webBrowser.Navigate(updateVersion.notesURL);
-            }
+            webBrowser.Navigate(updateVersion.notesURL);
         }
 
         private void Window_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e) {
