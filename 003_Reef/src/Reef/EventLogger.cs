@@ -41,9 +41,6 @@ namespace Reef
 
         public void LogEventPayload(IReefEventLogPayload payload)
         {
-            if (payload == null)
-                return;
-
             JObject entry = new JObject();
             entry["type"] = payload.PayloadType();
             entry["date"] = DateMillisecondsJsonConverter.ToMilliseconds(DateTime.Now);
@@ -58,20 +55,13 @@ namespace Reef
             {
                 if (LogPath == null)
                     return;
-                try
+                if (writer == null)
                 {
-                    if (writer == null)
-                    {
-                        Directory.CreateDirectory(LogPath);
-                        writer = new StreamWriter(CurrentLogFile, true, new UTF8Encoding(false));
-                    }
-                    writer.WriteLine(line);
-                    writer.Flush();
+                    Directory.CreateDirectory(LogPath);
+                    writer = new StreamWriter(CurrentLogFile, true, new UTF8Encoding(false));
                 }
-                catch (IOException e)
-                {
-                    Debug.WriteLine("Event log not written: " + e.Message);
-                }
+                writer.WriteLine(line);
+                writer.Flush();
             }
         }
 
