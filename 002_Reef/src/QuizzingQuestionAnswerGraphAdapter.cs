@@ -17,15 +17,8 @@ namespace Reef
         private Dictionary<string, int> questionAnswers = new Dictionary<string, int>();
 
         public QuizzingQuestionAnswerGraphAdapter(QuestionV5 question, Action onChanged)
-            : this(question, null, onChanged)
-        {
-        }
-
-        public QuizzingQuestionAnswerGraphAdapter(QuestionV5 question, Dictionary<string, int> questionAnswers, Action onChanged)
         {
             Question = question;
-            if (questionAnswers != null)
-                this.questionAnswers = questionAnswers;
             this.onChanged = onChanged;
         }
 

@@ -50,8 +50,8 @@ namespace ReefTests
             Assert.Equal(2, adapter.Answers[3].Score);
             Assert.Equal(5, changes);
 
-            var shortAnswer = new QuizzingQuestionAnswerGraphAdapter(new QuestionV5 { QuestionType = QuestionV5.QUESTION_TYPE_SHORT_TEXT },
-                new Dictionary<string, int> { { "paris", 2 } }, null);
+            var shortAnswer = new QuizzingQuestionAnswerGraphAdapter(new QuestionV5 { QuestionType = QuestionV5.QUESTION_TYPE_SHORT_TEXT }, null);
+            shortAnswer.QuestionAnswers = new Dictionary<string, int> { { "paris", 2 } };
             shortAnswer.CorrectAnswers = new List<string> { "lyon" };
             Assert.Equal(new[] { "paris", "lyon" }, shortAnswer.Answers.ConvertAll(a => a.Key));
         }
