@@ -77,7 +77,9 @@ namespace ReefUI.Windows {
             Mode = mode;
             IgnoreApplicationClose = ignoreApplicationClose;
             MyContext.UpdateVersion = updateVersion;
-            webBrowser.Navigate(updateVersion.notesURL);
+            if (!string.IsNullOrEmpty(updateVersion.notesURL)) {
+                webBrowser.Navigate(updateVersion.notesURL);
+            }
         }
 
         private void Window_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e) {
