@@ -1208,7 +1208,7 @@ namespace Reef {
       IgnoreInstructorRemoteEvents = EndSessionRequestInProgress;
     }
     public void OnEndSessionRequestFailedChanged() {
-      EndSessionRequestInProgress = !EndSessionRequestFailed;
+      EndSessionRequestInProgress = EndSessionRequestFailed;
     }
 
     public void OnCurrentQuestionParticipantProgressChanged() {

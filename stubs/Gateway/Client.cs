@@ -7,18 +7,12 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace Reef.Gateway
 {
     public class Client
     {
-        private const uint KEYEVENTF_KEYUP = 0x0002;
-
-        [DllImport("user32.dll")]
-        private static extern void keybd_event(byte bVk, byte bScan, uint dwFlags, UIntPtr dwExtraInfo);
-
         public static Thread MainThread { get; set; }
 
         public static bool StationConnected
@@ -29,12 +23,10 @@ namespace Reef.Gateway
         public event GatewayEventHandler GatewayEvent;
 
         /// <summary>
-        /// Presses and releases a virtual key, as the instructor remote's arrows do.
+        /// The SDK's key tap for the instructor remote's arrows; with no base station no remote presses one.
         /// </summary>
         public static void SendKeyTap(int key)
         {
-            keybd_event((byte)key, 0, 0, UIntPtr.Zero);
-            keybd_event((byte)key, 0, KEYEVENTF_KEYUP, UIntPtr.Zero);
         }
 
         /// <summary>

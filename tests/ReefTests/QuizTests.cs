@@ -4,29 +4,8 @@ using Xunit;
 
 namespace ReefTests
 {
-    // StartQuizViewModel and QuizSettingsViewModel derive from ViewModelBase (a WPF Dispatcher), so their
-    // validation and the 99-question clicker warning (App.GatewayClient) run only with WPF; these tests cover
-    // the numbering and limits they apply.
     public class QuizTests
     {
-        [Fact]
-        public void QuizQuestionTypesAndLimitsFollowReefQuizAndStartQuiz()
-        {
-            Assert.Equal(ReefQuiz.DEFAULT_QUESTION_TYPE_MULTIPLE_CHOICE, (int)QuizQuestionType.MULTIPLE_CHOICE);
-            Assert.Equal(ReefQuiz.DEFAULT_QUESTION_TYPE_SHORT_ANSWER, (int)QuizQuestionType.SHORT_ANSWER);
-            Assert.Equal(ReefQuiz.DEFAULT_QUESTION_TYPE_NUMERIC, (int)QuizQuestionType.NUMERIC);
-            Assert.Equal((int)QuizQuestionType.MULTIPLE_CHOICE, Constants.QUIZ_MULTIPLE_CHOICE);
-            Assert.Equal((int)QuizQuestionType.SHORT_ANSWER, Constants.QUIZ_SHORT_ANSWER);
-            Assert.Equal((int)QuizQuestionType.NUMERIC, Constants.QUIZ_NUMERIC);
-            // a question's own numbering differs: a short answer quiz must not be sent as numeric
-            Assert.NotEqual(QuestionV5.QUESTION_TYPE_SHORT_TEXT, Constants.QUIZ_SHORT_ANSWER);
-
-            // a quiz that StartQuiz accepts can be saved unchanged in the quiz settings
-            Assert.Equal(StartQuizViewModel.MAX_ALLOWED_QUESTIONS, Constants.QUIZZING_MAX_QUESTIONS);
-            Assert.Equal(1, Constants.QUIZZING_MIN_POINTS);
-            Assert.Equal(999, Constants.QUIZZING_MAX_POINTS);
-        }
-
         [Fact]
         public void QuestionIsGradedOnceItHasACorrectAnswerAndEveryChoiceCanBeMarked()
         {

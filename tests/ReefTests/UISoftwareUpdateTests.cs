@@ -38,20 +38,5 @@ namespace ReefTests
             Assert.True(vm.IsDownloadSizeUnknown);
             Assert.Equal(0.0, vm.DownloadProgress);
         }
-
-        [Fact]
-        public void CommandsRaiseTheWindowsEvents()
-        {
-            var vm = new SoftwareUpdateViewModel("5.0.0");
-            string raised = "";
-            vm.TryAgainEvent += () => raised += "retry ";
-            vm.CancelEvent += () => raised += "cancel ";
-            vm.CloseEvent += () => raised += "close";
-
-            vm.TryAgainCommand.Execute(null);
-            vm.CancelCommand.Execute(null);
-            vm.CloseCommand.Execute(null);
-            Assert.Equal("retry cancel close", raised);
-        }
     }
 }

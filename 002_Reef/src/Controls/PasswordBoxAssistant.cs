@@ -21,7 +21,7 @@ namespace Reef.Controls
         {
             var box = d as PasswordBox;
 
-            if (box == null || !GetBindPassword(d))
+            if (d == null || !GetBindPassword(d))
             {
                 return;
             }
