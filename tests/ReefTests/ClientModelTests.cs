@@ -89,6 +89,19 @@ namespace ReefTests
             Assert.Empty(merged[a].TargetGradedAnswers);
         }
 
+        [Fact]
+        public void AGradeUpdateSendsOtherOnlyWhenTheCallerGivesIt()
+        {
+            // a score change, as the poll and quiz sessions send it, leaves "other" as the server has it
+            var scoreOnly = new QuestionUpdateRequestBody { AnswerScores = new List<AnswerScoringData> { new AnswerScoringData { AnswerKey = "a", AnswerScore = 2.5f } } };
+            JObject json = JObject.Parse(JsonConvert.SerializeObject(scoreOnly));
+            Assert.Null(json["correctAnswerOther"]);
+            Assert.Equal(2.5, (double)json["answerScoring"][0]["answerScore"]);
+
+            json = JObject.Parse(JsonConvert.SerializeObject(new QuestionUpdateRequestBody { OtherSelected = true }));
+            Assert.True((bool)json["correctAnswerOther"]);
+        }
+
         // An "answer" push as the server sends it for a non-target question: no targetGradedAnswers.
         private static AnswerUpdateBody Answer(Guid questionId, int count)
         {

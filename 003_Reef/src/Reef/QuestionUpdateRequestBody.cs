@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 namespace Reef
 {
     /// <summary>
-    /// Body of a question grade update: correct answers, answer scores and whether "other" is correct.
+    /// Body of a question grade update: correct answers, answer scores and whether "other" is correct (sent only when given).
     /// </summary>
     [Serializable]
     public class QuestionUpdateRequestBody
@@ -16,7 +16,7 @@ namespace Reef
         [JsonProperty("answerScoring")]
         public List<AnswerScoringData> AnswerScores { get; set; }
 
-        [JsonProperty("correctAnswerOther")]
-        public bool OtherSelected { get; set; }
+        [JsonProperty("correctAnswerOther", NullValueHandling = NullValueHandling.Ignore)]
+        public bool? OtherSelected { get; set; }
     }
 }
