@@ -74,6 +74,7 @@ namespace Reef
 				if (firstName != value)
 				{
 					firstName = value;
+                    RemoveSubmitError(() => FirstName);
                     OnPropertyChanged(() => FirstName);
                     OnPropertyChanged(() => CreateButtonEnabled);
                 }
@@ -91,6 +92,7 @@ namespace Reef
 				if (lastName != value)
 				{
 					lastName = value;
+                    RemoveSubmitError(() => LastName);
                     OnPropertyChanged(() => LastName);
                     OnPropertyChanged(() => CreateButtonEnabled);
                 }
