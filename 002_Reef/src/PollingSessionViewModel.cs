@@ -81,6 +81,9 @@ namespace Reef {
       this.Session = session;
       this.Course = course;
       this.Profile = profile;
+      // a new session opens with the course's visibility settings
+      SessionResultsViewable = course.Settings.ResultsViewable != CourseSettingsV4.RESULTS_VISIBILITY_NEVER;
+      SessionQuestionScreenshotsViewable = course.Settings.ScreenshotVisibility != CourseSettingsV4.SCREENSHOT_VISIBILITY_NEVER;
 
       OnLastCourseAttendanceInfoUpdated(courseAttendanceInfo);
 
