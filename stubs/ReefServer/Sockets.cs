@@ -12,7 +12,7 @@ namespace ReefServer
         public Account Acct;
         public Guid SessionId, CourseId;
         public bool Participant;
-        public string BaseUrl;
+        public string BaseUrl, ClickerId;
         public readonly Channel<byte[]> Out = Channel.CreateUnbounded<byte[]>();
     }
 
@@ -48,7 +48,8 @@ namespace ReefServer
                 var course = Store.OwnCourse(a, courseId);
                 if (course == null) return null;
                 TimeSpan.TryParse((utcOffset ?? "").TrimStart('+'), out var offset);
-                return Store.NewSession(a, course, sid, Store.COURSE, $"{DateTimeOffset.UtcNow.ToOffset(offset):MMM d, yyyy h:mm tt}");
+                // no ':' in the name, since the export offers it as a file name
+                return Store.NewSession(a, course, sid, Store.COURSE, $"{DateTimeOffset.UtcNow.ToOffset(offset):MMM d, yyyy h.mm tt}");
             }));
             app.Map("/trogon/v1/session/reopen/{sid:guid}", (HttpContext c, Guid sid) => Accept(c, false, a =>
             {
@@ -79,7 +80,7 @@ namespace ReefServer
                     http.Response.StatusCode = acct == null ? 401 : 400;
                     return;
                 }
-                conn = new Conn { Acct = acct, SessionId = s.Id, CourseId = s.CourseId, Participant = participant, BaseUrl = req.Scheme + "://" + req.Host };
+                conn = new Conn { Acct = acct, SessionId = s.Id, CourseId = s.CourseId, Participant = participant, BaseUrl = req.Scheme + "://" + req.Host, ClickerId = req.Query["clickerId"] };
             }
             using var ws = await http.WebSockets.AcceptWebSocketAsync();
             lock (Store.Lock)
@@ -89,13 +90,15 @@ namespace ReefServer
                 if (participant)
                 {
                     Push(new[] { conn }, "session", Store.SessionStateJson(s));
-                    Store.Join(s, conn.Acct);
+                    Store.Join(s, conn.Acct, conn.ClickerId);
                 }
                 else
                 {
                     Push(new[] { conn }, "session", new JsonObject { ["id"] = s.Id });
-                    if (s.Participants.Count > 0)
-                        Push(new[] { conn }, "sessionJoin", new JsonArray(s.Participants.Keys.Select(id => (JsonNode)Store.ParticipantJson(id)).ToArray()));
+                    // only the students still connected are announced; those who left keep their answers in the session
+                    var present = s.Participants.Keys.Where(id => Conns.Any(c => c.Participant && c.SessionId == s.Id && c.Acct.Id == id)).ToList();
+                    if (present.Count > 0)
+                        Push(new[] { conn }, "sessionJoin", new JsonArray(present.Select(id => (JsonNode)Store.ParticipantJson(id)).ToArray()));
                 }
             }
             var writer = Task.Run(async () =>

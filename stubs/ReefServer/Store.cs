@@ -12,7 +12,8 @@ namespace ReefServer
     public class Account
     {
         public Guid Id = Guid.NewGuid(), SecKey = Guid.NewGuid(), InstitutionId;
-        public string FirstName, LastName, Email, Password, InstructorRemote;
+        public string FirstName, LastName, Email, Password, InstructorRemote, ClickerId;
+        public long ClickerRegistered;
         public JsonNode Settings;
         public string FullName => (FirstName + " " + LastName).Trim();
     }
@@ -323,11 +324,22 @@ namespace ReefServer
         {
             var c = OwnCourse(a, courseId);
             if (c == null) return NotFound("Course");
-            var entries = c.Roster.Where(Accounts.ContainsKey).Select(id => Accounts[id]).Select(u => (JsonNode)new JsonObject
+            var students = c.Roster.Where(Accounts.ContainsKey).Select(id => Accounts[id]).ToList();
+            // a clicker id held by two or more students of the course is a conflict; its first registrant owns it
+            JsonArray Conflicts(Account u)
+            {
+                var holders = students.Where(o => u.ClickerId != null && o.ClickerId == u.ClickerId).OrderBy(o => o.ClickerRegistered).ToList();
+                return holders.Count < 2 ? new JsonArray() : new JsonArray(new JsonObject
+                {
+                    ["clickerId"] = u.ClickerId, ["conflictType"] = "MULTIPLE_REGISTERED_CLICKER",
+                    ["conflictUsers"] = new JsonArray(holders.Select(o => (JsonNode)o.Id).ToArray()), ["curOwner"] = holders[0].Id
+                });
+            }
+            var entries = students.Select(u => (JsonNode)new JsonObject
             {
                 ["id"] = u.Id, ["firstName"] = u.FirstName, ["lastName"] = u.LastName, ["email"] = u.Email, ["studentId"] = "",
-                ["clickerIds"] = new JsonArray(), ["clickerConflicts"] = new JsonArray(), ["nonRegisteredClickerId"] = "",
-                ["selfRemoved"] = false, ["blockedUser"] = c.Blocked.Contains(u.Id)
+                ["clickerIds"] = u.ClickerId == null ? new JsonArray() : new JsonArray(u.ClickerId), ["clickerConflicts"] = Conflicts(u),
+                ["nonRegisteredClickerId"] = "", ["selfRemoved"] = false, ["blockedUser"] = c.Blocked.Contains(u.Id)
             });
             return Ok(new JsonObject { ["rosterEntries"] = new JsonArray(entries.ToArray()) });
         }
@@ -455,6 +467,19 @@ namespace ReefServer
             if (s == null || b is not JsonObject o) return NotFound("Session");
             o = (JsonObject)o.DeepClone();
             o.Remove("updateExistingScores");
+            // answer scores at the old default values take the new ones; with updateExistingScores, hand-adjusted ones too
+            double oldResponding = Num(s.Score, "pointsResponding"), oldCorrect = oldResponding + Num(s.Score, "pointsCorrectResponse", 1);
+            double newResponding = Num(o, "pointsResponding"), newCorrect = newResponding + Num(o, "pointsCorrectResponse", 1);
+            foreach (var q in s.Questions)
+            {
+                var correct = (q.Data["correctAnswerData"] as JsonArray ?? new JsonArray()).Select(Text).ToList();
+                foreach (var n in q.Data["answerScoring"] as JsonArray ?? new JsonArray())
+                {
+                    bool right = correct.Any(c => string.Equals(c, Str(n, "answerKey"), StringComparison.OrdinalIgnoreCase));
+                    if (Bool(b, "updateExistingScores") || Math.Abs(Num(n, "answerScore") - (right ? oldCorrect : oldResponding)) < 0.001)
+                        n["answerScore"] = right ? newCorrect : newResponding;
+                }
+            }
             s.Score = o;
             return Ok();
         }
@@ -516,7 +541,11 @@ namespace ReefServer
             var s = OwnSession(a, sid);
             if (s == null) return NotFound("Session");
             if (Str(b, "sessionName") != null) s.Name = Str(b, "sessionName");
-            s.DefaultQuestionType = (int)Num(b, "defaultQuestionType", s.DefaultQuestionType);
+            int type = (int)Num(b, "defaultQuestionType", s.DefaultQuestionType);
+            // before the quiz starts, a new default type changes the questions nobody has answered
+            if (type != s.DefaultQuestionType && !s.QuizStarted)
+                foreach (var q in s.Questions.Where(q => q.Answers.Count == 0)) q.Data["questionType"] = QuizQuestionType(type);
+            s.DefaultQuestionType = type;
             s.PointsPerQuestion = Num(b, "pointsPerQuestion", s.PointsPerQuestion);
             int count = (int)Num(b, "numberOfQuestions", s.Questions.Count);
             while (s.Questions.Count < count) AddQuestion(s, s.Questions.Count);
@@ -708,8 +737,13 @@ namespace ReefServer
             [PARTICIPANT_ID_KEY] = userId, [PARTICIPANT_NAME_KEY] = Accounts.TryGetValue(userId, out var u) ? u.FullName : null
         };
 
-        public static void Join(Session s, Account u)
+        public static void Join(Session s, Account u, string clickerId)
         {
+            if (!string.IsNullOrWhiteSpace(clickerId) && clickerId.Trim().ToUpperInvariant() != u.ClickerId)
+            {
+                u.ClickerId = clickerId.Trim().ToUpperInvariant();
+                u.ClickerRegistered = Now;
+            }
             var c = Courses[s.CourseId];
             if (!c.Roster.Contains(u.Id)) c.Roster.Add(u.Id);
             if (!s.Participants.TryGetValue(u.Id, out var p))
