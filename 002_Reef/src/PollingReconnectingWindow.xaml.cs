@@ -20,17 +20,9 @@ namespace Reef
             model.PropertyChanged += MyContext_PropertyChanged;
         }
 
-        /// <summary>
-        /// The session is closed, or the view model was disposed without closing it.
-        /// </summary>
-        private bool SessionEnded
-        {
-            get { return model.IsSessionClosed || model.Session == null; }
-        }
-
         private void MyContext_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (SessionEnded)
+            if (model.IsSessionEnded)
             {
                 Close();
             }
@@ -44,7 +36,7 @@ namespace Reef
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             model.PropertyChanged -= MyContext_PropertyChanged;
-            if (!SessionEnded)
+            if (!model.IsSessionEnded)
             {
                 model.LeaveSession();
             }

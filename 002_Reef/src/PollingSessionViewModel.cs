@@ -345,6 +345,15 @@ namespace Reef {
       }
     }
 
+    /// <summary>
+    /// The session is closed, or the view model was disposed without closing it.
+    /// </summary>
+    public bool IsSessionEnded {
+      get {
+        return IsSessionClosed || Session == null;
+      }
+    }
+
     public bool IsCourseSettingsWindowOpen {
       get {
         return isCourseSettingsWindowOpen;

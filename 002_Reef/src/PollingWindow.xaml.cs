@@ -25,14 +25,6 @@ namespace Reef
             model.TogglePolling(null);
         }
 
-        /// <summary>
-        /// The session is closed, or the view model was disposed without closing it.
-        /// </summary>
-        private bool SessionEnded
-        {
-            get { return model.IsSessionClosed || model.Session == null; }
-        }
-
         private void MyContext_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "PollingWindowOpen")
@@ -46,7 +38,7 @@ namespace Reef
                     Hide();
                 }
             }
-            else if (SessionEnded)
+            else if (model.IsSessionEnded)
             {
                 Close();
             }
@@ -54,7 +46,7 @@ namespace Reef
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            if (!SessionEnded)
+            if (!model.IsSessionEnded)
             {
                 e.Cancel = true;
                 model.PollingWindowOpen = false;

@@ -51,9 +51,12 @@ namespace ReefServer
             if (ans.Points != null)
                 return GradedTargets(q).Any(g => g["answerLocations"].AsArray().Any(l => Bool(l, "answerCorrect")
                     && ans.Points.Any(p => Num(p, "x") == Num(l, "x") && Num(p, "y") == Num(l, "y"))));
-            var correct = (q.Data["correctAnswerData"] as JsonArray ?? new JsonArray()).Select(Store.Text);
-            return Bool(q.Data, "correctAnswerOther") || correct.Any(c => string.Equals(c, ans.Raw, StringComparison.OrdinalIgnoreCase));
+            return Bool(q.Data, "correctAnswerOther") || CorrectKey(q, ans.Raw);
         }
+
+        // whether the question's correct answers hold this answer key
+        static bool CorrectKey(Question q, string key) =>
+            (q.Data["correctAnswerData"] as JsonArray ?? new JsonArray()).Select(Text).Any(c => string.Equals(c, key, StringComparison.OrdinalIgnoreCase));
 
         public static double Points(Session s, Question q, Answer ans)
         {

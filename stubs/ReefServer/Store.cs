@@ -470,16 +470,14 @@ namespace ReefServer
             // answer scores at the old default values take the new ones; with updateExistingScores, hand-adjusted ones too
             double oldResponding = Num(s.Score, "pointsResponding"), oldCorrect = oldResponding + Num(s.Score, "pointsCorrectResponse", 1);
             double newResponding = Num(o, "pointsResponding"), newCorrect = newResponding + Num(o, "pointsCorrectResponse", 1);
+            bool all = Bool(b, "updateExistingScores");
             foreach (var q in s.Questions)
-            {
-                var correct = (q.Data["correctAnswerData"] as JsonArray ?? new JsonArray()).Select(Text).ToList();
                 foreach (var n in q.Data["answerScoring"] as JsonArray ?? new JsonArray())
                 {
-                    bool right = correct.Any(c => string.Equals(c, Str(n, "answerKey"), StringComparison.OrdinalIgnoreCase));
-                    if (Bool(b, "updateExistingScores") || Math.Abs(Num(n, "answerScore") - (right ? oldCorrect : oldResponding)) < 0.001)
+                    bool right = CorrectKey(q, Str(n, "answerKey"));
+                    if (all || Math.Abs(Num(n, "answerScore") - (right ? oldCorrect : oldResponding)) < 0.001)
                         n["answerScore"] = right ? newCorrect : newResponding;
                 }
-            }
             s.Score = o;
             return Ok();
         }
@@ -739,9 +737,10 @@ namespace ReefServer
 
         public static void Join(Session s, Account u, string clickerId)
         {
-            if (!string.IsNullOrWhiteSpace(clickerId) && clickerId.Trim().ToUpperInvariant() != u.ClickerId)
+            var clicker = clickerId?.Trim().ToUpperInvariant();
+            if (!string.IsNullOrEmpty(clicker) && clicker != u.ClickerId)
             {
-                u.ClickerId = clickerId.Trim().ToUpperInvariant();
+                u.ClickerId = clicker;
                 u.ClickerRegistered = Now;
             }
             var c = Courses[s.CourseId];
