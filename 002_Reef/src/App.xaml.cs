@@ -303,8 +303,50 @@ namespace Reef
 
         private BackgroundWorker backgroundWorker1;
 
+        /**
+        *   One program at a time: when another start already owns RECEIVE_PIPE_NAME, connect to
+        *   it (that brings its login window forward) and return false. Otherwise own the pipe while
+        *   this program runs, and call Activate on the UI thread for each start that connects.
+        */
+        private bool ListenForLaterStarts()
+        {
+            NamedPipeServerStream receivePipe;
+            try
+            {
+                receivePipe = new NamedPipeServerStream(RECEIVE_PIPE_NAME, PipeDirection.In, 1);
+            }
+            catch (IOException)
+            {
+                using (var sendPipe = new NamedPipeClientStream(".", RECEIVE_PIPE_NAME, PipeDirection.Out))
+                {
+                    try { sendPipe.Connect(1000); }
+                    catch (TimeoutException) { }
+                }
+                return false;
+            }
+
+            var listener = new System.Threading.Thread(() =>
+            {
+                while (true)
+                {
+                    receivePipe.WaitForConnection();
+                    Dispatcher.BeginInvoke(new Action(Activate));
+                    receivePipe.Disconnect();
+                }
+            });
+            listener.IsBackground = true;
+            listener.Start();
+            return true;
+        }
+
         private void Application_Startup(object sender, StartupEventArgs e)
         {
+            if (!ListenForLaterStarts())
+            {
+                Application.Current.Shutdown();
+                return;
+            }
+
             this.Args = DecodeLauncherArgs(e.Args.FirstOrDefault(arg => arg.StartsWith(LAUNCHER_ARG_PREFIX)) ?? "");
             string webArgs = this.Args != null && this.Args.ContainsKey(WEB_ARGS_KEY) ? this.Args[WEB_ARGS_KEY] : null;
 
