@@ -182,6 +182,8 @@ namespace Reef
 
         public void ParticipantsProgressPercentUpdatedEvent()
         {
+            if (DataContext == null) return;
+
             MyContext.OnParticipantsProgressPercentUpdatedEvent();
         }
 
