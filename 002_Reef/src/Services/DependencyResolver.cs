@@ -74,7 +74,7 @@ namespace Reef.Services
             FacilitatorSessionSocket interpolator;
 
             // the utc offset needs to be escaped to avoid problems with + chars
-            var offset = TimeZoneInfo.Local.BaseUtcOffset;
+            var offset = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now);
             var fullString = offset.ToString();
             var offsetString = fullString.Substring(0, fullString.LastIndexOf(":"));
             createWsUrl = ServerPath.GET_WS_BASE("v2") + "/session/course/create/" + sessionId + "?courseId="
