@@ -9,7 +9,7 @@ namespace Reef.Utilities
     /// A Reef implementation that is used to assist with simple data input errors.
     /// Also updates changes that are listened to.
     /// </summary>
-    public abstract class ObservableValidationObject : ViewModelBase, INotifyPropertyChanged
+    public abstract class ObservableValidationObject : ViewModelBase, INotifyPropertyChanged, IDataErrorInfo
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
