@@ -199,7 +199,7 @@ namespace ReefLauncher
                                 }
                                 else if(UpdateAvailableEvent != null)
                                 {
-                                    UpdateAvailableEvent(reefVersionInfo, reefVersion);
+                                    UpdateAvailableEvent(reefVersionInfo, reefVersion.Length == 0 ? null : reefVersion);
                                 }
                             }
                             else if(UpdateCheckErrorEvent != null)
