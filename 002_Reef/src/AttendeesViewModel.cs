@@ -399,13 +399,15 @@ namespace Reef {
             AnswerCountForParticipant answerCountForParticipant = (id) => {
                 bool hasSubmitted = SubmittedParticipants.Contains(id);
                 int answersParticipant = 0;
+                bool isClicker = false;
                 if (CurrentParticipantQuizProgress.ContainsKey(id)) {
                     var votes = CurrentParticipantQuizProgress[id];
                     answersParticipant = votes.Votes;
+                    isClicker = votes.IsVoteFromClicker;
                 }
 
                 if (hasSubmitted) {
-                    return TotalQuizQuestionCount + 1;
+                    return isClicker ? TotalQuizQuestionCount : TotalQuizQuestionCount + 1;
                 } else {
                     return answersParticipant;
                 }
