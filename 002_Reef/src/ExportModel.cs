@@ -140,6 +140,7 @@ namespace Reef
                 ProgressDownload download = ExportModel.currentDownloads.FirstOrDefault();
                 ExportModel.currentDownloads.TryTake(out download);
             }
+            this.DownloadInProgress = false;
             this.UpdateProgress();
         }
 
