@@ -279,8 +279,8 @@ namespace Reef
             BlockedRosterParticipantAdapterList = new ObservableCollection<RosterParticipantTableAdapter>();
 
             InitializeCommands();
-            // Starts on index 1, the Removed Students tab.
-            TabControlIndex = 1;
+            // Starts on index 0, the active students tab.
+            TabControlIndex = 0;
         }
 
         #region Commands
