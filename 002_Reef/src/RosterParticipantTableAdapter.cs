@@ -37,7 +37,7 @@ namespace Reef
         {
             get
             {
-                return NonConflictedClickers + ConflictedClickers;
+                return ConflictedClickers + NonConflictedClickers;
             }
         }
         public bool SelfRemoved { get; set; }
