@@ -18,7 +18,8 @@ namespace Reef.Utilities {
             get { return base.SpinnerIsActive; }
             set {
                 base.SpinnerIsActive = value;
-                ParentModel.SpinnerIsActive = value;
+                if (ParentModel != null)
+                    ParentModel.SpinnerIsActive = value;
             }
         }
     }
