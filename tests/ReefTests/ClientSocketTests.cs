@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using Reef;
@@ -41,6 +43,30 @@ namespace ReefTests
             Receive(socket, "{\"method\":\"PUSH\",\"resource\":[\"sessionJoin\"]}", "[{\"userId\":\"" + Guid.NewGuid() + "\",\"name\":\"Bo\"}]");
             typeof(ReefSocket).GetMethod("PushEventConsumer_Tick", Private).Invoke(socket, new object[] { null });
             Assert.Equal(new[] { "Ann {", "Bo" }, joined.ConvertAll(p => p.Name));
+        }
+
+        private class FixedCredentials : ReefClientAPI.Services.Interfaces.ICredentialsService
+        {
+            public Credentials Credentials { get; set; } = new Credentials(Guid.NewGuid(), Guid.NewGuid());
+        }
+
+        [Fact]
+        public void ARetryBeforeAnyConnectionUsesTheConnectUrl()
+        {
+            // the first attempt failed before any connection; the retry must reach the connect url
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var socket = new FacilitatorSessionSocket("ws://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/c", null, Guid.NewGuid(), new FixedCredentials());
+            try
+            {
+                typeof(ReefSocket).GetMethod("Reconnect", Private).Invoke(socket, new object[] { 0 });
+                Assert.True(listener.AcceptTcpClientAsync().Wait(5000));
+            }
+            finally
+            {
+                socket.Dispose();
+                listener.Stop();
+            }
         }
     }
 }

@@ -664,7 +664,7 @@ namespace Reef
                     Thread.Sleep(delaySeconds * HEARTBEAT_CHECK_RESOLUTION);
                 }
 
-                OpenSocket(ReconnectUrl);
+                OpenSocket(HasConnectedOnce ? ReconnectUrl : ConnectUrl);
             });
             ReconnectThread.Name = "Reconnecting Socket";
             ReconnectThread.Start();
