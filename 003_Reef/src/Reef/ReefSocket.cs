@@ -31,6 +31,9 @@ namespace Reef
         // Map used to store the socket callback methods by request guid.
         private Dictionary<Guid, Callback> RequestCallbackMap = new Dictionary<Guid, Callback>();
 
+        // Guards RequestCallbackMap and RequestTimeoutTimerMap, which timer threads and the message consumer share.
+        private readonly Object RequestMapLock = new Object();
+
         private readonly Object SocketLock = new Object();
 
         // Time of last activity on the socket.
@@ -346,7 +349,10 @@ namespace Reef
                 CloseSocketThread.Join();
             }
 
-            RequestCallbackMap.Clear();
+            lock (RequestMapLock)
+            {
+                RequestCallbackMap.Clear();
+            }
             ClearTimers();
             HeartbeatTimer = null;
             PushEventConsumer = null;
@@ -618,12 +624,15 @@ namespace Reef
         /// </summary>
         private void FlushRequestCallbacks()
         {
-            foreach (var callback in RequestCallbackMap.Values)
+            lock (RequestMapLock)
             {
-                callback(null, new System.Exception("Socket connection lost"));
-            }
+                foreach (var callback in RequestCallbackMap.Values)
+                {
+                    callback(null, new System.Exception("Socket connection lost"));
+                }
 
-            RequestCallbackMap.Clear();
+                RequestCallbackMap.Clear();
+            }
         }
 
         /// <summary>
@@ -632,13 +641,16 @@ namespace Reef
         /// </summary>
         private void ClearTimers()
         {
-            foreach (var timer in RequestTimeoutTimerMap)
+            lock (RequestMapLock)
             {
-                timer.Value.Change(Timeout.Infinite, Timeout.Infinite);
-                timer.Value.Dispose();
-            }
+                foreach (var timer in RequestTimeoutTimerMap)
+                {
+                    timer.Value.Change(Timeout.Infinite, Timeout.Infinite);
+                    timer.Value.Dispose();
+                }
 
-            RequestTimeoutTimerMap.Clear();
+                RequestTimeoutTimerMap.Clear();
+            }
         }
 
         private void Reconnect(int delaySeconds)
@@ -676,27 +688,30 @@ namespace Reef
             Guid requestId = (Guid)state;
             // This is the socket request time out timer callback
 
-            // This timer just timed out
-            // It's first priority is removing itself from memory.
-            if (RequestTimeoutTimerMap.TryGetValue(requestId, out timer))
+            lock (RequestMapLock)
             {
-                if (timer != null)
+                // This timer just timed out
+                // It's first priority is removing itself from memory.
+                if (RequestTimeoutTimerMap.TryGetValue(requestId, out timer))
                 {
-                    timer.Change(Timeout.Infinite, Timeout.Infinite);
-                    timer.Dispose();
-                    timer = null;
+                    if (timer != null)
+                    {
+                        timer.Change(Timeout.Infinite, Timeout.Infinite);
+                        timer.Dispose();
+                        timer = null;
+                    }
                 }
-            }
-            RequestTimeoutTimerMap.Remove(requestId);
+                RequestTimeoutTimerMap.Remove(requestId);
 
-            // It's second priority is removing the callback from memory and making it available to the GC.
-            Callback callback = null;
-            if (RequestCallbackMap.TryGetValue(requestId, out callback))
-            {
-                if (callback != null)
+                // It's second priority is removing the callback from memory and making it available to the GC.
+                Callback callback = null;
+                if (RequestCallbackMap.TryGetValue(requestId, out callback))
                 {
-                    callback(null, new System.Exception("Socket request timed out."));
-                    RequestCallbackMap.Remove(requestId);
+                    if (callback != null)
+                    {
+                        callback(null, new System.Exception("Socket request timed out."));
+                        RequestCallbackMap.Remove(requestId);
+                    }
                 }
             }
         }
@@ -723,15 +738,18 @@ namespace Reef
                 }
             }
 
-            // Map the callback to the request
-            RequestCallbackMap.Add(req.RequestId, handler);
+            lock (RequestMapLock)
+            {
+                // Map the callback to the request
+                RequestCallbackMap.Add(req.RequestId, handler);
 
-            // Create a timeout for this request...
-            var timerCallback = new TimerCallback(OnSocketRequestTimeoutTimer);
-            var timer = new System.Threading.Timer(timerCallback, req.RequestId, SOCKET_REQUEST_TIMEOUT_MS, Timeout.Infinite);
+                // Create a timeout for this request...
+                var timerCallback = new TimerCallback(OnSocketRequestTimeoutTimer);
+                var timer = new System.Threading.Timer(timerCallback, req.RequestId, SOCKET_REQUEST_TIMEOUT_MS, Timeout.Infinite);
 
-            // Map the timer to the request
-            RequestTimeoutTimerMap.Add(req.RequestId, timer);
+                // Map the timer to the request
+                RequestTimeoutTimerMap.Add(req.RequestId, timer);
+            }
 
             // JSON serialize the request
             var sendData = req.Body;
@@ -976,26 +994,29 @@ namespace Reef
                 if (msg.Method.Equals("RESP"))
                 {
                     // Pull the response associated w/ this request from the response queue, then pop it from the queue
-                    Callback callback = null;
-                    if (RequestCallbackMap.TryGetValue(msg.RequestId, out callback))
+                    lock (RequestMapLock)
                     {
-                        if (callback != null)
+                        Callback callback = null;
+                        if (RequestCallbackMap.TryGetValue(msg.RequestId, out callback))
                         {
-                            callback(msg, null);
+                            if (callback != null)
+                            {
+                                callback(msg, null);
+                            }
                         }
-                    }
-                    RequestCallbackMap.Remove(msg.RequestId);
-                    Timer timer = null;
-                    if (RequestTimeoutTimerMap.TryGetValue(msg.RequestId, out timer))
-                    {
-                        if (timer != null)
+                        RequestCallbackMap.Remove(msg.RequestId);
+                        Timer timer = null;
+                        if (RequestTimeoutTimerMap.TryGetValue(msg.RequestId, out timer))
                         {
-                            timer.Change(Timeout.Infinite, Timeout.Infinite);
-                            timer.Dispose();
-                            timer = null;
+                            if (timer != null)
+                            {
+                                timer.Change(Timeout.Infinite, Timeout.Infinite);
+                                timer.Dispose();
+                                timer = null;
+                            }
                         }
+                        RequestTimeoutTimerMap.Remove(msg.RequestId);
                     }
-                    RequestTimeoutTimerMap.Remove(msg.RequestId);
                 }
                 else if (msg.Method.Equals("PUSH"))
                 {
