@@ -655,7 +655,7 @@ namespace Reef
 
         private void Reconnect(int delaySeconds)
         {
-            if (ReconnectCount > MAX_RECONNECT_ATTEMPT)
+            if (ReconnectCount >= MAX_RECONNECT_ATTEMPT)
             {
                 ReefSessionSocketState = ReefSessionSocketState.Error;
                 return;
@@ -783,6 +783,7 @@ namespace Reef
             }
             catch
             {
+                req.Body = sendData;
                 OnSocketErrorHandled(null);
                 return;
             }
@@ -950,7 +951,7 @@ namespace Reef
                             char c = (char)data[i];
                             if (c == '\"' && lastCh != '\\')
                                 break;
-                            lastCh = c;
+                            lastCh = lastCh == '\\' ? '\0' : c;
                         }
                         break;
                     case '{':
