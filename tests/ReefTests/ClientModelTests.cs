@@ -73,20 +73,22 @@ namespace ReefTests
         [Fact]
         public void AnswerUpdatesMergePerQuestionKeepingTheLatest()
         {
-            Guid a = Guid.NewGuid(), b = Guid.NewGuid();
+            Guid a = Guid.NewGuid(), b = Guid.NewGuid(), c = Guid.NewGuid();
             var updates = new List<AnswerUpdateBody>
             {
                 Answer(a, 1),
                 Answer(b, 4),
-                Answer(a, 2)
+                Answer(a, 2),
+                JsonConvert.DeserializeObject<AnswerUpdateBody>("{\"questionId\":\"" + c + "\",\"targetGradedAnswers\":null}")
             };
 
             Dictionary<Guid, AnswerUpdateBody> merged = AnswerUpdateBody.MergeList(updates);
 
-            Assert.Equal(2, merged.Count);
+            Assert.Equal(3, merged.Count);
             Assert.Equal(2, merged[a].QuestionAnswerBucket["a"].CountValue);
             Assert.Equal(4, merged[b].QuestionAnswerBucket["a"].CountValue);
             Assert.Empty(merged[a].TargetGradedAnswers);
+            Assert.Empty(merged[c].TargetGradedAnswers);
         }
 
         [Fact]

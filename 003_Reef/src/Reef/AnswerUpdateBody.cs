@@ -72,9 +72,9 @@ namespace Reef
 					}
 
 					questionUpdateResult.QuestionId = answerUpdate.QuestionId;
-					questionUpdateResult.userAnswers = new List<AnswerUpdateUser>(answerUpdate.userAnswers);
-					questionUpdateResult.QuestionAnswerBucket =  new Dictionary<string, QuestionAnswerBucket>(answerUpdate.QuestionAnswerBucket);
-					questionUpdateResult.TargetGradedAnswers = new List<TargetGradedAnswerDataV1>(answerUpdate.TargetGradedAnswers);
+					questionUpdateResult.userAnswers = new List<AnswerUpdateUser>(answerUpdate.userAnswers ?? new List<AnswerUpdateUser>());
+					questionUpdateResult.QuestionAnswerBucket =  new Dictionary<string, QuestionAnswerBucket>(answerUpdate.QuestionAnswerBucket ?? new Dictionary<string, QuestionAnswerBucket>());
+					questionUpdateResult.TargetGradedAnswers = new List<TargetGradedAnswerDataV1>(answerUpdate.TargetGradedAnswers ?? new List<TargetGradedAnswerDataV1>());
 
 					result[answerUpdate.QuestionId] = questionUpdateResult;
 				}
