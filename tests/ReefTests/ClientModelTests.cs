@@ -92,6 +92,13 @@ namespace ReefTests
         }
 
         [Fact]
+        public void VersionsCompareByMajorThenMinorThenPatch()
+        {
+            Assert.True(ReefVersionInfo.computeVersionCompare("2.0.0") > ReefVersionInfo.computeVersionCompare("1.10.0"));
+            Assert.True(ReefVersionInfo.computeVersionCompare("1.2.0") > ReefVersionInfo.computeVersionCompare("1.1.1000"));
+        }
+
+        [Fact]
         public void AGradeUpdateSendsOtherOnlyWhenTheCallerGivesIt()
         {
             // a score change, as the poll and quiz sessions send it, leaves "other" as the server has it

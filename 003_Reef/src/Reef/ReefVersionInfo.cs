@@ -32,7 +32,7 @@ namespace Reef
             var d = versionStr.Split('.');
             if (d.Length == 3)
             {
-                number = (Convert.ToUInt32(d[0]) * 10000) + (Convert.ToUInt32(d[1]) * 1000) + Convert.ToUInt32(d[2]);
+                number = (Convert.ToUInt32(d[0]) * 1000000000000) + (Convert.ToUInt32(d[1]) * 1000000) + Convert.ToUInt32(d[2]);
             }
             return number;
         }
