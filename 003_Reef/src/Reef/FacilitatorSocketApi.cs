@@ -259,6 +259,7 @@ namespace Reef
                         }
                     }
                     catch(IO.IOException ioEx) {
+                        response.Close();
                         dispatcher.BeginInvoke(callback, null, ioEx, eventPayload);
                         return;
                     }
@@ -275,6 +276,7 @@ namespace Reef
                             if (response.Headers ["Content-MD5"] != null && content != null) {
                                 string serverMD5 = response.Headers ["Content-MD5"];
                                 if (!RestRequestService.VerifyMD5 (serverMD5, content)) {
+                                    response.Close();
                                     dispatcher.BeginInvoke (callback, null, new IO.IOException ("MD5 mismatch"), eventPayload);
                                     return;
                                 }
@@ -286,6 +288,7 @@ namespace Reef
                             break;
                     }
 
+                    response.Close();
                     return;
                 }
 

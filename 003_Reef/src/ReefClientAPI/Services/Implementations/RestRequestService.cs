@@ -321,11 +321,13 @@ namespace ReefClientAPI.Services.Implementations
                 }
                 catch (IOException ex)
                 {
+                    response.Close();
                     parentDispatcher.BeginInvoke(callback, null, ex, eventPayload);
                     return;
                 }
                 catch (WebException ex)
                 {
+                    response.Close();
                     // request canceled exceptions are not error events
                     if (ex == null || ex.Status != WebExceptionStatus.RequestCanceled)
                     {
@@ -336,6 +338,7 @@ namespace ReefClientAPI.Services.Implementations
                 }
                 catch (Exception ex)
                 {
+                    response.Close();
                     parentDispatcher.BeginInvoke(callback, null, ex, eventPayload);
                     return;
                 }
@@ -375,6 +378,8 @@ namespace ReefClientAPI.Services.Implementations
 
                         break;
                 }
+
+                response.Close();
             })).Start();
 
             return req;
