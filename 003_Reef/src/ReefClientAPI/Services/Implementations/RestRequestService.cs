@@ -106,9 +106,10 @@ namespace ReefClientAPI.Services.Implementations
                 {
                     resp = (HttpWebResponse)ex.Response;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    resp = null;
+                    parentDispatcher.BeginInvoke(callback, default(T), ex, httpErrorPayload);
+                    return;
                 }
 
                 // Parse Reef errors
@@ -263,6 +264,7 @@ namespace ReefClientAPI.Services.Implementations
                         Stream requestStream = req.GetRequestStream();
                         requestStream.Write(body, 0, body.Length);
                         requestStream.Flush();
+                        requestStream.Close();
                     }
 
                     response = (HttpWebResponse)req.GetResponse();
@@ -279,8 +281,10 @@ namespace ReefClientAPI.Services.Implementations
                     Console.WriteLine(ex.GetType().Name + ": " + ex.Message);
                     Console.WriteLine(ex.StackTrace);
                 }
-                catch (ProtocolViolationException)
+                catch (ProtocolViolationException ex)
                 {
+                    parentDispatcher.BeginInvoke(callback, null, ex, eventPayload);
+                    return;
                 }
 
                 if (response == null)
