@@ -88,6 +88,13 @@ namespace Reef
 
                     RestRequestService.HttpProgressRequest(request, body, null, callback);
                 }
+                else
+                {
+                    // Neither path can carry the request: report it rather than leave the caller waiting.
+                    IReefEventLogNetworkErrorPayload eventPayload = new ReefEventLogSocketErrorPayload(resource);
+                    eventPayload.Method = method;
+                    Dispatcher.CurrentDispatcher.BeginInvoke(callback, null, new System.IO.IOException("Disconnected"), eventPayload);
+                }
             }
 
             // Go through the socket communication path
