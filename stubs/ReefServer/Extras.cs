@@ -122,7 +122,7 @@ namespace ReefServer
             var r = Config.GetSection("Release");
             var version = r["Version"];
             var parts = version.Split('.');
-            long compare = parts.Length == 3 ? long.Parse(parts[0]) * 10000 + long.Parse(parts[1]) * 1000 + long.Parse(parts[2]) : 0;
+            long compare = parts.Length == 3 ? long.Parse(parts[0]) * 1000000000000 + long.Parse(parts[1]) * 1000000 + long.Parse(parts[2]) : 0;
             bool hasFile = File.Exists(r["File"]);
             return Ok(new JsonObject
             {
