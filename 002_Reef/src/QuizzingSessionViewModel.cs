@@ -1656,7 +1656,7 @@ namespace Reef
 
             StudentsGetFeedbackAfterQuiz = state.SessionInfo.ResultsViewable;
 
-            SelectedQuestion = AllQuestions.Values.ElementAt(0);
+            SelectedQuestion = AllQuestions.Values.FirstOrDefault();
 
             // update session name and quiz forthcoming info
 
@@ -1733,7 +1733,7 @@ namespace Reef
         {
             SelectedQuestionIndex = SortedQuestions.IndexOf(selectedQuestion);
 
-            if (SelectedQuestion.InstructorFeedback != null)
+            if (SelectedQuestion != null && SelectedQuestion.InstructorFeedback != null)
             {
                 FeedbackCurrentCharacterCount = SelectedQuestion.InstructorFeedback.Length;
             }

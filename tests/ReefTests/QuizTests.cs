@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using Reef;
 using Xunit;
 
@@ -33,6 +34,25 @@ namespace ReefTests
             shortAnswer.QuestionAnswers = new Dictionary<string, int> { { "paris", 2 } };
             shortAnswer.CorrectAnswers = new List<string> { "lyon" };
             Assert.Equal(new[] { "paris", "lyon" }, shortAnswer.Answers.ConvertAll(a => a.Key));
+        }
+
+        private static FullSessionState State(params QuestionV5[] questions)
+        {
+            return new FullSessionState { SessionInfo = new SessionState(), Questions = new List<QuestionV5>(questions), Participants = new List<SessionStateParticipant>() };
+        }
+
+        [Fact]
+        public void SessionStateWithoutQuestionsClearsTheSelection()
+        {
+            // The constructor needs the WPF dispatcher; loading session state reads and writes no WPF type.
+            var model = (QuizzingSessionViewModel)RuntimeHelpers.GetUninitializedObject(typeof(QuizzingSessionViewModel));
+            model.SetupFromFullSessionState(State(new QuestionV5 { Identifier = System.Guid.NewGuid(), QuestionNumber = 1 }));
+            Assert.Equal("Question 1", model.QuestionHeaderString);
+
+            model.SetupFromFullSessionState(State());
+
+            Assert.Null(model.SelectedQuestion);
+            Assert.Equal("", model.QuestionHeaderString);
         }
     }
 }
