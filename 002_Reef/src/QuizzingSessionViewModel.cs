@@ -1142,7 +1142,7 @@ namespace Reef
 
             var courseId = Session.Quiz == null ? new Guid() : Session.Quiz.CourseId;
 
-            Reef.ExportModel.Instance.GetSupportedFormatsAndExport(supportedFormats, Session.Quiz.Name, courseId, sessionIds, Session.Quiz.EndDate.Value);
+            Reef.ExportModel.Instance.GetSupportedFormatsAndExport(supportedFormats, Session.Quiz == null ? Session.Name : Session.Quiz.Name, courseId, sessionIds, Session.Quiz?.EndDate ?? DateTime.Now);
         }
 
         public void OpenQuizSettings(object ignore)
