@@ -959,6 +959,7 @@ namespace Reef
             ISocketApi = iSocketApi;
             Session = new QuizzingSession(PastSession.Identifier);
             Session.Name = p.Name;
+            CourseForSession = course;
             Profile = profile;
         }
 
