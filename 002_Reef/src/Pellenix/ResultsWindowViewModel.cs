@@ -595,10 +595,10 @@ namespace Reef
                     SelectedQuestionAnswerAdapter = ParentModel.QuestionAnswerDictionary[SelectedQuestionAnswerAdapter.QuestionId];
                 }
 
-                question = ParentModel.SortedQuestions.FirstOrDefault(x =>
+                question = ParentModel.SortedQuestions?.FirstOrDefault(x =>
                     { return x.Identifier == SelectedQuestionAnswerAdapter.QuestionId; });
 
-                var index = ParentModel.SortedQuestions.IndexOf(question);
+                var index = ParentModel.SortedQuestions?.IndexOf(question) ?? -1;
                 if (index != SelectedQuestionIndex)
                 {
                     SelectedQuestionIndex = index;
