@@ -650,6 +650,10 @@ namespace Reef
                         {
                             SelectedQuestionFeedbackText = question.InstructorFeedback;
                         }
+                        else
+                        {
+                            SelectedQuestionFeedbackText = "";
+                        }
                     }
                 }
 
