@@ -25,11 +25,11 @@ namespace Reef {
         /// The image.
         /// </param>
         public PollingQuestionResultsListAdapter(QuestionV5 question, bool graded, ImageSource image) {
-            QuestionId = question.Identifier;
-            this.QuestionNumberText = "Question " + question.QuestionNumber;
             if (question == null) {
                 this.QuestionTypeText = "Unknown Type";
             } else {
+                QuestionId = question.Identifier;
+                this.QuestionNumberText = "Question " + question.QuestionNumber;
                 switch (question.QuestionType) {
                     case POLLING_QUESTION_TYPE.MULTIPLE_CHOICE: this.QuestionTypeText = "Multiple Choice"; break;
                     case POLLING_QUESTION_TYPE.SHORT_ANSWER: this.QuestionTypeText = "Short Answer"; break;
