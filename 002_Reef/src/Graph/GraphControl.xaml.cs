@@ -126,7 +126,7 @@ namespace Reef.Graph
 
                 // Called before the timer restarts so the renderer can keep the heights it is
                 // showing right now; the old dictionary is passed along.
-                Renderer.OnBeforeUpdateWithNewData((Dictionary<string, int>)e.OldValue, this);
+                Renderer?.OnBeforeUpdateWithNewData((Dictionary<string, int>)e.OldValue, this);
 
                 this.perc = 0;
                 // DateTime ticks are 100 ns, so dividing by 10^7 gives seconds; starting the clock
