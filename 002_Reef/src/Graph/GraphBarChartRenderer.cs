@@ -363,7 +363,7 @@ namespace Reef.Graph
             // index of the first bar whose zone contains the pointer's x; when no bar matches,
             // HoverIndex keeps its value, which is why the mouse-move handler clears it first.
             double leftX = H_LEFT_PADDING;
-            double rightX = width - H_LEFT_PADDING;
+            double rightX = width - H_RIGHT_PADDING;
 
             double leftAxis = leftX;
             double rightAxis = rightX;
