@@ -90,7 +90,7 @@ namespace Reef
 			// directions.
 			if (answer1.IsOtherAnswer)
 			{
-				return 1;
+				return answer2.IsOtherAnswer ? 0 : 1;
 			}
 
 			if (answer2.IsOtherAnswer)
@@ -129,7 +129,7 @@ namespace Reef
 
 			if (answer1.IsOtherAnswer)
 			{
-				return 1;
+				return answer2.IsOtherAnswer ? 0 : 1;
 			}
 
 			if (answer2.IsOtherAnswer)
