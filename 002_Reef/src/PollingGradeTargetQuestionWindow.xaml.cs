@@ -463,12 +463,12 @@ namespace Reef {
                     }
 
                     targetCorrectAnswerRegionLayer.Children.Add(correctAnswerRegionGridGroup);
+                }
 
-                    Path negativeRegionGroup = TargetQuestionUIHelper.MakeNegativeSpaceOverlay(negativeRegion);
-                    if (negativeRegionGroup != null)
-                    {
-                        targetCorrectAnswerRegionLayer.Children.Add(negativeRegionGroup);
-                    }
+                Path negativeRegionGroup = TargetQuestionUIHelper.MakeNegativeSpaceOverlay(negativeRegion);
+                if (negativeRegionGroup != null)
+                {
+                    targetCorrectAnswerRegionLayer.Children.Add(negativeRegionGroup);
                 }
             }
         }
