@@ -66,6 +66,8 @@ namespace Reef {
         {
             InitializeComponent();
             this.DataContext = model.ChildTargetResultsModel;
+            // Clearing DataContext on close unhooks the models' handlers through OnDataContextChanged.
+            this.Closed += (sender, e) => this.DataContext = null;
             MyContext.PendingTargetPoints = MyContext.ParentModel.SelectedQuestionAnswerAdapter.TargetPoints;
             MyContext.PendingCorrectAnswerRegions = new List<REEF_Geometry>(MyContext.ParentModel.SelectedQuestionAnswerAdapter.CorrectAnswerRegions);
         }
