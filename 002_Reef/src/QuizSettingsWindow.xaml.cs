@@ -149,7 +149,8 @@ namespace Reef
             {
                 e.CancelCommand();
             }
-            if (dataText == "." && MyContext.PointsPerQuestionString.Contains('.'))
+            string kept = pointsPerQuestionTextbox.Text.Remove(pointsPerQuestionTextbox.SelectionStart, pointsPerQuestionTextbox.SelectionLength);
+            if ((kept + dataText).Count(c => c == '.') > 1)
             {
                 e.CancelCommand();
             }

@@ -158,8 +158,9 @@ namespace Reef
                 e.CancelCommand();
             }
 
-            // if already contains a decimal point, cancel pasting the new decimal point
-            if (text == "." && MyContext.PointsPerQuestionString.Contains('.'))
+            // if the text would then hold more than one decimal point, cancel the paste
+            string kept = pointsPerQuestionTextbox.Text.Remove(pointsPerQuestionTextbox.SelectionStart, pointsPerQuestionTextbox.SelectionLength);
+            if ((kept + text).Count(c => c == '.') > 1)
             {
                 e.CancelCommand();
             }
