@@ -959,6 +959,7 @@ namespace Reef
             ISocketApi = iSocketApi;
             Session = new QuizzingSession(PastSession.Identifier);
             Session.Name = p.Name;
+            CourseForSession = course;
             Profile = profile;
         }
 
@@ -1142,7 +1143,7 @@ namespace Reef
 
             var courseId = Session.Quiz == null ? new Guid() : Session.Quiz.CourseId;
 
-            Reef.ExportModel.Instance.GetSupportedFormatsAndExport(supportedFormats, Session.Quiz.Name, courseId, sessionIds, Session.Quiz.EndDate.Value);
+            Reef.ExportModel.Instance.GetSupportedFormatsAndExport(supportedFormats, Session.Quiz == null ? Session.Name : Session.Quiz.Name, courseId, sessionIds, Session.Quiz?.EndDate ?? DateTime.Now);
         }
 
         public void OpenQuizSettings(object ignore)
@@ -1656,7 +1657,7 @@ namespace Reef
 
             StudentsGetFeedbackAfterQuiz = state.SessionInfo.ResultsViewable;
 
-            SelectedQuestion = AllQuestions.Values.ElementAt(0);
+            SelectedQuestion = AllQuestions.Values.FirstOrDefault();
 
             // update session name and quiz forthcoming info
 
@@ -1733,7 +1734,7 @@ namespace Reef
         {
             SelectedQuestionIndex = SortedQuestions.IndexOf(selectedQuestion);
 
-            if (SelectedQuestion.InstructorFeedback != null)
+            if (SelectedQuestion != null && SelectedQuestion.InstructorFeedback != null)
             {
                 FeedbackCurrentCharacterCount = SelectedQuestion.InstructorFeedback.Length;
             }
