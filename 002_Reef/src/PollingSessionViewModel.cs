@@ -1220,7 +1220,7 @@ namespace Reef {
       IgnoreInstructorRemoteEvents = EndSessionRequestInProgress;
     }
     public void OnEndSessionRequestFailedChanged() {
-      EndSessionRequestInProgress = !EndSessionRequestFailed;
+      EndSessionRequestInProgress = EndSessionRequestFailed;
     }
 
     public void OnCurrentQuestionParticipantProgressChanged() {
