@@ -843,6 +843,7 @@ namespace Reef {
                 {
                     participantDropSelection = pvalue;
                     this.OnPropertyChanged(() => this.ParticipantDropSelection);
+                    UpdateCurrentCourseState();
                 }
             }
         }
@@ -1421,6 +1422,7 @@ namespace Reef {
                     {
                         TimerCountdownSettingSelected = true;
                     }
+                    UpdateCurrentCourseState();
                 }
             }
         }
@@ -1441,6 +1443,7 @@ namespace Reef {
                     DateTime now = DateTime.Now;
                     newTimerCountdownValue = new DateTime(now.Year, DateTime.Now.Month, DateTime.Now.Day, 0, minutesPart, secondsPart);
                     TimerCountdownValue = newTimerCountdownValue;
+                    UpdateCurrentCourseState();
                 }
             }
         }

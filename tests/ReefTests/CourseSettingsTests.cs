@@ -1,0 +1,39 @@
+using System;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Reef;
+using ReefClientAPI.FacilitatorApi.Interfaces;
+using ReefClientAPI.Services.Implementations;
+using Xunit;
+
+namespace ReefTests
+{
+    // CreateNewCourseModel's constructor needs the WPF dispatcher and the base station client, so
+    // the model is made without it; its rules read and write only its own fields.
+    public class CourseSettingsTests
+    {
+        private static CreateNewCourseModel Model()
+        {
+            var model = (CreateNewCourseModel)RuntimeHelpers.GetUninitializedObject(typeof(CreateNewCourseModel));
+            typeof(CreateNewCourseModel).BaseType.GetField("submitError", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(model, new Tuple<PropertyInfo, string>(null, null));
+            var course = (CourseV7)typeof(CreateNewCourseModel).GetMethod("MakeCourseObject", BindingFlags.Instance | BindingFlags.NonPublic, Type.EmptyTypes).Invoke(model, null);
+            model.PrevCourseState = course;
+            model.CurrentCourseState = course.Clone();
+            return model;
+        }
+
+        [Fact]
+        public void EachSettingChangeIsSeenAsAChange()
+        {
+            var model = Model();
+            Assert.False(model.ChangesMadeToCourse);
+            model.ParticipantDropSelection = 3;
+            Assert.True(model.ChangesMadeToCourse);
+
+            model = Model();
+            model.TimerCountdownValueSeconds = 90;
+            Assert.True(model.ChangesMadeToCourse);
+        }
+    }
+}
