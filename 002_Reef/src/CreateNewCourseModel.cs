@@ -1456,6 +1456,12 @@ namespace Reef {
                 if (timerCountupSettingSelected != value)
                 {
                     timerCountupSettingSelected = value;
+                    if (value)
+                    {
+                        // The two radio buttons are one choice, kept in PollingTimerType.
+                        TimerCountdownSettingSelected = false;
+                        PollingTimerType = "UP";
+                    }
                     this.OnPropertyChanged(() => this.TimerCountdownValue);
                     this.OnPropertyChanged(() => this.TimerCountdownDropdownEnabled);
                 }
@@ -1470,6 +1476,12 @@ namespace Reef {
                 if (timerCountdownSettingSelected != value)
                 {
                     timerCountdownSettingSelected = value;
+                    if (value)
+                    {
+                        // The two radio buttons are one choice, kept in PollingTimerType.
+                        TimerCountupSettingSelected = false;
+                        PollingTimerType = "DOWN";
+                    }
                     this.OnPropertyChanged(() => this.TimerCountdownValue);
                     this.OnPropertyChanged(() => this.TimerCountdownDropdownEnabled);
                 }

@@ -35,5 +35,19 @@ namespace ReefTests
             model.TimerCountdownValueSeconds = 90;
             Assert.True(model.ChangesMadeToCourse);
         }
+
+        [Fact]
+        public void TimerChoiceSetsTheTimerType()
+        {
+            var model = Model();
+            model.TimerCountdownSettingSelected = true;
+            Assert.Equal("DOWN", model.PollingTimerType);
+            Assert.False(model.TimerCountupSettingSelected);
+            Assert.True(model.ChangesMadeToCourse);
+
+            model.TimerCountupSettingSelected = true;
+            Assert.Equal("UP", model.PollingTimerType);
+            Assert.False(model.TimerCountdownSettingSelected);
+        }
     }
 }
