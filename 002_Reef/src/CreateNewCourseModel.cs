@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Reflection;
 using System.Threading;
 using System.Timers;
@@ -1521,8 +1522,15 @@ namespace Reef {
                     {
                         string minutesAsString = value.Substring(0, 2);
                         string secondsAsString = value.Substring(3, 2);
-                        int newProptedCountdownTimerSeconds = ((int.Parse(minutesAsString) * 60) + int.Parse(secondsAsString));
-                        TimerCountdownValueSeconds = newProptedCountdownTimerSeconds;
+                        int minutes, seconds;
+                        // Pasted text can hold other characters, or a time past 59:59 that the
+                        // countdown value cannot hold; those keep the last valid seconds.
+                        if (int.TryParse(minutesAsString, NumberStyles.None, null, out minutes) && int.TryParse(secondsAsString, NumberStyles.None, null, out seconds)
+                            && minutes * 60 + seconds < 60 * 60)
+                        {
+                            int newProptedCountdownTimerSeconds = ((minutes * 60) + seconds);
+                            TimerCountdownValueSeconds = newProptedCountdownTimerSeconds;
+                        }
                     }
                     this.OnPropertyChanged(() => this.TimerCountdownValueString);
                     this.OnPropertyChanged(() => this.CreateCourseIsEnabled);

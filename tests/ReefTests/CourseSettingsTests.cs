@@ -49,5 +49,17 @@ namespace ReefTests
             Assert.Equal("UP", model.PollingTimerType);
             Assert.False(model.TimerCountdownSettingSelected);
         }
+
+        [Fact]
+        public void CountdownTextOutsideMinutesAndSecondsKeepsTheLastValue()
+        {
+            var model = Model();
+            model.TimerCountdownValueString = "02:30";
+            Assert.Equal(150, model.TimerCountdownValueSeconds);
+
+            model.TimerCountdownValueString = "ab:cd";
+            model.TimerCountdownValueString = "75:00";
+            Assert.Equal(150, model.TimerCountdownValueSeconds);
+        }
     }
 }
