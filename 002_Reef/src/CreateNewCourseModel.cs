@@ -1900,7 +1900,7 @@ namespace Reef {
                 delegate
                 {
                     Guid institutionId;
-                    if (AutoCompleteList.ContainsKey(Institution))
+                    if (AutoCompleteList != null && AutoCompleteList.ContainsKey(Institution))
                     {
                         institutionId = AutoCompleteList[Institution];
                     }
@@ -2063,7 +2063,7 @@ namespace Reef {
 
         public void autoCompletionBox_TextChanged(AutoCompleteBox box)
         {
-            if (box.Text.Length > 0 && this.AutoCompleteList != null && !this.AutoCompleteList.ContainsKey(box.Text))
+            if (box.Text.Length > 0 && (this.AutoCompleteList == null || !this.AutoCompleteList.ContainsKey(box.Text)))
             {
                 // this is a fresh search, set timer and wait..
                 resetSearchTimer();

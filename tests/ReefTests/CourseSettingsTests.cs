@@ -61,5 +61,48 @@ namespace ReefTests
             model.TimerCountdownValueString = "75:00";
             Assert.Equal(150, model.TimerCountdownValueSeconds);
         }
+
+        private class NoCollectionSearch : ISearchRestApi
+        {
+            public void RequestAutoComplete(string input, int limit, NetworkRequestCallback<InstitutionCollection> callback)
+            {
+                callback(null, null, null);
+            }
+        }
+
+        public class Resolver : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                return targetMethod.Name == "get_SearchRestApi" ? new NoCollectionSearch() : null;
+            }
+        }
+
+        [Fact]
+        public void CreatingWhenTheSearchFindsNoInstitutionsDoesNotThrow()
+        {
+            var model = Model();
+            model.Institution = "Unlisted College";
+            model.CourseName = "Biology";
+            model.PointsPerQuestion = 1;
+            model.PointsPerQuestionString = "1";
+            model.StartDateText = DateTime.Today.ToShortDateString();
+            model.EndDateText = DateTime.Today.AddDays(30).ToShortDateString();
+            model.EndDateMax = DateTime.Today.AddYears(1);
+
+            Type resolverType = typeof(CreateNewCourseModel).Assembly.GetType("Reef.Services.DependencyResolver", true);
+            FieldInfo instance = resolverType.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
+            object saved = instance.GetValue(null);
+            instance.SetValue(null, DispatchProxy.Create(typeof(CreateNewCourseModel).Assembly.GetType("Reef.Services.IDependencyResolver", true), typeof(Resolver)));
+            try
+            {
+                MethodInfo create = typeof(CreateNewCourseModel).GetMethod("CreateCourse", BindingFlags.Instance | BindingFlags.NonPublic);
+                Assert.Null(Record.Exception(() => create.Invoke(model, new object[] { null })));
+            }
+            finally
+            {
+                instance.SetValue(null, saved);
+            }
+        }
     }
 }
