@@ -104,7 +104,6 @@ namespace Reef
         protected override void OnClosed(EventArgs e)
         {
             base.OnClosed(e);
-            this.cancelButton_Click(null, null);
         }
 
         private void cancelButton_Click(object sender, RoutedEventArgs e)
