@@ -389,7 +389,7 @@ namespace Reef
             }
             else
             {
-                if (SelectedCourseAdapter != null)
+                if (SelectedCourseAdapter != null && AttendanceCheckTimer != null)
                 {
                     LastCourseIdCheckedForAttendance = PrevRoundRobinCourseId(SelectedCourseAdapter.CourseId, CourseSidebarAdapterList);
                     AttendanceCheckTimer = new DispatcherTimer
