@@ -706,7 +706,7 @@ namespace Reef
             }
 
             // Get the next item in the round-robin
-            LastCourseIdCheckedForAttendance = NextRoundRobinCourseId(LastCourseIdCheckedForAttendance, Courses);
+            LastCourseIdCheckedForAttendance = NextRoundRobinCourseId(LastCourseIdCheckedForAttendance, new Collection<CourseV7>(Courses.Where(x => !x.IsArchived).ToList()));
 
             if (LastCourseIdCheckedForAttendance != null)
             {
