@@ -846,7 +846,7 @@ namespace Reef
             MD5 md5 = MD5.Create();
 
             // Convert the input string to a byte array and compute the hash. 
-            byte[] data = md5.ComputeHash(System.Text.Encoding.Default.GetBytes(Profile.Email));
+            byte[] data = md5.ComputeHash(System.Text.Encoding.Default.GetBytes(Profile.Email.Trim().ToLowerInvariant()));
 
             // Create a new Stringbuilder to collect the bytes 
             // and create a string.
