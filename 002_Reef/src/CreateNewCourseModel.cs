@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Reflection;
 using System.Threading;
 using System.Timers;
@@ -843,6 +844,7 @@ namespace Reef {
                 {
                     participantDropSelection = pvalue;
                     this.OnPropertyChanged(() => this.ParticipantDropSelection);
+                    UpdateCurrentCourseState();
                 }
             }
         }
@@ -1421,6 +1423,7 @@ namespace Reef {
                     {
                         TimerCountdownSettingSelected = true;
                     }
+                    UpdateCurrentCourseState();
                 }
             }
         }
@@ -1441,6 +1444,7 @@ namespace Reef {
                     DateTime now = DateTime.Now;
                     newTimerCountdownValue = new DateTime(now.Year, DateTime.Now.Month, DateTime.Now.Day, 0, minutesPart, secondsPart);
                     TimerCountdownValue = newTimerCountdownValue;
+                    UpdateCurrentCourseState();
                 }
             }
         }
@@ -1453,6 +1457,12 @@ namespace Reef {
                 if (timerCountupSettingSelected != value)
                 {
                     timerCountupSettingSelected = value;
+                    if (value)
+                    {
+                        // The two radio buttons are one choice, kept in PollingTimerType.
+                        TimerCountdownSettingSelected = false;
+                        PollingTimerType = "UP";
+                    }
                     this.OnPropertyChanged(() => this.TimerCountdownValue);
                     this.OnPropertyChanged(() => this.TimerCountdownDropdownEnabled);
                 }
@@ -1467,6 +1477,12 @@ namespace Reef {
                 if (timerCountdownSettingSelected != value)
                 {
                     timerCountdownSettingSelected = value;
+                    if (value)
+                    {
+                        // The two radio buttons are one choice, kept in PollingTimerType.
+                        TimerCountupSettingSelected = false;
+                        PollingTimerType = "DOWN";
+                    }
                     this.OnPropertyChanged(() => this.TimerCountdownValue);
                     this.OnPropertyChanged(() => this.TimerCountdownDropdownEnabled);
                 }
@@ -1506,8 +1522,15 @@ namespace Reef {
                     {
                         string minutesAsString = value.Substring(0, 2);
                         string secondsAsString = value.Substring(3, 2);
-                        int newProptedCountdownTimerSeconds = ((int.Parse(minutesAsString) * 60) + int.Parse(secondsAsString));
-                        TimerCountdownValueSeconds = newProptedCountdownTimerSeconds;
+                        int minutes, seconds;
+                        // Pasted text can hold other characters, or a time past 59:59 that the
+                        // countdown value cannot hold; those keep the last valid seconds.
+                        if (int.TryParse(minutesAsString, NumberStyles.None, null, out minutes) && int.TryParse(secondsAsString, NumberStyles.None, null, out seconds)
+                            && minutes * 60 + seconds < 60 * 60)
+                        {
+                            int newProptedCountdownTimerSeconds = ((minutes * 60) + seconds);
+                            TimerCountdownValueSeconds = newProptedCountdownTimerSeconds;
+                        }
                     }
                     this.OnPropertyChanged(() => this.TimerCountdownValueString);
                     this.OnPropertyChanged(() => this.CreateCourseIsEnabled);
@@ -1877,7 +1900,7 @@ namespace Reef {
                 delegate
                 {
                     Guid institutionId;
-                    if (AutoCompleteList.ContainsKey(Institution))
+                    if (AutoCompleteList != null && AutoCompleteList.ContainsKey(Institution))
                     {
                         institutionId = AutoCompleteList[Institution];
                     }
@@ -2040,7 +2063,7 @@ namespace Reef {
 
         public void autoCompletionBox_TextChanged(AutoCompleteBox box)
         {
-            if (box.Text.Length > 0 && this.AutoCompleteList != null && !this.AutoCompleteList.ContainsKey(box.Text))
+            if (box.Text.Length > 0 && (this.AutoCompleteList == null || !this.AutoCompleteList.ContainsKey(box.Text)))
             {
                 // this is a fresh search, set timer and wait..
                 resetSearchTimer();

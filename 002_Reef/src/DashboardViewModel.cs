@@ -389,7 +389,7 @@ namespace Reef
             }
             else
             {
-                if (SelectedCourseAdapter != null)
+                if (SelectedCourseAdapter != null && AttendanceCheckTimer != null)
                 {
                     LastCourseIdCheckedForAttendance = PrevRoundRobinCourseId(SelectedCourseAdapter.CourseId, CourseSidebarAdapterList);
                     AttendanceCheckTimer = new DispatcherTimer
@@ -706,7 +706,7 @@ namespace Reef
             }
 
             // Get the next item in the round-robin
-            LastCourseIdCheckedForAttendance = NextRoundRobinCourseId(LastCourseIdCheckedForAttendance, Courses);
+            LastCourseIdCheckedForAttendance = NextRoundRobinCourseId(LastCourseIdCheckedForAttendance, new Collection<CourseV7>(Courses.Where(x => !x.IsArchived).ToList()));
 
             if (LastCourseIdCheckedForAttendance != null)
             {
@@ -846,7 +846,7 @@ namespace Reef
             MD5 md5 = MD5.Create();
 
             // Convert the input string to a byte array and compute the hash. 
-            byte[] data = md5.ComputeHash(System.Text.Encoding.Default.GetBytes(Profile.Email));
+            byte[] data = md5.ComputeHash(System.Text.Encoding.Default.GetBytes(Profile.Email.Trim().ToLowerInvariant()));
 
             // Create a new Stringbuilder to collect the bytes 
             // and create a string.
