@@ -413,7 +413,7 @@ namespace Reef
                     return;
                 }
 
-                AutoCompleteList = institutionCollection.Institutions;
+                AutoCompleteList = institutionCollection != null ? institutionCollection.Institutions : new List<ReefInstitution>();
 
                 if (callback != null)
                     callback();

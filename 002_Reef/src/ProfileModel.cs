@@ -574,7 +574,7 @@ namespace Reef
                 }
                 else
                 {
-                    AutoCompleteList = institutionCollection.Institutions;
+                    AutoCompleteList = institutionCollection != null ? institutionCollection.Institutions : new List<ReefInstitution>();
                 }
                 if (callback != null)
                 {
