@@ -109,29 +109,29 @@ namespace ReefLauncher
 
         private void Window_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            LauncherWindowViewModel oldNetNotifier = (LauncherWindowViewModel)e.OldValue;
-            LauncherWindowViewModel newNetNotifier = (LauncherWindowViewModel)e.NewValue;
+            LauncherWindowViewModel oldViewModel = (LauncherWindowViewModel)e.OldValue;
+            LauncherWindowViewModel newViewModel = (LauncherWindowViewModel)e.NewValue;
 
-            if (oldNetNotifier != null)
+            if (oldViewModel != null)
             {
-                oldNetNotifier.DownloadFailed -= DownloadFailed;
-                oldNetNotifier.CacheCopyFailed -= CacheCopyFailed;
-                oldNetNotifier.UpdateCheckErrorEvent -= UpdateCheckErrorEvent;
-                oldNetNotifier.ReefCachedEvent -= LatestReefCachedEvent;
-                oldNetNotifier.UpdateAvailableEvent -= UpdateAvailableEvent;
-                oldNetNotifier.DownloadStartedEvent -= DownloadStartedEvent;
-                oldNetNotifier.DownloadProgressEvent -= DownloadProgressEvent;
+                oldViewModel.DownloadFailed -= DownloadFailed;
+                oldViewModel.CacheCopyFailed -= CacheCopyFailed;
+                oldViewModel.UpdateCheckErrorEvent -= UpdateCheckErrorEvent;
+                oldViewModel.ReefCachedEvent -= LatestReefCachedEvent;
+                oldViewModel.UpdateAvailableEvent -= UpdateAvailableEvent;
+                oldViewModel.DownloadStartedEvent -= DownloadStartedEvent;
+                oldViewModel.DownloadProgressEvent -= DownloadProgressEvent;
             }
 
-            if (newNetNotifier != null)
+            if (newViewModel != null)
             {
-                newNetNotifier.DownloadFailed += DownloadFailed;
-                newNetNotifier.CacheCopyFailed += CacheCopyFailed;
-                newNetNotifier.UpdateCheckErrorEvent += UpdateCheckErrorEvent;
-                newNetNotifier.ReefCachedEvent += LatestReefCachedEvent;
-                newNetNotifier.UpdateAvailableEvent += UpdateAvailableEvent;
-                newNetNotifier.DownloadStartedEvent += DownloadStartedEvent;
-                newNetNotifier.DownloadProgressEvent += DownloadProgressEvent;
+                newViewModel.DownloadFailed += DownloadFailed;
+                newViewModel.CacheCopyFailed += CacheCopyFailed;
+                newViewModel.UpdateCheckErrorEvent += UpdateCheckErrorEvent;
+                newViewModel.ReefCachedEvent += LatestReefCachedEvent;
+                newViewModel.UpdateAvailableEvent += UpdateAvailableEvent;
+                newViewModel.DownloadStartedEvent += DownloadStartedEvent;
+                newViewModel.DownloadProgressEvent += DownloadProgressEvent;
             }
         }
 
