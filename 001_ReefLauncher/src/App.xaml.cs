@@ -23,11 +23,11 @@ namespace ReefLauncher
         {
             base.OnStartup(e);
 
-            bool ret;
+            bool createdNew;
 
-            myMutex = new Mutex(true, "ReefLauncherApplication", out ret);
+            myMutex = new Mutex(true, "ReefLauncherApplication", out createdNew);
 
-            if (!ret)
+            if (!createdNew)
             {
                 MessageBox.Show("REEF Launcher is already running. Exit the launcher and try again.");
                 App.Current.Shutdown();
