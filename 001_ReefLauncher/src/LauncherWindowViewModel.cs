@@ -184,7 +184,7 @@ namespace ReefLauncher
                     reefVersion = "";
                 }
 
-                dispatcher.Invoke((Action)(() =>
+                dispatcher.Invoke(() =>
                 {
                     DependencyResolver.Instance.UncredentialedRestApi.RequestUpdateInfo(reefVersion, new NetworkRequestCallback<ReefVersionInfo>((reefVersionInfo, err, payload) =>
                         {
@@ -207,7 +207,7 @@ namespace ReefLauncher
                                 UpdateCheckErrorEvent("A problem prevented REEF from launching. Check your internet connection and try again.");
                             }
                         }));
-                }));
+                });
             });
             workerThread.Start();
         }
