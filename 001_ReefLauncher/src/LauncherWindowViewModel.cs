@@ -220,11 +220,11 @@ namespace ReefLauncher
             }
 
             Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
-            Action<long, long> progressUpdater = new Action<long, long>((bytes, bytesProcessed) =>
+            Action<long, long> progressUpdater = new Action<long, long>((totalBytes, bytesProcessed) =>
             {
                 if (DownloadProgressEvent != null)
                 {
-                    dispatcher.Invoke(DownloadProgressEvent, bytesProcessed, bytes);
+                    dispatcher.Invoke(DownloadProgressEvent, bytesProcessed, totalBytes);
                 }
             });
 
