@@ -338,8 +338,8 @@ namespace Reef
                     return;
                 }
                 try {
-                    CourseAttendanceInfoResponseDataV1 questions = Newtonsoft.Json.JsonConvert.DeserializeObject<CourseAttendanceInfoResponseDataV1>(result);
-                    callback(questions, null, eventPayload);
+                    CourseAttendanceInfoResponseDataV1 attendanceInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<CourseAttendanceInfoResponseDataV1>(result);
+                    callback(attendanceInfo, null, eventPayload);
                 } catch (Newtonsoft.Json.JsonReaderException e) {
                     ReefEventLogExceptionPayload exceptionPayload = new ReefEventLogExceptionPayload(e);
                     EventLogger.Logger.LogEventPayload(exceptionPayload);
