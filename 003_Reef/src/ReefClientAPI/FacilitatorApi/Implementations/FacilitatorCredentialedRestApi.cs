@@ -107,12 +107,12 @@ namespace ReefClientAPI.FacilitatorApi.Implementations
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ServerPath.GET_HTTP_BASE("v1") + "/session/quiz/question/add/" + SessionId);
             request.Method = "POST";
 
-            ReefQuizAddQuestionRequest quizCreateRequest = new ReefQuizAddQuestionRequest();
+            ReefQuizAddQuestionRequest addQuestionRequest = new ReefQuizAddQuestionRequest();
 
-            quizCreateRequest.InsertReferenceQuestionId = referenceQuestion.Identifier;
-            quizCreateRequest.NumberQuestionsToAdd = 1;
+            addQuestionRequest.InsertReferenceQuestionId = referenceQuestion.Identifier;
+            addQuestionRequest.NumberQuestionsToAdd = 1;
 
-            RestRequestService.HttpRequest<FullSessionState>(request, quizCreateRequest, callback);
+            RestRequestService.HttpRequest<FullSessionState>(request, addQuestionRequest, callback);
         }
 
         public void DeleteQuizQuestion(QuestionV5 deletedQuestion, Guid SessionId, NetworkRequestCallback<FullSessionState> callback)
@@ -372,12 +372,12 @@ namespace ReefClientAPI.FacilitatorApi.Implementations
             string utcOffsetString = (utcOffset < TimeSpan.Zero ? "-" : "")
                                         + utcOffset.ToString("h\\:mm");
 
-            HttpWebRequest loginRequest = (HttpWebRequest)WebRequest.Create(ServerPath.GET_HTTP_BASE() + "/session/gradebook/"
+            HttpWebRequest gradebookRequest = (HttpWebRequest)WebRequest.Create(ServerPath.GET_HTTP_BASE() + "/session/gradebook/"
                                                                                 + sessionId.ToString() + "?format="
                                                                                 + format + "&utcOffset=" + utcOffsetString);
-            loginRequest.Method = "GET";
-            loginRequest.Timeout = DEFAULT_EXPORT_TIMEOUT_SEC*1000;
-            RestRequestService.HttpProgressRequest(loginRequest, null, progressCallback, callback);
+            gradebookRequest.Method = "GET";
+            gradebookRequest.Timeout = DEFAULT_EXPORT_TIMEOUT_SEC*1000;
+            RestRequestService.HttpProgressRequest(gradebookRequest, null, progressCallback, callback);
         }
 
         public void Export(ProgressDownload export, 
