@@ -231,10 +231,10 @@ namespace ReefClientAPI.FacilitatorApi.Implementations
             request.Method = "PUT";
 
             JObject jsonData = new JObject();
-            jsonData["firstName"] = (String)firstName;
-            jsonData["lastName"] = (String)lastName;
-            jsonData["email"] = (String)email;
-            jsonData["instructorRemote"] = (String)instructorRemote;
+            jsonData["firstName"] = firstName;
+            jsonData["lastName"] = lastName;
+            jsonData["email"] = email;
+            jsonData["instructorRemote"] = instructorRemote;
             jsonData["institutionId"] = institutionId;
 
             RestRequestService.HttpRequest<ProfileErrorResponse>(request, jsonData, callback);
@@ -253,9 +253,9 @@ namespace ReefClientAPI.FacilitatorApi.Implementations
             request.Method = "PUT";
 
             JObject jsonData = new JObject();
-            jsonData["old"] = (String)oldPassword;
-            jsonData["new"] = (String)newPassword;
-            jsonData["confirm"] = (String)confirmPassword;
+            jsonData["old"] = oldPassword;
+            jsonData["new"] = newPassword;
+            jsonData["confirm"] = confirmPassword;
 
             RestRequestService.HttpRequest<object>(request, jsonData, callback);
         }
