@@ -43,8 +43,8 @@ namespace ReefClientAPI.FacilitatorApi.Implementations
             loginRequest.Method = "PUT";
             
 			JObject jsonData = new JObject();
-			jsonData["email"] = (String)email;
-			jsonData["password"] = (String)password;
+			jsonData["email"] = email;
+			jsonData["password"] = password;
 
             RestRequestService.HttpRequest<Credentials>(loginRequest, jsonData, callback);
         }
@@ -54,15 +54,15 @@ namespace ReefClientAPI.FacilitatorApi.Implementations
             HttpWebRequest createAccountRequest = (HttpWebRequest)WebRequest.Create(ServerPath.GET_HTTP_BASE("v2") + "/account/create/facilitator");
             createAccountRequest.Method = "PUT";
 			JObject jsonData = new JObject();
-			jsonData["firstName"] = (String)firstName;
-			jsonData["lastName"] = (String)lastName;
-			jsonData["email"] = (String)email;
-			jsonData["password"] = (String)password;
-			jsonData["institutionId"] = (String)institutionId;
+			jsonData["firstName"] = firstName;
+			jsonData["lastName"] = lastName;
+			jsonData["email"] = email;
+			jsonData["password"] = password;
+			jsonData["institutionId"] = institutionId;
 
 			if(!String.IsNullOrEmpty(instructorRemote))
 			{
-				jsonData["instructorRemote"] = (String)instructorRemote.ToUpper();
+				jsonData["instructorRemote"] = instructorRemote.ToUpper();
 			}
 			RestRequestService.HttpRequest<Credentials>(createAccountRequest, jsonData, callback);
 		}
@@ -72,7 +72,7 @@ namespace ReefClientAPI.FacilitatorApi.Implementations
             HttpWebRequest resetPasswordRequest = (HttpWebRequest)WebRequest.Create(ServerPath.GET_HTTP_BASE() + "/account/password/reset");
             resetPasswordRequest.Method = "PUT";
             JObject jsonData = new JObject();
-            jsonData["email"] = (String)email;
+            jsonData["email"] = email;
 
             RestRequestService.HttpRequest<object>(resetPasswordRequest, jsonData, callback);
 		}
