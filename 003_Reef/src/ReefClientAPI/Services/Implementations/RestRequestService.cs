@@ -402,8 +402,7 @@ namespace ReefClientAPI.Services.Implementations
                 return -1;
             }
 
-            object json = body;
-            string jsonStr = JsonConvert.SerializeObject(json, new JsonSerializerSettings() { NullValueHandling = NullValueHandling.Ignore });
+            string jsonStr = JsonConvert.SerializeObject(body, new JsonSerializerSettings() { NullValueHandling = NullValueHandling.Ignore });
 
             byte[] jsonStrBytes = Encoding.UTF8.GetBytes(jsonStr);
 
