@@ -142,7 +142,7 @@ namespace ReefClientAPI.Services.Implementations
                                 error = new IOException("Invalid Data", ex);
                             }
                             break;
-                        case (HttpStatusCode)422:
+                        case HttpStatusCode.UnprocessableEntity:
                             error = new Exception("Failed server validation");
                             try
                             {
