@@ -35,7 +35,7 @@ namespace ReefClientAPI.ParticipantApi
         public void TargetAnswerQuestion(Guid questionId, double x, double y, NetworkRequestCallback<String> callback)
         {
             var data = new AnswerData();
-            data.questionType = 5;
+            data.questionType = QuestionV5.QUESTION_TYPE_TARGET;
             data.targetAnswerLocations = new List<REEF_Point>() { new REEF_Point(x, y) };
 
             this.SessionRequest("PUT", null, new string[] { "answer", questionId.ToString() }, data, callback);
