@@ -15,7 +15,7 @@ namespace Reef
 {
     /// <summary>
     /// ReefSocket manages the websocket connection to the service.
-    /// Derived classes like ReefEventSyncSocket and ReefAPISocket
+    /// Derived classes like FacilitatorSessionSocket and ParticipantSessionSocket
     /// supply the header values and handle pushed requests.
     /// </summary>
     public abstract class ReefSocket : IDisposable
