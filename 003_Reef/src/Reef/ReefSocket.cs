@@ -550,8 +550,8 @@ namespace Reef
                     if (Socket != null)
                     {
                         // SSC's last active fails (Client's last actives works)
-                        var cetTime = Socket.LastActiveTime;
-                        var lastActiveTime = LastSocketActivityTime > cetTime ? LastSocketActivityTime : cetTime;
+                        var socketLastActiveTime = Socket.LastActiveTime;
+                        var lastActiveTime = LastSocketActivityTime > socketLastActiveTime ? LastSocketActivityTime : socketLastActiveTime;
                         var timeSpan = DateTime.Now - lastActiveTime;
                         if (timeSpan > HEARTBEAT_TIMESPAN)
                         {
@@ -804,8 +804,8 @@ namespace Reef
                         {
                             if (Socket != null)
                             {
-                                var cetTime = Socket.LastActiveTime;
-                                var lastActivityTime = LastSocketActivityTime > cetTime ? LastSocketActivityTime : cetTime;
+                                var socketLastActiveTime = Socket.LastActiveTime;
+                                var lastActivityTime = LastSocketActivityTime > socketLastActiveTime ? LastSocketActivityTime : socketLastActiveTime;
 
                                 if (PendingSocketRequestQueue.Count > 0
                                     && Socket != null && Socket.State == WebSocketState.Open
