@@ -6,7 +6,7 @@ using Newtonsoft.Json;
 namespace Reef
 {
     /// <summary>
-    /// Represents an entire course list returned from a call to GetAllCoursesForUser.
+    /// Represents an entire course list returned from a call to LoadCreatedCourses or LoadAddedCourses.
     /// </summary>
     [Serializable]
     public class CourseListV7
