@@ -4,7 +4,7 @@ namespace Reef
 {
 
     /// <summary>
-    /// RequestDispatched event arg.
+    /// Holds a request pushed over the socket while it waits in the push queue.
     /// </summary>
     public class ReefEventArgs : EventArgs
     {
