@@ -142,7 +142,7 @@ namespace ReefClientAPI.Services.Implementations
                                 error = new IOException("Invalid Data", ex);
                             }
                             break;
-                        case (HttpStatusCode)422:
+                        case HttpStatusCode.UnprocessableEntity:
                             error = new Exception("Failed server validation");
                             try
                             {
@@ -402,8 +402,7 @@ namespace ReefClientAPI.Services.Implementations
                 return -1;
             }
 
-            object json = body;
-            string jsonStr = JsonConvert.SerializeObject(json, new JsonSerializerSettings() { NullValueHandling = NullValueHandling.Ignore });
+            string jsonStr = JsonConvert.SerializeObject(body, new JsonSerializerSettings() { NullValueHandling = NullValueHandling.Ignore });
 
             byte[] jsonStrBytes = Encoding.UTF8.GetBytes(jsonStr);
 
