@@ -10,7 +10,7 @@ using Reef.Utilities;
 namespace Reef
 {
 	/// <summary>
-	/// PasswordResetWindow.xaml の相互作用ロジック
+	/// Interaction logic for PasswordResetWindow.xaml
 	/// </summary>
 	public partial class PasswordResetWindow : Window
 	{
