@@ -4,7 +4,7 @@ using System.Windows;
 namespace Reef
 {
 	/// <summary>
-	/// SplashWindow.xaml 的交互逻辑
+	/// Interaction logic for SplashWindow.xaml
 	/// </summary>
 	public partial class SplashWindow : Window
 	{
