@@ -295,13 +295,13 @@ namespace Reef
         {
             Gateway.Client.MainThread = System.Threading.Thread.CurrentThread;
 
-            backgroundWorker1 = new BackgroundWorker();
-            backgroundWorker1.DoWork += GatewayClient.DeviceEventHandlers;
-            backgroundWorker1.WorkerSupportsCancellation = true;
-            backgroundWorker1.RunWorkerAsync();
+            gatewayWorker = new BackgroundWorker();
+            gatewayWorker.DoWork += GatewayClient.DeviceEventHandlers;
+            gatewayWorker.WorkerSupportsCancellation = true;
+            gatewayWorker.RunWorkerAsync();
         }
 
-        private BackgroundWorker backgroundWorker1;
+        private BackgroundWorker gatewayWorker;
 
         /**
         *   One program at a time: when another start already owns RECEIVE_PIPE_NAME, connect to
@@ -364,11 +364,11 @@ namespace Reef
 
         protected override void OnExit(ExitEventArgs e)
         {
-            if (backgroundWorker1 != null)
+            if (gatewayWorker != null)
             {
                 var logger = EventLogger.Logger;
                 logger.EndSession();
-                backgroundWorker1.CancelAsync();
+                gatewayWorker.CancelAsync();
             }
 
             GatewayClient.cleanup();
