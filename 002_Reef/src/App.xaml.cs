@@ -366,8 +366,7 @@ namespace Reef
         {
             if (gatewayWorker != null)
             {
-                var logger = EventLogger.Logger;
-                logger.EndSession();
+                EventLogger.Logger.EndSession();
                 gatewayWorker.CancelAsync();
             }
 
