@@ -71,7 +71,6 @@ namespace Reef.Services
         public FacilitatorSessionSocket CreatePollingFacilitatorSessionSocket(Guid sessionId, Guid courseId)
         {
             string createWsUrl, reopenWsUrl;
-            FacilitatorSessionSocket interpolator;
 
             // the utc offset needs to be escaped to avoid problems with + chars
             var offset = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now);
@@ -80,19 +79,16 @@ namespace Reef.Services
             createWsUrl = ServerPath.GET_WS_BASE("v2") + "/session/course/create/" + sessionId + "?courseId="
                 + Uri.EscapeDataString(courseId.ToString()) + "&utcOffset=" + Uri.EscapeDataString(offsetString);
             reopenWsUrl = ServerPath.GET_WS_BASE() + "/session/reopen/" + sessionId;
-            interpolator = new FacilitatorSessionSocket(createWsUrl, reopenWsUrl, sessionId, CredentialsService);
 
-            return interpolator;
+            return new FacilitatorSessionSocket(createWsUrl, reopenWsUrl, sessionId, CredentialsService);
         }
 
         public FacilitatorSessionSocket CreateQuizzingFacilitatorSessionSocket(Guid sessionId, Guid courseId)
         {
             string createWsUrl;
-            FacilitatorSessionSocket interpolator;
 
             createWsUrl = ServerPath.GET_WS_BASE("v1") + "/session/quizadmin/join/" + courseId;
-            interpolator = new FacilitatorSessionSocket(createWsUrl, createWsUrl, sessionId, CredentialsService);
-            return interpolator;
+            return new FacilitatorSessionSocket(createWsUrl, createWsUrl, sessionId, CredentialsService);
         }
 
         public IFacilitatorSocketApi CreateFacilitatorSocketApi(FacilitatorSessionSocket socket)
