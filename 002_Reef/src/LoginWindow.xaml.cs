@@ -119,8 +119,7 @@ namespace Reef
          */
         private void ErrorMessageEvent(string errorMessage)
         {
-            var err = new Exception(errorMessage);
-            ErrorMessage.Show(err, "Connection Error");
+            ErrorMessage.Show(new Exception(errorMessage), "Connection Error");
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
