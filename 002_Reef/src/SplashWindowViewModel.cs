@@ -67,7 +67,7 @@ namespace Reef
 				}
 				// Example: 1 of 3 bytes gives 33.33, rounded to 33; 2 of 3 gives 66.67, rounded to
 				// 67.
-				return (int)Math.Round(((float)this.CurrentDownloadBytes / (float)this.TotalDownloadBytes) * 100.0f);
+				return (int)Math.Round(((float)this.CurrentDownloadBytes / this.TotalDownloadBytes) * 100.0f);
 			}
 		}
 
