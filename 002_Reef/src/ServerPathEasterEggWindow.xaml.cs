@@ -39,7 +39,7 @@ namespace Reef
             MyContext.LastRadioName = selectedControl.Name;
         }
 
-        private void ButtonSpinner_Spin(object sender, Xceed.Wpf.Toolkit.SpinEventArgs e)
+        private void DelaySpinner_Spin(object sender, Xceed.Wpf.Toolkit.SpinEventArgs e)
         {
             var control = (Xceed.Wpf.Toolkit.ButtonSpinner)sender;
             var text = (string)control.Content;
@@ -60,7 +60,7 @@ namespace Reef
             control.Content = number.ToString();
         }
 
-        private void ButtonSpinner_Spin_1(object sender, Xceed.Wpf.Toolkit.SpinEventArgs e)
+        private void ResetFailureTimeSpinner_Spin(object sender, Xceed.Wpf.Toolkit.SpinEventArgs e)
         {
             var control = (Xceed.Wpf.Toolkit.ButtonSpinner)sender;
             var input = (int)control.Content;
