@@ -68,7 +68,7 @@ namespace Reef
             {
                 CreateAccountViewModel oldContext = (CreateAccountViewModel)e.OldValue;
                 oldContext.AccountCreated -= MyContext_AccountCreated;
-                oldContext.PropertyChanged -= PropertyChanged;
+                oldContext.PropertyChanged -= MyContext_PropertyChanged;
                 oldContext.Dispose();
             }
 
@@ -76,7 +76,7 @@ namespace Reef
             {
                 CreateAccountViewModel newContext = (CreateAccountViewModel)e.NewValue;
                 newContext.AccountCreated += MyContext_AccountCreated;
-                newContext.PropertyChanged += PropertyChanged;
+                newContext.PropertyChanged += MyContext_PropertyChanged;
             }
         }
 
@@ -161,7 +161,7 @@ namespace Reef
                 MyContext.InstitutionTextChanged(_control.Text);
         }
 
-        private void PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private void MyContext_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "AutoCompleteList")
             {
