@@ -20,30 +20,30 @@ namespace Reef
         private const string NEED_HELP_HYPERLINK = "http://lms-help.example/lms-setup-instructions";
 
         #region Events and Callbacks
-        private Action<CourseV7> hw;
+        private Action<CourseV7> courseUpdatedEvent;
         public event Action<CourseV7> CourseUpdatedEvent
         {
             add
             {
-                Action<CourseV7> prevHW;
-                Action<CourseV7> curHW = hw;
+                Action<CourseV7> previousHandler;
+                Action<CourseV7> currentHandler = courseUpdatedEvent;
                 do
                 {
-                    prevHW = curHW;
-                    Action<CourseV7> newHW = (Action<CourseV7>)Delegate.Combine(prevHW, value);
-                    curHW = System.Threading.Interlocked.CompareExchange(ref hw, newHW, prevHW);
-                } while (curHW != prevHW);
+                    previousHandler = currentHandler;
+                    Action<CourseV7> newHandler = (Action<CourseV7>)Delegate.Combine(previousHandler, value);
+                    currentHandler = System.Threading.Interlocked.CompareExchange(ref courseUpdatedEvent, newHandler, previousHandler);
+                } while (currentHandler != previousHandler);
             }
             remove
             {
-                Action<CourseV7> prevHW;
-                Action<CourseV7> curHW = hw;
+                Action<CourseV7> previousHandler;
+                Action<CourseV7> currentHandler = courseUpdatedEvent;
                 do
                 {
-                    prevHW = curHW;
-                    Action<CourseV7> newHW = (Action<CourseV7>)Delegate.Remove(prevHW, value);
-                    curHW = System.Threading.Interlocked.CompareExchange(ref hw, newHW, prevHW);
-                } while (curHW != prevHW);
+                    previousHandler = currentHandler;
+                    Action<CourseV7> newHandler = (Action<CourseV7>)Delegate.Remove(previousHandler, value);
+                    currentHandler = System.Threading.Interlocked.CompareExchange(ref courseUpdatedEvent, newHandler, previousHandler);
+                } while (currentHandler != previousHandler);
             }
         }
 
@@ -173,9 +173,9 @@ namespace Reef
 
         private void CourseCreatedEvent(CourseV7 course)
         {
-            if (this.hw != null)
+            if (this.courseUpdatedEvent != null)
             {
-                Dispatcher.Invoke(this.hw, course);
+                Dispatcher.Invoke(this.courseUpdatedEvent, course);
             }
 
             this.Close();
