@@ -201,7 +201,7 @@ namespace Reef
             }
 
             AutoCompleteBox autoCompleteBoxObj = (AutoCompleteBox)obj;
-            DependencyObject dObject = VisualTreeHelper.GetChild((DependencyObject)autoCompleteBoxObj, 0);
+            DependencyObject dObject = VisualTreeHelper.GetChild(autoCompleteBoxObj, 0);
             DependencyObject myTextBox = VisualTreeHelper.GetChild(dObject, 0);
 
             TextBox obj_TextBox = myTextBox as TextBox;
