@@ -626,7 +626,7 @@ namespace Reef {
         public CourseV7 CourseToUpdate {
             get { return courseToUpdate; }
             set {
-                if ((object)courseToUpdate != (object)value) {
+                if (courseToUpdate != value) {
                     courseToUpdate = value;
 
                     this.CourseName = courseToUpdate.CourseName;
