@@ -1440,10 +1440,8 @@ namespace Reef {
                     int secondsPart = timerCountdownValueSeconds % 60;
                     int minutesPart = (int)Math.Floor(timerCountdownValueSeconds / 60.0);
 
-                    DateTime newTimerCountdownValue;
                     DateTime now = DateTime.Now;
-                    newTimerCountdownValue = new DateTime(now.Year, DateTime.Now.Month, DateTime.Now.Day, 0, minutesPart, secondsPart);
-                    TimerCountdownValue = newTimerCountdownValue;
+                    TimerCountdownValue = new DateTime(now.Year, DateTime.Now.Month, DateTime.Now.Day, 0, minutesPart, secondsPart);
                     UpdateCurrentCourseState();
                 }
             }
@@ -1528,8 +1526,7 @@ namespace Reef {
                         if (int.TryParse(minutesAsString, NumberStyles.None, null, out minutes) && int.TryParse(secondsAsString, NumberStyles.None, null, out seconds)
                             && minutes * 60 + seconds < 60 * 60)
                         {
-                            int newProptedCountdownTimerSeconds = ((minutes * 60) + seconds);
-                            TimerCountdownValueSeconds = newProptedCountdownTimerSeconds;
+                            TimerCountdownValueSeconds = (minutes * 60) + seconds;
                         }
                     }
                     this.OnPropertyChanged(() => this.TimerCountdownValueString);
@@ -1959,7 +1956,7 @@ namespace Reef {
             DependencyResolver.Instance.SearchRestApi.RequestAutoComplete(
                 Institution,
                 25,
-                delegate(InstitutionCollection obj, Exception err, IReefEventLogNetworkErrorPayload eventPayload)
+                delegate(InstitutionCollection collection, Exception err, IReefEventLogNetworkErrorPayload eventPayload)
                 {
                 if (!ignoreSpinner)
                 {
@@ -1973,8 +1970,6 @@ namespace Reef {
                     ErrorMessage.Show(err);
                     return;
                 }
-
-                InstitutionCollection collection = obj;
 
                 if (collection == null)
                 {
