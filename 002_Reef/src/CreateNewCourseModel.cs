@@ -97,7 +97,7 @@ namespace Reef {
 
         // quizzes
         private float participantEarnPoints = 1.0f;
-        private int participantDropSelection = 2;
+        private int participantDropSelection = ScoreSettingsDataV1.PARTICIPATION_DROPDOWN_75_PERCENT;
         private float pointsCorrectResponse = 1.0f;
 
         public bool DebugShowScreenshotOnSessionEnd { 
@@ -194,7 +194,7 @@ namespace Reef {
             SaturdayTime = DEFAULT_MEETING_TIME;
             SundayTime = DEFAULT_MEETING_TIME;
 
-            PointsPerQuestion = 1.0f;
+            PointsPerQuestion = DEFAULT_POINTS_PER_QUESTION;
             PointsPerQuestionString = PointsPerQuestion + "";
 
             NotifyStudentsWithInvalidToken = true;
