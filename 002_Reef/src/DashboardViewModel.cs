@@ -1006,14 +1006,14 @@ namespace Reef
 
         #region MODE_METHODS
 
-        private void SwitchMode(ViewMode callerObject)
+        private void SwitchMode(ViewMode mode)
         {
-            if (callerObject != ViewMode.None)
+            if (mode != ViewMode.None)
             {
-                CurrentViewMode = callerObject;
+                CurrentViewMode = mode;
             }
 
-            switch (callerObject)
+            switch (mode)
             {
                 #region CourseInfoPage
                 case ViewMode.Course:
