@@ -171,10 +171,7 @@ namespace Reef
             }
             set
             {
-                bool isValid;
-                isValid = GravatarPathIsValid(value);
-
-                gravatarPath = isValid ? value : GRAVATAR_DEFAULT_PATH;
+                gravatarPath = GravatarPathIsValid(value) ? value : GRAVATAR_DEFAULT_PATH;
 
                 OnPropertyChanged(() => GravatarPath);
             }
@@ -1317,7 +1314,7 @@ namespace Reef
         {
             SpinnerIsActive = true;
 
-            DependencyResolver.Instance.CredentialedRestApi.LoadSettings((obj, err, payload) =>
+            DependencyResolver.Instance.CredentialedRestApi.LoadSettings((resultSettings, err, payload) =>
             {
                 SpinnerIsActive = false;
                 if (err != null)
@@ -1331,7 +1328,6 @@ namespace Reef
                 }
                 else
                 {
-                    AllUserSettings resultSettings = obj;
                     if (resultSettings != null && resultSettings.Settings != null)
                     {
                         // Update Locally
