@@ -507,7 +507,6 @@ namespace Reef
 
         public DashboardViewModel()
         {
-            // Stub action
             ContextualAction = DashboardContextualAction.NONE;
 
             IsSidebarEnabled = true;
@@ -667,7 +666,7 @@ namespace Reef
 
             if (Courses.Count == 0)
             {
-                // This calls SelectCourse(null), calls SwitchMode(None)
+                // Switching to AddCourse sets SelectedCourseAdapter to null, which calls SwitchMode(None)
                 if (CurrentModeShowsCourseSidebar() || CurrentViewMode == ViewMode.None)
                 {
                     SwitchMode(ViewMode.AddCourse);
@@ -890,7 +889,7 @@ namespace Reef
 
         public void SetSelectedSidebarItem(Guid courseId)
         {
-            // This causes OnAnyAdapterPropertyChanged to get called...
+            // This causes OnAnyCourseAdapterPropertyChanged to get called...
             SelectedCourseAdapter = null;
 
             var adapter = CourseSidebarAdapterList.FirstOrDefault(x => x.CourseId == courseId);
@@ -1028,13 +1027,13 @@ namespace Reef
                     break;
                 #endregion HistoryPage
 
-                #region RosterPageV2
+                #region RosterPage
                 case ViewMode.Roster:
 
                     InvokeEvent(Navigate, typeof(RosterPage));
 
                     break;
-                #endregion RosterPageV2
+                #endregion RosterPage
 
                 #region ProfilePage
                 case ViewMode.Profile:
