@@ -644,8 +644,7 @@ namespace Reef
             if(AttendeesWindow != null) {
                 Guid? windowCourseId = AttendeesWindow.CurrentCourseId;
                 Guid? myContextCourseId = MyContext.SelectedCourseId;
-                if(!windowCourseId.HasValue ^ !myContextCourseId.HasValue || 
-                        windowCourseId.HasValue && windowCourseId.GetValueOrDefault() != myContextCourseId.GetValueOrDefault()) {
+                if(windowCourseId != myContextCourseId) {
                     AttendeesWindow.Close();
                 }
             }
