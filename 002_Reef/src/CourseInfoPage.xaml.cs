@@ -98,11 +98,11 @@ namespace Reef
                 ComboBoxItem selector = (ComboBoxItem)sender;
                 if ((string)selector.Content == CourseInfoModel.StartPollingSessionText)
                 {
-                    MyContext.SelectedSessionModeIndex = 0;
+                    MyContext.SelectedSessionModeIndex = CourseInfoModel.POLLING_SESSION_MODE;
                 }
                 else if ((string)selector.Content == CourseInfoModel.StartQuizzingSessionText)
                 {
-                    MyContext.SelectedSessionModeIndex = 1;
+                    MyContext.SelectedSessionModeIndex = CourseInfoModel.QUIZZING_SESSION_MODE;
                 }
                 e.Handled = true;
                 MyContext.StartSession(null);
@@ -111,7 +111,7 @@ namespace Reef
 
         public void ResetSessionSelectionIndex()
         {
-            MyContext.SelectedSessionModeIndex = 0;
+            MyContext.SelectedSessionModeIndex = CourseInfoModel.POLLING_SESSION_MODE;
         }
     }
 }
