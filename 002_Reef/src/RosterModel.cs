@@ -544,11 +544,11 @@ namespace Reef
         {
             List<RosterEntryV4> retval = new List<RosterEntryV4>();
 
-            foreach (var fobId in c.ConflictUsersId)
+            foreach (var conflictUserId in c.ConflictUsersId)
             {
                 foreach (var participant in RosterParticipants)
                 {
-                    if (participant.Id == fobId)
+                    if (participant.Id == conflictUserId)
                     {
                         retval.Add(participant);
                     }
