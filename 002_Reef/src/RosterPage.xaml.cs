@@ -84,9 +84,9 @@ namespace Reef
             MyContext.LoadRoster();
         }
 
-        private void MyContext_Error(Exception message)
+        private void MyContext_Error(Exception error)
         {
-            ErrorMessage.Show(message);
+            ErrorMessage.Show(error);
         }
 
 
@@ -112,8 +112,8 @@ namespace Reef
         {
             if (sender is Button)
             {
-                Button w = (Button)sender;
-                var adapter = (RosterParticipantTableAdapter)w.Tag;
+                Button warningButton = (Button)sender;
+                var adapter = (RosterParticipantTableAdapter)warningButton.Tag;
                 var participants = MyContext.FindConflictedParticipants(adapter.Conflict);
                 var currentOwner = MyContext.FindCurrentOwner(adapter.Conflict);
                 participants.Add(currentOwner);
