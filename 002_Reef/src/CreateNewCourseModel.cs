@@ -77,7 +77,7 @@ namespace Reef {
         private string resultsViewable;
         private bool resultsVisibilitySetting1;
         private bool resultsVisibilitySetting2;
-        private int baseDisplayMode = 2;
+        private int baseDisplayMode = CourseSettingsV4.DISPLAY_MODE_NUMBER;
         private string baseFrequencyCode1 = "A";
         private string baseFrequencyCode2 = "A";
         private bool baseStationPluggedIn;
@@ -1144,21 +1144,21 @@ namespace Reef {
 
         public bool IsNoDisplayMode
         {
-            get { return BaseDisplayMode == 0; }
-            set { BaseDisplayMode = 0;}
+            get { return BaseDisplayMode == CourseSettingsV4.DISPLAY_MODE_NONE; }
+            set { BaseDisplayMode = CourseSettingsV4.DISPLAY_MODE_NONE;}
         }
 
         public bool IsPercentDisplayMode
         {
-            get { return BaseDisplayMode == 1; }
-            set { BaseDisplayMode = 1; }
+            get { return BaseDisplayMode == CourseSettingsV4.DISPLAY_MODE_PERCENT; }
+            set { BaseDisplayMode = CourseSettingsV4.DISPLAY_MODE_PERCENT; }
 
         }
 
         public bool IsNumberDisplayMode
         {
-            get { return BaseDisplayMode == 2; }
-            set { BaseDisplayMode = 2; }
+            get { return BaseDisplayMode == CourseSettingsV4.DISPLAY_MODE_NUMBER; }
+            set { BaseDisplayMode = CourseSettingsV4.DISPLAY_MODE_NUMBER; }
 
         }
 
