@@ -77,7 +77,7 @@ namespace Reef {
         private string resultsViewable;
         private bool resultsVisibilitySetting1;
         private bool resultsVisibilitySetting2;
-        private int baseDisplayMode = 2;
+        private int baseDisplayMode = CourseSettingsV4.DISPLAY_MODE_NUMBER;
         private string baseFrequencyCode1 = "A";
         private string baseFrequencyCode2 = "A";
         private bool baseStationPluggedIn;
@@ -97,7 +97,7 @@ namespace Reef {
 
         // quizzes
         private float participantEarnPoints = 1.0f;
-        private int participantDropSelection = 2;
+        private int participantDropSelection = ScoreSettingsDataV1.PARTICIPATION_DROPDOWN_75_PERCENT;
         private float pointsCorrectResponse = 1.0f;
 
         public bool DebugShowScreenshotOnSessionEnd { 
@@ -194,7 +194,7 @@ namespace Reef {
             SaturdayTime = DEFAULT_MEETING_TIME;
             SundayTime = DEFAULT_MEETING_TIME;
 
-            PointsPerQuestion = 1.0f;
+            PointsPerQuestion = DEFAULT_POINTS_PER_QUESTION;
             PointsPerQuestionString = PointsPerQuestion + "";
 
             NotifyStudentsWithInvalidToken = true;
@@ -626,7 +626,7 @@ namespace Reef {
         public CourseV7 CourseToUpdate {
             get { return courseToUpdate; }
             set {
-                if ((object)courseToUpdate != (object)value) {
+                if (courseToUpdate != value) {
                     courseToUpdate = value;
 
                     this.CourseName = courseToUpdate.CourseName;
@@ -1144,21 +1144,21 @@ namespace Reef {
 
         public bool IsNoDisplayMode
         {
-            get { return BaseDisplayMode == 0; }
-            set { BaseDisplayMode = 0;}
+            get { return BaseDisplayMode == CourseSettingsV4.DISPLAY_MODE_NONE; }
+            set { BaseDisplayMode = CourseSettingsV4.DISPLAY_MODE_NONE;}
         }
 
         public bool IsPercentDisplayMode
         {
-            get { return BaseDisplayMode == 1; }
-            set { BaseDisplayMode = 1; }
+            get { return BaseDisplayMode == CourseSettingsV4.DISPLAY_MODE_PERCENT; }
+            set { BaseDisplayMode = CourseSettingsV4.DISPLAY_MODE_PERCENT; }
 
         }
 
         public bool IsNumberDisplayMode
         {
-            get { return BaseDisplayMode == 2; }
-            set { BaseDisplayMode = 2; }
+            get { return BaseDisplayMode == CourseSettingsV4.DISPLAY_MODE_NUMBER; }
+            set { BaseDisplayMode = CourseSettingsV4.DISPLAY_MODE_NUMBER; }
 
         }
 
@@ -1440,10 +1440,8 @@ namespace Reef {
                     int secondsPart = timerCountdownValueSeconds % 60;
                     int minutesPart = (int)Math.Floor(timerCountdownValueSeconds / 60.0);
 
-                    DateTime newTimerCountdownValue;
                     DateTime now = DateTime.Now;
-                    newTimerCountdownValue = new DateTime(now.Year, DateTime.Now.Month, DateTime.Now.Day, 0, minutesPart, secondsPart);
-                    TimerCountdownValue = newTimerCountdownValue;
+                    TimerCountdownValue = new DateTime(now.Year, DateTime.Now.Month, DateTime.Now.Day, 0, minutesPart, secondsPart);
                     UpdateCurrentCourseState();
                 }
             }
@@ -1528,8 +1526,7 @@ namespace Reef {
                         if (int.TryParse(minutesAsString, NumberStyles.None, null, out minutes) && int.TryParse(secondsAsString, NumberStyles.None, null, out seconds)
                             && minutes * 60 + seconds < 60 * 60)
                         {
-                            int newProptedCountdownTimerSeconds = ((minutes * 60) + seconds);
-                            TimerCountdownValueSeconds = newProptedCountdownTimerSeconds;
+                            TimerCountdownValueSeconds = (minutes * 60) + seconds;
                         }
                     }
                     this.OnPropertyChanged(() => this.TimerCountdownValueString);
@@ -1959,7 +1956,7 @@ namespace Reef {
             DependencyResolver.Instance.SearchRestApi.RequestAutoComplete(
                 Institution,
                 25,
-                delegate(InstitutionCollection obj, Exception err, IReefEventLogNetworkErrorPayload eventPayload)
+                delegate(InstitutionCollection collection, Exception err, IReefEventLogNetworkErrorPayload eventPayload)
                 {
                 if (!ignoreSpinner)
                 {
@@ -1973,8 +1970,6 @@ namespace Reef {
                     ErrorMessage.Show(err);
                     return;
                 }
-
-                InstitutionCollection collection = obj;
 
                 if (collection == null)
                 {

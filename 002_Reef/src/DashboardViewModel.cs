@@ -171,10 +171,7 @@ namespace Reef
             }
             set
             {
-                bool isValid;
-                isValid = GravatarPathIsValid(value);
-
-                gravatarPath = isValid ? value : GRAVATAR_DEFAULT_PATH;
+                gravatarPath = GravatarPathIsValid(value) ? value : GRAVATAR_DEFAULT_PATH;
 
                 OnPropertyChanged(() => GravatarPath);
             }
@@ -510,7 +507,6 @@ namespace Reef
 
         public DashboardViewModel()
         {
-            // Stub action
             ContextualAction = DashboardContextualAction.NONE;
 
             IsSidebarEnabled = true;
@@ -670,7 +666,7 @@ namespace Reef
 
             if (Courses.Count == 0)
             {
-                // This calls SelectCourse(null), calls SwitchMode(None)
+                // Switching to AddCourse sets SelectedCourseAdapter to null, which calls SwitchMode(None)
                 if (CurrentModeShowsCourseSidebar() || CurrentViewMode == ViewMode.None)
                 {
                     SwitchMode(ViewMode.AddCourse);
@@ -893,7 +889,7 @@ namespace Reef
 
         public void SetSelectedSidebarItem(Guid courseId)
         {
-            // This causes OnAnyAdapterPropertyChanged to get called...
+            // This causes OnAnyCourseAdapterPropertyChanged to get called...
             SelectedCourseAdapter = null;
 
             var adapter = CourseSidebarAdapterList.FirstOrDefault(x => x.CourseId == courseId);
@@ -1006,14 +1002,14 @@ namespace Reef
 
         #region MODE_METHODS
 
-        private void SwitchMode(ViewMode callerObject)
+        private void SwitchMode(ViewMode mode)
         {
-            if (callerObject != ViewMode.None)
+            if (mode != ViewMode.None)
             {
-                CurrentViewMode = callerObject;
+                CurrentViewMode = mode;
             }
 
-            switch (callerObject)
+            switch (mode)
             {
                 #region CourseInfoPage
                 case ViewMode.Course:
@@ -1031,13 +1027,13 @@ namespace Reef
                     break;
                 #endregion HistoryPage
 
-                #region RosterPageV2
+                #region RosterPage
                 case ViewMode.Roster:
 
                     InvokeEvent(Navigate, typeof(RosterPage));
 
                     break;
-                #endregion RosterPageV2
+                #endregion RosterPage
 
                 #region ProfilePage
                 case ViewMode.Profile:
@@ -1317,7 +1313,7 @@ namespace Reef
         {
             SpinnerIsActive = true;
 
-            DependencyResolver.Instance.CredentialedRestApi.LoadSettings((obj, err, payload) =>
+            DependencyResolver.Instance.CredentialedRestApi.LoadSettings((resultSettings, err, payload) =>
             {
                 SpinnerIsActive = false;
                 if (err != null)
@@ -1331,7 +1327,6 @@ namespace Reef
                 }
                 else
                 {
-                    AllUserSettings resultSettings = obj;
                     if (resultSettings != null && resultSettings.Settings != null)
                     {
                         // Update Locally
