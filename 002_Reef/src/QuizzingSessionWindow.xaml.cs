@@ -213,9 +213,9 @@ namespace Reef
             // The socket is keyed by the session and course identifiers and wrapped by the API
             // object; both go to the view model, and this window keeps neither.
             FacilitatorSessionSocket facilitatorSessionSocket = DependencyResolver.Instance.CreateQuizzingFacilitatorSessionSocket(quizzingSession.Identifier, course.Identifier);
-            IFacilitatorSocketApi sessionReachValueCalculator = DependencyResolver.Instance.CreateFacilitatorSocketApi(facilitatorSessionSocket);
+            IFacilitatorSocketApi facilitatorSocketApi = DependencyResolver.Instance.CreateFacilitatorSocketApi(facilitatorSessionSocket);
 
-            DataContext = new QuizzingSessionViewModel(facilitatorSessionSocket, sessionReachValueCalculator, attendeesWindow.LastCourseAttendanceInfo, quizzingSession, course, profile);
+            DataContext = new QuizzingSessionViewModel(facilitatorSessionSocket, facilitatorSocketApi, attendeesWindow.LastCourseAttendanceInfo, quizzingSession, course, profile);
             AttendeesWindow = attendeesWindow;
             MyContext.ParticipantsOpen = attendeesWindowIsOpen;
         }
