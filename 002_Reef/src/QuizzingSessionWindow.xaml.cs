@@ -755,7 +755,7 @@ namespace Reef
                 // AttendeesWindowOwnershipReleased subscribers, if there are any.
                 if (AttendeesWindow.ShouldCloseOnSessionClose || !MyContext.ParticipantsOpen)
                 {
-                    AttendeesWindow.ChangeMode(AttendeesViewModel.SessionMode.NONE);   // closing in session mode disconnects the attendees socket
+                    AttendeesWindow.ChangeMode(AttendeesViewModel.SessionMode.NONE);   // in a session mode the attendees window cancels its own close
                     AttendeesWindow.Close();
                 }
                 else if (AttendeesWindowOwnershipReleased != null)
