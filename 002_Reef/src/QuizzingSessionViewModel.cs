@@ -1197,7 +1197,7 @@ namespace Reef
             
             foreach (var participant in participants)
             {
-                bool quizzingWindows = (QuizzingActive || QuizzingComplete);
+                bool quizStarted = (QuizzingActive || QuizzingComplete);
                 bool submitted = SubmittedParticipants.Contains(participant.Identifier);
                 int progressCounter = 0;
                 bool isClicker = false;
@@ -1216,7 +1216,7 @@ namespace Reef
                     inReefSessionList = false; 
                 }
                 
-                var participantAnswerAdapter = new QuizzingParticipantsDataGridAdapter(participant, quizzingWindows, submitted, isClicker, progressCounter,
+                var participantAnswerAdapter = new QuizzingParticipantsDataGridAdapter(participant, quizStarted, submitted, isClicker, progressCounter,
                     Session.Quiz.NumberOfQuestions, inReefSessionList, OnParticipantProgressChanged);
 
                 allJoinedParticipantsAdapter_Tmp.Add(participantAnswerAdapter);
