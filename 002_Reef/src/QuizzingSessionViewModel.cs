@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows;
 using ReefClientAPI.Services.Implementations;
 using ReefUI.Utilities;
-using ReefClientAPI.FacilitatorApi.Interfaces;
 using System.Reflection;
 
 namespace Reef
@@ -1099,8 +1098,6 @@ namespace Reef
             {
                 UserAccountData.Instance.Settings.ResultsWarningMessageHidden = true;
                 SpinnerIsActive = true;
-                IFacilitatorCredentialedRestApi rest = Reef.Services.DependencyResolver.Instance.CredentialedRestApi;
-                UserSettings settings = UserAccountData.Instance.Settings;
                 NetworkRequestCallback<object> callback = (obj, err, payload) =>
                 {
                     SpinnerIsActive = false;
@@ -1114,7 +1111,7 @@ namespace Reef
                         InvokeEvent(ErrorEvent, new Exception("Could not update user setting."));
                     }
                 };
-                rest.UpdateSettings(settings, callback);
+                Reef.Services.DependencyResolver.Instance.CredentialedRestApi.UpdateSettings(UserAccountData.Instance.Settings, callback);
             }
         }
 
@@ -1452,8 +1449,7 @@ namespace Reef
                     EventLogger.Logger.LogEventPayload(eventPayload);
 
                     // reset all questions, so that the textbox gets forced to update to the last value
-                    var allQuestionsNew = new Dictionary<Guid, QuestionV5>(AllQuestions);
-                    AllQuestions = allQuestionsNew;
+                    AllQuestions = new Dictionary<Guid, QuestionV5>(AllQuestions);
                     if (IsSavedSession)
                     { InvokeEvent(SavedSessionErrorEvent, new Exception("Could not set feedback.")); }
                     else
@@ -1639,9 +1635,7 @@ namespace Reef
                     return;
                 }
 
-                FullSessionState fullSessionState = obj;
-
-                SetupFromFullSessionState(fullSessionState);
+                SetupFromFullSessionState(obj);
 
                 // Only open session socket if state loaded successfully
                 FacilitatorSessionSocket.Connect();
