@@ -1472,7 +1472,7 @@ namespace Reef
                 return;
             }
 
-            // if not connected, just add the question locally
+            // if not connected, just add the question
             if (App.GatewayClient.RefreshedConnectedState() && (AllQuestions.Count + 1 > 99))
             {
                 InvokeEvent(ShowClickerWarningDialogEvent);
@@ -1835,7 +1835,7 @@ namespace Reef
 
         #endregion
 
-        #region Reconnect timer
+        #region Quiz toolbar timer
 
         private void QuizToolbarTimer_Tick(object sender, EventArgs e)
         {
