@@ -363,8 +363,7 @@ namespace Reef
                 }
                 else
                 {
-                    FullSessionState s = state;
-                    InvokeEvent(QuizSettingsUpdatedEvent, s);
+                    InvokeEvent(QuizSettingsUpdatedEvent, state);
                 }
             });
         }
