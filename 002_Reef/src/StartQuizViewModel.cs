@@ -324,7 +324,7 @@ namespace Reef
             }
 
             // Both bounds are inclusive: 1 and 999 pass, while 0.5 and 1000 fail.
-            if (PointsPerQuestion < 1 || PointsPerQuestion > 999)
+            if (PointsPerQuestion < Constants.QUIZZING_MIN_POINTS || PointsPerQuestion > Constants.QUIZZING_MAX_POINTS)
             {
                 SetSubmitError(() => PointsPerQuestionString, "Points per question must be between 1 and 999.");
                 return false;
