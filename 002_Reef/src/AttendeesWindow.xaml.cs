@@ -189,7 +189,7 @@ namespace Reef
 
         private void ParticipantsProgressPercentUpdatedEvent(int effectiveAnswers, int effectiveTotalAnswers)
         {
-            var progress = effectiveTotalAnswers > 0 ? ((float)effectiveAnswers / (float)effectiveTotalAnswers) : 0;
+            var progress = effectiveTotalAnswers > 0 ? ((float)effectiveAnswers / effectiveTotalAnswers) : 0;
             int percent = (int)Math.Round(100 * progress);
             percent = Math.Max(percent, 0);
             percent = Math.Min(percent, 100);
