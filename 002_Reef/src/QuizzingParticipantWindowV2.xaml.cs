@@ -62,7 +62,7 @@ namespace Reef
 
         private void MyContext_ParticipantsProgressPercentUpdatedEvent(int effectiveAnswers, int effectiveTotalAnswers)
         {
-            float percentAnswered = (float)effectiveAnswers / (float)effectiveTotalAnswers;
+            float percentAnswered = (float)effectiveAnswers / effectiveTotalAnswers;
             int percent = (int)Math.Round(100.0f * percentAnswered);
             percent = Math.Max(percent, 0);
             percent = Math.Min(percent, 100);
