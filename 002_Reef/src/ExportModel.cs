@@ -158,7 +158,7 @@ namespace Reef
             if (TotalBytes > 0L)
             {
                 ProgressIndeterminate = false;
-                ProgressPercent = (double)TotalProcessedBytes / (double)TotalBytes;
+                ProgressPercent = (double)TotalProcessedBytes / TotalBytes;
             }
             else
             {
