@@ -482,15 +482,15 @@ namespace Reef {
                     progress = new VoteProgress(0, false);
                 var hasSubmitted = SubmittedParticipants.FirstOrDefault(x => x == adapter.UserId) != Guid.Empty;
 
-                bool clickerConnected = false; // True if have passed server check in (found in current attendance status), doesn't mean the clicker is still running quiz
+                bool currentlyConnected = false; // True if have passed server check in (found in current attendance status), doesn't mean the clicker is still running quiz
 
                 // Unless this is a clicker vote that was already submitted, report whether the participant is found in the list of connected participants
                 if (!progress.IsVoteFromClicker || hasSubmitted == false) {
                     if (Participants.FirstOrDefault(x => x.Identifier == adapter.UserId) != null)
-                        clickerConnected = true;
+                        currentlyConnected = true;
                 }
 
-                adapter.Update(QuizStarted, hasSubmitted, progress.IsVoteFromClicker, progress.Votes, TotalQuizQuestionCount, clickerConnected);
+                adapter.Update(QuizStarted, hasSubmitted, progress.IsVoteFromClicker, progress.Votes, TotalQuizQuestionCount, currentlyConnected);
             };
             foreach (var adapter in AttendingPollingParticipantsAdapterList)
                 updatePollingAdapter(adapter);
