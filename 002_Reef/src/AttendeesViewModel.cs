@@ -482,7 +482,7 @@ namespace Reef {
                     progress = new VoteProgress(0, false);
                 var hasSubmitted = SubmittedParticipants.FirstOrDefault(x => x == adapter.UserId) != Guid.Empty;
 
-                bool currentlyConnected = false; // True if have passed server check in (found in current attendance status), doesn't mean the clicker is still running quiz
+                bool currentlyConnected = false; // True if have passed server check in (found in the session's current participants), doesn't mean the clicker is still running quiz
 
                 // Unless this is a clicker vote that was already submitted, report whether the participant is found in the list of connected participants
                 if (!progress.IsVoteFromClicker || hasSubmitted == false) {
