@@ -511,30 +511,30 @@ namespace Reef {
 
         private static void PopulateCollectionFromAttendanceData<T>(List<AttendanceParticipantResponseV1> participants, Collection<T> attendingCollection,
             Collection<T> nonAttendingCollection) where T : AttendanceParticipantIdentifiable, new() {
-            List<T> collectionsToRemove = new List<T>();
+            List<T> adaptersToRemove = new List<T>();
             // attending participants first
             foreach (T adapter in attendingCollection) {
                 var participant = participants.FirstOrDefault(x => x.UserId == adapter.Id);
                 if (participant == null) {
-                    collectionsToRemove.Add(adapter);
+                    adaptersToRemove.Add(adapter);
                 }
             }
 
-            foreach (T deleteAdapter in collectionsToRemove) {
+            foreach (T deleteAdapter in adaptersToRemove) {
                 attendingCollection.Remove(deleteAdapter);
             }
 
-            collectionsToRemove.Clear();
+            adaptersToRemove.Clear();
 
             // remove non attending adapters without a participant.
             foreach (T adapter in nonAttendingCollection) {
                 var participant = participants.FirstOrDefault(x => x.UserId == adapter.Id);
                 if (participant == null) {
-                    collectionsToRemove.Add(adapter);
+                    adaptersToRemove.Add(adapter);
                 }
             }
 
-            foreach (T deleteAdapter in collectionsToRemove) {
+            foreach (T deleteAdapter in adaptersToRemove) {
                 nonAttendingCollection.Remove(deleteAdapter);
             }
 
@@ -604,15 +604,15 @@ namespace Reef {
             }
 
             // Remove all invalid participants from attending collection.
-            List<T> collectionsToRemove = new List<T>();
+            List<T> adaptersToRemove = new List<T>();
             foreach (T adapter in attendingCollection) {
                 var participant = participants.FirstOrDefault(x => x.Identifier == adapter.Id);
                 if (participant == null) {
-                    collectionsToRemove.Add(adapter);
+                    adaptersToRemove.Add(adapter);
                 }
             }
 
-            foreach (T deleteAdapter in collectionsToRemove) {
+            foreach (T deleteAdapter in adaptersToRemove) {
                 attendingCollection.Remove(deleteAdapter);
             }
 
