@@ -64,25 +64,25 @@ namespace Reef
             add
             {
                 PropertyChangedEventHandler handler = propertyChanged;
-                PropertyChangedEventHandler h2;
+                PropertyChangedEventHandler original;
                 do
                 {
-                    h2 = handler;
-                    PropertyChangedEventHandler h3 = (PropertyChangedEventHandler)Delegate.Combine(h2, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref propertyChanged, h3, h2);
-                } while (handler != h2);
+                    original = handler;
+                    PropertyChangedEventHandler combined = (PropertyChangedEventHandler)Delegate.Combine(original, value);
+                    handler = System.Threading.Interlocked.CompareExchange(ref propertyChanged, combined, original);
+                } while (handler != original);
             }
             remove
             {
                 PropertyChangedEventHandler handler = propertyChanged;
-                PropertyChangedEventHandler h2;
+                PropertyChangedEventHandler original;
                 do
                 {
-                    h2 = handler;
-                    PropertyChangedEventHandler h3 = (PropertyChangedEventHandler)Delegate.Remove(h2, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref propertyChanged, h3, h2);
+                    original = handler;
+                    PropertyChangedEventHandler remaining = (PropertyChangedEventHandler)Delegate.Remove(original, value);
+                    handler = System.Threading.Interlocked.CompareExchange(ref propertyChanged, remaining, original);
                 }
-                while (handler != h2);
+                while (handler != original);
             }
         }
 
