@@ -409,7 +409,7 @@ namespace Reef
             string[] formats = { "reef", "lms" };
 
             List<Guid> sessionIdList = new List<Guid>();
-            DateTime now = this.Sessions[0].StartDate;
+            DateTime firstSessionStartDate = this.Sessions[0].StartDate;
 
             foreach (PastSession pastSession in this.Sessions)
             {
@@ -418,7 +418,7 @@ namespace Reef
                     sessionIdList.Add(pastSession.Identifier);
                 }
             }
-            this.ExportModel.GetSupportedFormatsAndExport(formats, "REEF_All_Session_Export", CourseId, sessionIdList, now);
+            this.ExportModel.GetSupportedFormatsAndExport(formats, "REEF_All_Session_Export", CourseId, sessionIdList, firstSessionStartDate);
         }
 
 
