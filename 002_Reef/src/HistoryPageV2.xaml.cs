@@ -108,9 +108,9 @@ namespace Reef
         }
 
         //Error handler
-        private void MyContext_Error(Exception message)
+        private void MyContext_Error(Exception exception)
         {
-            ErrorMessage.Show(message);
+            ErrorMessage.Show(exception);
         }
 
         //Handle opening a session on double click
