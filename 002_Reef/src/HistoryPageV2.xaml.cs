@@ -121,8 +121,8 @@ namespace Reef
                 System.Windows.Controls.DataGridRow dataGridRow = (System.Windows.Controls.DataGridRow)sender;
                 SessionHistoryTableAdapter tableAdapter = (SessionHistoryTableAdapter)dataGridRow.Item;
 
-                // Skips sessions the adapter reports as already open, so a second double click
-                // does not start another load.
+                // Skips sessions the adapter reports as still open, that is without an end date,
+                // so only ended sessions are loaded for viewing.
                 if (tableAdapter.Session != null && !tableAdapter.IsSessionOpen)
                 {
                     MyContext.OpenSession(tableAdapter.Session);
