@@ -6,7 +6,7 @@ using System;
 namespace Reef
 {
 	/// <summary>
-	/// Used by the App (ResultsWindow) to support PastSessions. Uniquely identifies a participant model and their top level adapter view
+	/// Used by the AttendeesViewModel to keep its lists in step with the session's participants. Uniquely identifies a participant model and their top level adapter view
 	/// </summary>
 	public interface SessionParticipantIdentifiable
 	{
