@@ -28,7 +28,7 @@ namespace Reef
 
         /// <summary>
         /// Compare the two participant rows.  Sorts the participants by their names alphabetically, followed by ordering them
-        /// by their progress in the module.  If the sort direction is descending, the participant names are placed in reverse
+        /// by their progress in the quiz.  If the sort direction is descending, the participant names are placed in reverse
         /// alphabetical order instead of ascending alphabetical order.
         /// </summary>
         /// <param name="x">The first participant row</param>
@@ -122,7 +122,7 @@ namespace Reef
         }
 
         /// <summary>
-        /// Compares the two participants based on their progress in the module.  If the progresses are identical, the names are compared.  The sorting
+        /// Compares the two participants based on their progress in the quiz.  If the progresses are identical, the names are compared.  The sorting
         /// direction is taken into account.
         /// </summary>
         /// <param name="x">The first participant row to compare</param>
