@@ -1508,12 +1508,12 @@ namespace Reef
                     return;
                 }
 
-                FullSessionState fullQuestionState = obj;
+                FullSessionState fullSessionState = obj;
                 // update the session
-                SetupFromFullSessionState(fullQuestionState);
+                SetupFromFullSessionState(fullSessionState);
 
                 QuestionV5 foundQuestion = null;
-                foreach (var fsQuestion in fullQuestionState.Questions)
+                foreach (var fsQuestion in fullSessionState.Questions)
                 {
                     if (fsQuestion.QuestionNumber == previousSelectedQuestionNumber + 1)
                     {
