@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows;
 using ReefClientAPI.Services.Implementations;
 using ReefUI.Utilities;
-using ReefClientAPI.FacilitatorApi.Interfaces;
 using System.Reflection;
 
 namespace Reef
@@ -1099,8 +1098,6 @@ namespace Reef
             {
                 UserAccountData.Instance.Settings.ResultsWarningMessageHidden = true;
                 SpinnerIsActive = true;
-                IFacilitatorCredentialedRestApi rest = Reef.Services.DependencyResolver.Instance.CredentialedRestApi;
-                UserSettings settings = UserAccountData.Instance.Settings;
                 NetworkRequestCallback<object> callback = (obj, err, payload) =>
                 {
                     SpinnerIsActive = false;
@@ -1114,7 +1111,7 @@ namespace Reef
                         InvokeEvent(ErrorEvent, new Exception("Could not update user setting."));
                     }
                 };
-                rest.UpdateSettings(settings, callback);
+                Reef.Services.DependencyResolver.Instance.CredentialedRestApi.UpdateSettings(UserAccountData.Instance.Settings, callback);
             }
         }
 
@@ -1197,7 +1194,7 @@ namespace Reef
             
             foreach (var participant in participants)
             {
-                bool quizzingWindows = (QuizzingActive || QuizzingComplete);
+                bool quizStarted = (QuizzingActive || QuizzingComplete);
                 bool submitted = SubmittedParticipants.Contains(participant.Identifier);
                 int progressCounter = 0;
                 bool isClicker = false;
@@ -1216,7 +1213,7 @@ namespace Reef
                     inReefSessionList = false; 
                 }
                 
-                var participantAnswerAdapter = new QuizzingParticipantsDataGridAdapter(participant, quizzingWindows, submitted, isClicker, progressCounter,
+                var participantAnswerAdapter = new QuizzingParticipantsDataGridAdapter(participant, quizStarted, submitted, isClicker, progressCounter,
                     Session.Quiz.NumberOfQuestions, inReefSessionList, OnParticipantProgressChanged);
 
                 allJoinedParticipantsAdapter_Tmp.Add(participantAnswerAdapter);
@@ -1452,8 +1449,7 @@ namespace Reef
                     EventLogger.Logger.LogEventPayload(eventPayload);
 
                     // reset all questions, so that the textbox gets forced to update to the last value
-                    var allQuestionsNew = new Dictionary<Guid, QuestionV5>(AllQuestions);
-                    AllQuestions = allQuestionsNew;
+                    AllQuestions = new Dictionary<Guid, QuestionV5>(AllQuestions);
                     if (IsSavedSession)
                     { InvokeEvent(SavedSessionErrorEvent, new Exception("Could not set feedback.")); }
                     else
@@ -1476,7 +1472,7 @@ namespace Reef
                 return;
             }
 
-            // if not connected, just add the question locally
+            // if not connected, just add the question
             if (App.GatewayClient.RefreshedConnectedState() && (AllQuestions.Count + 1 > 99))
             {
                 InvokeEvent(ShowClickerWarningDialogEvent);
@@ -1512,12 +1508,12 @@ namespace Reef
                     return;
                 }
 
-                FullSessionState fullQuestionState = obj;
+                FullSessionState fullSessionState = obj;
                 // update the session
-                SetupFromFullSessionState(fullQuestionState);
+                SetupFromFullSessionState(fullSessionState);
 
                 QuestionV5 foundQuestion = null;
-                foreach (var fsQuestion in fullQuestionState.Questions)
+                foreach (var fsQuestion in fullSessionState.Questions)
                 {
                     if (fsQuestion.QuestionNumber == previousSelectedQuestionNumber + 1)
                     {
@@ -1639,9 +1635,7 @@ namespace Reef
                     return;
                 }
 
-                FullSessionState fullSessionState = obj;
-
-                SetupFromFullSessionState(fullSessionState);
+                SetupFromFullSessionState(obj);
 
                 // Only open session socket if state loaded successfully
                 FacilitatorSessionSocket.Connect();
@@ -1841,7 +1835,7 @@ namespace Reef
 
         #endregion
 
-        #region Reconnect timer
+        #region Quiz toolbar timer
 
         private void QuizToolbarTimer_Tick(object sender, EventArgs e)
         {

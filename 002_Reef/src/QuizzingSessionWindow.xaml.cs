@@ -213,9 +213,9 @@ namespace Reef
             // The socket is keyed by the session and course identifiers and wrapped by the API
             // object; both go to the view model, and this window keeps neither.
             FacilitatorSessionSocket facilitatorSessionSocket = DependencyResolver.Instance.CreateQuizzingFacilitatorSessionSocket(quizzingSession.Identifier, course.Identifier);
-            IFacilitatorSocketApi sessionReachValueCalculator = DependencyResolver.Instance.CreateFacilitatorSocketApi(facilitatorSessionSocket);
+            IFacilitatorSocketApi facilitatorSocketApi = DependencyResolver.Instance.CreateFacilitatorSocketApi(facilitatorSessionSocket);
 
-            DataContext = new QuizzingSessionViewModel(facilitatorSessionSocket, sessionReachValueCalculator, attendeesWindow.LastCourseAttendanceInfo, quizzingSession, course, profile);
+            DataContext = new QuizzingSessionViewModel(facilitatorSessionSocket, facilitatorSocketApi, attendeesWindow.LastCourseAttendanceInfo, quizzingSession, course, profile);
             AttendeesWindow = attendeesWindow;
             MyContext.ParticipantsOpen = attendeesWindowIsOpen;
         }
@@ -755,7 +755,7 @@ namespace Reef
                 // AttendeesWindowOwnershipReleased subscribers, if there are any.
                 if (AttendeesWindow.ShouldCloseOnSessionClose || !MyContext.ParticipantsOpen)
                 {
-                    AttendeesWindow.ChangeMode(AttendeesViewModel.SessionMode.NONE);   // closing in session mode disconnects the attendees socket
+                    AttendeesWindow.ChangeMode(AttendeesViewModel.SessionMode.NONE);   // in a session mode the attendees window cancels its own close
                     AttendeesWindow.Close();
                 }
                 else if (AttendeesWindowOwnershipReleased != null)
