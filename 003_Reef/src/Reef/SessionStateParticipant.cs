@@ -10,7 +10,7 @@ namespace Reef
         public Guid Identifier { get; set; }
 
         [JsonProperty("name")]
-        public String FacilitatorName { get; set; }
+        public String Name { get; set; }
 
         [JsonProperty("dateAdded")]
         [JsonConverter(typeof(DateMillisecondsJsonConverter))]
