@@ -587,7 +587,7 @@ namespace Reef
                 }
 
                 RosterParticipants.Clear();
-                foreach (var item in obj.SessionParticipants)
+                foreach (var item in obj.RosterEntries)
                 {
                     RosterParticipants.Add(item);
                 }

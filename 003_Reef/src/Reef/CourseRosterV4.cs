@@ -11,11 +11,11 @@ namespace Reef {
         public const String MULTIPLE_REGISTERED_CLICKER_MESSAGE = "MULTIPLE_REGISTERED_CLICKER";
 
         [JsonProperty("rosterEntries")]
-        public List<RosterEntryV4> SessionParticipants { get; set; }
+        public List<RosterEntryV4> RosterEntries { get; set; }
 
         public CourseRosterV4()
         {
-            this.SessionParticipants = new List<RosterEntryV4>();
+            this.RosterEntries = new List<RosterEntryV4>();
         }
     }
 
