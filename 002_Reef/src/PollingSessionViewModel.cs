@@ -1119,7 +1119,7 @@ namespace Reef {
       }
       EndSessionRequestInProgress = true;
       InvokeEvent(EndSessionRequestDidStart);
-      ISocketApi.CloseSession(Session.Identifier, (string result, Exception error, IReefEventLogNetworkErrorPayload sliverPayload) => {
+      ISocketApi.CloseSession(Session.Identifier, (string result, Exception error, IReefEventLogNetworkErrorPayload eventPayload) => {
         if (error != null) {
           EndSessionRequestFailed = true;
           if (!IsSessionClosed) {
