@@ -749,10 +749,10 @@ namespace Reef {
     public UInt16 SelectedQuestionType {
       get {
         switch (SelectedQuestionTypeIndex) {
-          case 0: return 1;
-          case 1: return 3;
-          case 2: return 2;
-          case 3: return 5;
+          case 0: return POLLING_QUESTION_TYPE.MULTIPLE_CHOICE;
+          case 1: return POLLING_QUESTION_TYPE.SHORT_ANSWER;
+          case 2: return POLLING_QUESTION_TYPE.NUMERIC;
+          case 3: return POLLING_QUESTION_TYPE.TARGET;
           default: return 0;
         }
       }
@@ -762,7 +762,7 @@ namespace Reef {
       get {
         UInt16 selectedQuestionType = SelectedQuestionType;
 
-        if (selectedQuestionType == 2) {
+        if (selectedQuestionType == POLLING_QUESTION_TYPE.NUMERIC) {
           return 8;
         } else {
           return 140;
@@ -1637,7 +1637,7 @@ namespace Reef {
       if (question == null) {
         return answers;
       }
-      bool isMultipleChoice = question.QuestionType == 1;
+      bool isMultipleChoice = question.QuestionType == POLLING_QUESTION_TYPE.MULTIPLE_CHOICE;
       foreach (QuestionAnswerBucket bucket in buckets) {
         //Make answers lowercase for multilpe choice questions so all choice events are normalized (eg: a&B = a&b)
         string key = isMultipleChoice ? bucket.BucketLabel.ToLower() : bucket.BucketLabel;
