@@ -161,7 +161,7 @@ namespace Reef
 
             OnExpandedChanged();
 
-            App.GatewayClient.GatewayEvent += OnInstructorRemoveEvent;
+            App.GatewayClient.GatewayEvent += OnInstructorRemoteEvent;
         }
 
         private void Window_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -402,7 +402,7 @@ namespace Reef
             }
 
             this.AttendeesWindow = null;
-            App.GatewayClient.GatewayEvent -= OnInstructorRemoveEvent;
+            App.GatewayClient.GatewayEvent -= OnInstructorRemoteEvent;
             this.DataContext = null;
             if (SessionClosed != null)
             {
@@ -611,7 +611,7 @@ namespace Reef
         #endregion
 
         #region HandleRemoteEvents
-        public void OnInstructorRemoveEvent(object source, GatewayEventArgs e)
+        public void OnInstructorRemoteEvent(object source, GatewayEventArgs e)
         {
             if (MyContext.IgnoreInstructorRemoteEvents || MyContext.DeleteWindowOpen || MyContext.IsCourseSettingsWindowOpen)
             {
