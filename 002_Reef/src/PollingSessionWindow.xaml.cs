@@ -178,7 +178,7 @@ namespace Reef
                 oldContext.SessionClosedEvent -= MyContext_SessionClosed;
                 oldContext.TakeScreenshot = null;
                 oldContext.ActiveSessionErrorEvent -= MyContext_Error;
-                oldContext.SessionReconnectErrorEvent -= SessionReconnectErrorEvent;
+                oldContext.SessionReconnectErrorEvent -= MyContext_SessionReconnectError;
                 oldContext.EndSessionRequestDidFail -= MyContext_EndSessionRequestFailure;
                 oldContext.EndSessionRequestDidStart -= MyContext_EndSessionRequestStart;
                 oldContext.CourseAttendanceInfoUpdatedEvent -= MyContext_CourseAttendanceSessionStatusUpdatedEvent;
@@ -198,7 +198,7 @@ namespace Reef
                 newContext.SessionClosedEvent += MyContext_SessionClosed;
                 newContext.TakeScreenshot = TakeScreenshot;
                 newContext.ActiveSessionErrorEvent += MyContext_Error;
-                newContext.SessionReconnectErrorEvent += SessionReconnectErrorEvent;
+                newContext.SessionReconnectErrorEvent += MyContext_SessionReconnectError;
                 newContext.EndSessionRequestDidFail += MyContext_EndSessionRequestFailure;
                 newContext.EndSessionRequestDidStart += MyContext_EndSessionRequestStart;
                 newContext.CourseAttendanceInfoUpdatedEvent += MyContext_CourseAttendanceSessionStatusUpdatedEvent;
@@ -256,7 +256,7 @@ namespace Reef
             }
         }
 
-        private void SessionReconnectErrorEvent()
+        private void MyContext_SessionReconnectError()
         {
             deferClose = true;
             System.Windows.Forms.MessageBox.Show("Please check your network connection. Your previous session may still appear open to participants until you start a new session.", "Lost Network Connection", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error, System.Windows.Forms.MessageBoxDefaultButton.Button1, TaskModalOption);
