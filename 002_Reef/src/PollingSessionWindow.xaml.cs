@@ -618,7 +618,7 @@ namespace Reef
                 return;
             }
 
-            uint[] p_questionTypes = new uint[] { 1, 3, 2, 5 };
+            uint[] p_questionTypes = new uint[] { POLLING_QUESTION_TYPE.MULTIPLE_CHOICE, POLLING_QUESTION_TYPE.SHORT_ANSWER, POLLING_QUESTION_TYPE.NUMERIC, POLLING_QUESTION_TYPE.TARGET };
 
             EventType type = e.GetInfo();
             switch (type)
@@ -702,7 +702,7 @@ namespace Reef
 
                                 List<String> list = new List<string>();
 
-                                if (viewModel.SelectedQuestionAnswerAdapter.QuestionType == 1)
+                                if (viewModel.SelectedQuestionAnswerAdapter.QuestionType == POLLING_QUESTION_TYPE.MULTIPLE_CHOICE)
                                 {
                                     list.AddRange(viewModel.SelectedQuestionAnswerAdapter.QuestionAnswers.Keys);
                                     list.Sort();
@@ -710,8 +710,8 @@ namespace Reef
                                     String correctAnswer = list[viewModel.SelectedQuestionHighlightedAnswerIndex];
                                     MyContext.ToggleCorrectAnswerForSelectedQuestion(MyContext_Error, viewModel.SelectedQuestionAnswerAdapter.QuestionId, correctAnswer);
                                 }
-                                else if (viewModel.SelectedQuestionAnswerAdapter.QuestionType == 3 ||
-                                         viewModel.SelectedQuestionAnswerAdapter.QuestionType == 2)
+                                else if (viewModel.SelectedQuestionAnswerAdapter.QuestionType == POLLING_QUESTION_TYPE.SHORT_ANSWER ||
+                                         viewModel.SelectedQuestionAnswerAdapter.QuestionType == POLLING_QUESTION_TYPE.NUMERIC)
                                 {
                                     PollingBucketedAnswerDataGridAdapter answer = viewModel.SelectedQuestionHighlightedAnswerItem;
                                     MyContext.ToggleCorrectAnswerForSelectedQuestion(MyContext_Error, viewModel.SelectedQuestionAnswerAdapter.QuestionId, answer.Answer);
