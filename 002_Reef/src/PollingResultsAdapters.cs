@@ -244,10 +244,10 @@ PropertyChangedNotificationInterceptor.Intercept(this, onPropertyChanged, proper
             }
         }
 
-        private List<TargetGradedAnswerDataV1> _targetScore;
+        private List<TargetGradedAnswerDataV1> _targetPoints;
         public List<TargetGradedAnswerDataV1> TargetPoints {
             get {
-                return _targetScore;
+                return _targetPoints;
             }
 
             set {
@@ -255,7 +255,7 @@ PropertyChangedNotificationInterceptor.Intercept(this, onPropertyChanged, proper
                     value = new List<TargetGradedAnswerDataV1>();
                 }
 
-                _targetScore = value;
+                _targetPoints = value;
                 OnPropertyChanged("TargetPoints");
                 SetNormalizedScore();
             }
