@@ -176,12 +176,12 @@ PropertyChangedNotificationInterceptor.Intercept(this, onPropertyChanged, proper
             QuestionAnswers = questionAnswers;
 
             // Get regions for correct answers
-            var shortAnswerRegions = new List<REEF_Geometry>();
-            foreach (TargetGradeLocationData shortAnswerLocation in question.TargetData.CorrectLocations) {
-                shortAnswerRegions.Add(shortAnswerLocation.Geometry);
+            var correctRegions = new List<REEF_Geometry>();
+            foreach (TargetGradeLocationData correctLocation in question.TargetData.CorrectLocations) {
+                correctRegions.Add(correctLocation.Geometry);
             }
 
-            CorrectAnswerRegions = shortAnswerRegions;
+            CorrectAnswerRegions = correctRegions;
             TargetPoints = question.TargetData.GradedAnswers;
         }
 
