@@ -120,8 +120,7 @@ namespace Reef {
         }
 
         public virtual void OnPropertyChanged(string propertyName) {
-            Action onPropertyChanged = () => this.InnerOnPropertyChanged(propertyName);
-PropertyChangedNotificationInterceptor.Intercept(this, onPropertyChanged, propertyName);
+            PropertyChangedNotificationInterceptor.Intercept(this, () => this.InnerOnPropertyChanged(propertyName), propertyName);
         }
 
         #endregion  // INotifyPropertyChanged Implementation
@@ -579,8 +578,7 @@ PropertyChangedNotificationInterceptor.Intercept(this, onPropertyChanged, proper
         }
 
         public virtual void OnPropertyChanged(string propertyName) {
-            Action onPropertyChanged = () => this.InnerOnPropertyChanged(propertyName);
-PropertyChangedNotificationInterceptor.Intercept(this, onPropertyChanged, propertyName);
+            PropertyChangedNotificationInterceptor.Intercept(this, () => this.InnerOnPropertyChanged(propertyName), propertyName);
         }
 
         #endregion  // INotifyPropertyChanged Implementation
@@ -791,8 +789,7 @@ PropertyChangedNotificationInterceptor.Intercept(this, onPropertyChanged, proper
         }
 
         public virtual void OnPropertyChanged(string propertyName) {
-            Action onPropertyChanged = () => this.InnerOnPropertyChanged(propertyName);
-PropertyChangedNotificationInterceptor.Intercept(this, onPropertyChanged, propertyName);
+            PropertyChangedNotificationInterceptor.Intercept(this, () => this.InnerOnPropertyChanged(propertyName), propertyName);
         }
 
         #endregion  // INotifyPropertyChanged Implementation
