@@ -132,8 +132,7 @@ namespace Reef
 
 		public virtual void OnPropertyChanged(string propertyName)
 		{
-			Action action = () => InnerOnPropertyChanged(propertyName);
-			PropertyChangedNotificationInterceptor.Intercept(this, action, propertyName);
+			PropertyChangedNotificationInterceptor.Intercept(this, () => InnerOnPropertyChanged(propertyName), propertyName);
 		}
 
 		#endregion
