@@ -27,8 +27,7 @@ namespace Reef
         // Using a level of indirection so that interception can still occur when the level of indirection is removed.  Otherwise the call to OnPropertyChanged("MyProperty") and OnPropertyChanged("MyProperty2") would both return "OnPropertyChanged".
         public virtual void OnPropertyChanged(string propertyName)
         {
-            Action action = () => InnerOnPropertyChanged(propertyName);
-            Utilities.PropertyChangedNotificationInterceptor.Intercept(this, action, propertyName);
+            Utilities.PropertyChangedNotificationInterceptor.Intercept(this, () => InnerOnPropertyChanged(propertyName), propertyName);
         }
 
         private PollingSessionViewModel _parentModel;
