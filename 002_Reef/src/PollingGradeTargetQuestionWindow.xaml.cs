@@ -401,26 +401,26 @@ namespace Reef {
                         {
                             if (figure.Segments.Count == 3)
                             {
-                                CornerBoxAdorner br = new CornerBoxAdorner(
+                                CornerBoxAdorner topRight = new CornerBoxAdorner(
                                     elements[0],
                                     ConerBoxAdornerEdge.TOP | ConerBoxAdornerEdge.RIGHT,
                                     this.ClampAdornerLayerPointToImage,
                                     this.OnCorrectAnswerRectResized
                                 );
-                                CornerBoxAdorner bl = new CornerBoxAdorner(
+                                CornerBoxAdorner bottomRight = new CornerBoxAdorner(
                                     elements[0],
                                     ConerBoxAdornerEdge.BOTTOM | ConerBoxAdornerEdge.RIGHT,
                                     this.ClampAdornerLayerPointToImage,
                                     this.OnCorrectAnswerRectResized
                                 );
-                                CornerBoxAdorner tr = new CornerBoxAdorner(
+                                CornerBoxAdorner bottomLeft = new CornerBoxAdorner(
                                     elements[0],
                                     ConerBoxAdornerEdge.BOTTOM | ConerBoxAdornerEdge.LEFT,
                                     this.ClampAdornerLayerPointToImage,
                                     this.OnCorrectAnswerRectResized
 
                                 );
-                                CornerBoxAdorner tl = new CornerBoxAdorner(
+                                CornerBoxAdorner topLeft = new CornerBoxAdorner(
                                     elements[0],
                                     ConerBoxAdornerEdge.TOP | ConerBoxAdornerEdge.LEFT,
                                     this.ClampAdornerLayerPointToImage,
@@ -435,10 +435,10 @@ namespace Reef {
                                 );
 
                                 List<CornerBoxAdorner> adornerList = new List<CornerBoxAdorner>();
-                                adornerList.Add(br);
-                                adornerList.Add(bl);
-                                adornerList.Add(tr);
-                                adornerList.Add(tl);
+                                adornerList.Add(topRight);
+                                adornerList.Add(bottomRight);
+                                adornerList.Add(bottomLeft);
+                                adornerList.Add(topLeft);
                                 adornerList.Add(center);
 
                                 CornerBoxAdornerGroup adornerGroup = new CornerBoxAdornerGroup(adornerList);
@@ -448,10 +448,10 @@ namespace Reef {
                                 }
 
                                 layer.Add(center);
-                                layer.Add(br);
-                                layer.Add(bl);
-                                layer.Add(tr);
-                                layer.Add(tl);
+                                layer.Add(topRight);
+                                layer.Add(bottomRight);
+                                layer.Add(bottomLeft);
+                                layer.Add(topLeft);
                             }
                         }
                         correctAnswerRegionGridGroup.Loaded -= loadedEventHandler;
