@@ -442,9 +442,9 @@ namespace Reef {
                                 adornerList.Add(center);
 
                                 CornerBoxAdornerGroup adornerGroup = new CornerBoxAdornerGroup(adornerList);
-                                foreach (CornerBoxAdorner adorner2 in adornerList)
+                                foreach (CornerBoxAdorner adorner in adornerList)
                                 {
-                                    adorner2.CornerBoxAdornerGroup = adornerGroup;
+                                    adorner.CornerBoxAdornerGroup = adornerGroup;
                                 }
 
                                 layer.Add(center);
@@ -522,15 +522,15 @@ namespace Reef {
                     int count = 0;
 
                     // Loop through the pending points redrawing the same as above on the existing child list
-                    foreach (var listPair in MyContext.PendingTargetPointAdapterList)
+                    foreach (var group in MyContext.PendingTargetPointAdapterList)
                     {
-                        foreach (TargetGradedAnswerPointAdapter point in listPair.AnswerLocationAdpaterList)
+                        foreach (TargetGradedAnswerPointAdapter point in group.AnswerLocationAdpaterList)
                         {
                             Ellipse dot = targetPointLayer.Children[count] as Ellipse;
                             // Update the tag of the visual element
                             dot.Tag = (object)point;
                             // color the dot if it has been graded
-                            if (listPair.PendingGraded)
+                            if (group.PendingGraded)
                             {
                                 if (point.PendingAnswerCorrect)
                                 {
