@@ -528,7 +528,7 @@ namespace Reef {
                         {
                             Ellipse dot = targetPointLayer.Children[count] as Ellipse;
                             // Update the tag of the visual element
-                            dot.Tag = (object)point;
+                            dot.Tag = point;
                             // color the dot if it has been graded
                             if (group.PendingGraded)
                             {
