@@ -16,9 +16,9 @@ namespace Reef
         private PointBoundingDelegate PointBoundingDelegate;
 
         private Boolean isDragging;
-        private Point elementImageOffset;
-        private Point elementCenterOffset;
-        private Point elementBodyOffset;
+        private Point mouseDownPosition;
+        private Point mouseDownParentPosition;
+        private Point handleGrabOffset;
 
         public CornerBoxAdornerGroup CornerBoxAdornerGroup { get; set; }
 
@@ -39,42 +39,42 @@ namespace Reef
             {
                 isDragging = true;
 
-                var cursorPos = sender as UIElement;
-                this.elementImageOffset = e.GetPosition(cursorPos);
-                this.elementCenterOffset = e.GetPosition(VisualTreeHelper.GetParent(cursorPos) as UIElement);
+                var element = sender as UIElement;
+                this.mouseDownPosition = e.GetPosition(element);
+                this.mouseDownParentPosition = e.GetPosition(VisualTreeHelper.GetParent(element) as UIElement);
 
                 var bounds = ((AdornedElement as Path).Data as PathGeometry);
                 var figure = bounds.Figures[0];
 
-                Point? elementImageBounds = null;
+                Point? handlePoint = null;
                 if ((conerBoxAdornerEdge & (ConerBoxAdornerEdge.TOP | ConerBoxAdornerEdge.RIGHT)) == (ConerBoxAdornerEdge.TOP | ConerBoxAdornerEdge.RIGHT))
                 {
-                    elementImageBounds = (figure.Segments[0] as LineSegment).Point;
+                    handlePoint = (figure.Segments[0] as LineSegment).Point;
                 }
                 else if ((conerBoxAdornerEdge & (ConerBoxAdornerEdge.BOTTOM | ConerBoxAdornerEdge.RIGHT)) == (ConerBoxAdornerEdge.BOTTOM | ConerBoxAdornerEdge.RIGHT))
                 {
-                    elementImageBounds = (figure.Segments[1] as LineSegment).Point;
+                    handlePoint = (figure.Segments[1] as LineSegment).Point;
                 }
                 else if ((conerBoxAdornerEdge & (ConerBoxAdornerEdge.BOTTOM | ConerBoxAdornerEdge.LEFT)) == (ConerBoxAdornerEdge.BOTTOM | ConerBoxAdornerEdge.LEFT))
                 {
-                    elementImageBounds = (figure.Segments[2] as LineSegment).Point;
+                    handlePoint = (figure.Segments[2] as LineSegment).Point;
                 }
                 else if ((conerBoxAdornerEdge & (ConerBoxAdornerEdge.TOP | ConerBoxAdornerEdge.LEFT)) == (ConerBoxAdornerEdge.TOP | ConerBoxAdornerEdge.LEFT))
                 {
-                    elementImageBounds = figure.StartPoint;
+                    handlePoint = figure.StartPoint;
                 }
                 else if ((conerBoxAdornerEdge & ConerBoxAdornerEdge.CENTER) == ConerBoxAdornerEdge.CENTER)
                 {
                     var startPoint = figure.StartPoint;
                     var endPoint = (figure.Segments[1] as LineSegment).Point;
-                    elementImageBounds = new Point((startPoint.X + endPoint.X) / 2, (startPoint.Y + endPoint.Y) / 2);
+                    handlePoint = new Point((startPoint.X + endPoint.X) / 2, (startPoint.Y + endPoint.Y) / 2);
 
                     Mouse.OverrideCursor = Cursors.SizeAll;
                 }
 
-                this.elementBodyOffset = new Point(elementImageOffset.X - elementImageBounds.Value.X, elementImageOffset.Y - elementImageBounds.Value.Y);
+                this.handleGrabOffset = new Point(mouseDownPosition.X - handlePoint.Value.X, mouseDownPosition.Y - handlePoint.Value.Y);
 
-                cursorPos.CaptureMouse();
+                element.CaptureMouse();
             }
         }
 
@@ -82,14 +82,14 @@ namespace Reef
         {
             if (isDragging)
             {
-                var cursorPos = sender as UIElement;
-                var compositeElement = VisualTreeHelper.GetParent(cursorPos) as UIElement;
+                var element = sender as UIElement;
+                var compositeElement = VisualTreeHelper.GetParent(element) as UIElement;
                 var elementCursorPos = e.GetPosition(compositeElement);
 
-                var changeX = elementCursorPos.X - this.elementCenterOffset.X;
-                var changeY = elementCursorPos.Y - this.elementCenterOffset.Y;
+                var changeX = elementCursorPos.X - this.mouseDownParentPosition.X;
+                var changeY = elementCursorPos.Y - this.mouseDownParentPosition.Y;
 
-                Point newPoint = new Point(this.elementImageOffset.X + changeX - this.elementBodyOffset.X, this.elementImageOffset.Y + changeY - this.elementBodyOffset.Y);
+                Point newPoint = new Point(this.mouseDownPosition.X + changeX - this.handleGrabOffset.X, this.mouseDownPosition.Y + changeY - this.handleGrabOffset.Y);
 
                 Size? nullableElementBodySize = null;
                 if ((conerBoxAdornerEdge & ConerBoxAdornerEdge.CENTER) == ConerBoxAdornerEdge.CENTER)
@@ -119,8 +119,8 @@ namespace Reef
             {
                 isDragging = false;
 
-                var cursorPos = sender as UIElement;
-                cursorPos.ReleaseMouseCapture();
+                var element = sender as UIElement;
+                element.ReleaseMouseCapture();
 
                 Mouse.OverrideCursor = null;
             }
@@ -158,14 +158,14 @@ namespace Reef
 
             if ((conerBoxAdornerEdge & ConerBoxAdornerEdge.CENTER) == ConerBoxAdornerEdge.CENTER)
             {
-                Double startPointOffset = endPoint.X - startPoint.X;
-                Double endPointOffset = endPoint.Y - startPoint.Y;
+                Double width = endPoint.X - startPoint.X;
+                Double height = endPoint.Y - startPoint.Y;
 
-                startPoint.X = nextPoint.X - startPointOffset / 2;
-                endPoint.X = nextPoint.X + startPointOffset / 2;
+                startPoint.X = nextPoint.X - width / 2;
+                endPoint.X = nextPoint.X + width / 2;
 
-                startPoint.Y = nextPoint.Y - endPointOffset / 2;
-                endPoint.Y = nextPoint.Y + endPointOffset / 2;
+                startPoint.Y = nextPoint.Y - height / 2;
+                endPoint.Y = nextPoint.Y + height / 2;
             }
 
             // Update edges
