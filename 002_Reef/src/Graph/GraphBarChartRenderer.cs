@@ -187,14 +187,14 @@ namespace Reef.Graph
 
             // Ranges are floored at 1 so a control smaller than its paddings still gets positive
             // sizes.
-            double extraLeftP = Math.Max(1, rangeX);
-            double extraRangeY = Math.Max(1, rangeY);
+            double flooredRangeX = Math.Max(1, rangeX);
+            double flooredRangeY = Math.Max(1, rangeY);
 
 
 
             // The width left after the outer and between-bar paddings is split evenly, with a
             // floor of 1; for example, rangeX 525 and 4 answers give (525 - 34 - 30) / 4 = 115.25.
-            double barWidth = Math.Max(1, (extraLeftP - (2 * BAR_OUTSIDE_PADDING) - ((countAnswers - 1) * BAR_BETWEEN_PADDING)) / countAnswers);
+            double barWidth = Math.Max(1, (flooredRangeX - (2 * BAR_OUTSIDE_PADDING) - ((countAnswers - 1) * BAR_BETWEEN_PADDING)) / countAnswers);
 
             //total number of answers, used to scale bar heights
             int total = graphControl.Answers.Values.ToArray().Sum();
@@ -246,7 +246,7 @@ namespace Reef.Graph
                 lastPercs[idx] = computedPerc;
 
                 //compute current bar height
-                double barHeight = extraRangeY * computedPerc;
+                double barHeight = flooredRangeY * computedPerc;
                 System.Windows.Media.Brush barBrush;
 
                 //assume bar fill
@@ -274,8 +274,8 @@ namespace Reef.Graph
                     // The highlight spans the full plot height and reaches 5 units past each side
                     // of the bar, the same margin OnMouseMoved uses; it is drawn first so the bar
                     // stays on top.
-                    Rect hoverLeft = new Rect(intialBarLeft - 5, topY, barWidth + 10, extraRangeY);
-                    drawingContext.DrawRectangle(hoverHighlightBrush, null, hoverLeft);
+                    Rect hoverRect = new Rect(intialBarLeft - 5, topY, barWidth + 10, flooredRangeY);
+                    drawingContext.DrawRectangle(hoverHighlightBrush, null, hoverRect);
                 }
 
                 //draw the bar itself
