@@ -94,7 +94,7 @@ namespace Reef
             {
                 switch (g.GeometryType)
                 {
-                    case 1: // polygon
+                    case REEF_Geometry.REEF_GEOMETRY_TYPE_POLYGON:
 
                         REEF_Polygon p = (REEF_Polygon)g;
 
