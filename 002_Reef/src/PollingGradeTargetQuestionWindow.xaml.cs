@@ -401,26 +401,26 @@ namespace Reef {
                         {
                             if (figure.Segments.Count == 3)
                             {
-                                CornerBoxAdorner br = new CornerBoxAdorner(
+                                CornerBoxAdorner topRight = new CornerBoxAdorner(
                                     elements[0],
                                     ConerBoxAdornerEdge.TOP | ConerBoxAdornerEdge.RIGHT,
                                     this.ClampAdornerLayerPointToImage,
                                     this.OnCorrectAnswerRectResized
                                 );
-                                CornerBoxAdorner bl = new CornerBoxAdorner(
+                                CornerBoxAdorner bottomRight = new CornerBoxAdorner(
                                     elements[0],
                                     ConerBoxAdornerEdge.BOTTOM | ConerBoxAdornerEdge.RIGHT,
                                     this.ClampAdornerLayerPointToImage,
                                     this.OnCorrectAnswerRectResized
                                 );
-                                CornerBoxAdorner tr = new CornerBoxAdorner(
+                                CornerBoxAdorner bottomLeft = new CornerBoxAdorner(
                                     elements[0],
                                     ConerBoxAdornerEdge.BOTTOM | ConerBoxAdornerEdge.LEFT,
                                     this.ClampAdornerLayerPointToImage,
                                     this.OnCorrectAnswerRectResized
 
                                 );
-                                CornerBoxAdorner tl = new CornerBoxAdorner(
+                                CornerBoxAdorner topLeft = new CornerBoxAdorner(
                                     elements[0],
                                     ConerBoxAdornerEdge.TOP | ConerBoxAdornerEdge.LEFT,
                                     this.ClampAdornerLayerPointToImage,
@@ -435,23 +435,23 @@ namespace Reef {
                                 );
 
                                 List<CornerBoxAdorner> adornerList = new List<CornerBoxAdorner>();
-                                adornerList.Add(br);
-                                adornerList.Add(bl);
-                                adornerList.Add(tr);
-                                adornerList.Add(tl);
+                                adornerList.Add(topRight);
+                                adornerList.Add(bottomRight);
+                                adornerList.Add(bottomLeft);
+                                adornerList.Add(topLeft);
                                 adornerList.Add(center);
 
                                 CornerBoxAdornerGroup adornerGroup = new CornerBoxAdornerGroup(adornerList);
-                                foreach (CornerBoxAdorner adorner2 in adornerList)
+                                foreach (CornerBoxAdorner adorner in adornerList)
                                 {
-                                    adorner2.CornerBoxAdornerGroup = adornerGroup;
+                                    adorner.CornerBoxAdornerGroup = adornerGroup;
                                 }
 
                                 layer.Add(center);
-                                layer.Add(br);
-                                layer.Add(bl);
-                                layer.Add(tr);
-                                layer.Add(tl);
+                                layer.Add(topRight);
+                                layer.Add(bottomRight);
+                                layer.Add(bottomLeft);
+                                layer.Add(topLeft);
                             }
                         }
                         correctAnswerRegionGridGroup.Loaded -= loadedEventHandler;
@@ -522,15 +522,15 @@ namespace Reef {
                     int count = 0;
 
                     // Loop through the pending points redrawing the same as above on the existing child list
-                    foreach (var listPair in MyContext.PendingTargetPointAdapterList)
+                    foreach (var group in MyContext.PendingTargetPointAdapterList)
                     {
-                        foreach (TargetGradedAnswerPointAdapter point in listPair.AnswerLocationAdpaterList)
+                        foreach (TargetGradedAnswerPointAdapter point in group.AnswerLocationAdpaterList)
                         {
                             Ellipse dot = targetPointLayer.Children[count] as Ellipse;
                             // Update the tag of the visual element
-                            dot.Tag = (object)point;
+                            dot.Tag = point;
                             // color the dot if it has been graded
-                            if (listPair.PendingGraded)
+                            if (group.PendingGraded)
                             {
                                 if (point.PendingAnswerCorrect)
                                 {

@@ -120,8 +120,7 @@ namespace Reef {
         }
 
         public virtual void OnPropertyChanged(string propertyName) {
-            Action onPropertyChanged = () => this.InnerOnPropertyChanged(propertyName);
-PropertyChangedNotificationInterceptor.Intercept(this, onPropertyChanged, propertyName);
+            PropertyChangedNotificationInterceptor.Intercept(this, () => this.InnerOnPropertyChanged(propertyName), propertyName);
         }
 
         #endregion  // INotifyPropertyChanged Implementation
@@ -176,12 +175,12 @@ PropertyChangedNotificationInterceptor.Intercept(this, onPropertyChanged, proper
             QuestionAnswers = questionAnswers;
 
             // Get regions for correct answers
-            var shortAnswerRegions = new List<REEF_Geometry>();
-            foreach (TargetGradeLocationData shortAnswerLocation in question.TargetData.CorrectLocations) {
-                shortAnswerRegions.Add(shortAnswerLocation.Geometry);
+            var correctRegions = new List<REEF_Geometry>();
+            foreach (TargetGradeLocationData correctLocation in question.TargetData.CorrectLocations) {
+                correctRegions.Add(correctLocation.Geometry);
             }
 
-            CorrectAnswerRegions = shortAnswerRegions;
+            CorrectAnswerRegions = correctRegions;
             TargetPoints = question.TargetData.GradedAnswers;
         }
 
@@ -244,10 +243,10 @@ PropertyChangedNotificationInterceptor.Intercept(this, onPropertyChanged, proper
             }
         }
 
-        private List<TargetGradedAnswerDataV1> _targetScore;
+        private List<TargetGradedAnswerDataV1> _targetPoints;
         public List<TargetGradedAnswerDataV1> TargetPoints {
             get {
-                return _targetScore;
+                return _targetPoints;
             }
 
             set {
@@ -255,7 +254,7 @@ PropertyChangedNotificationInterceptor.Intercept(this, onPropertyChanged, proper
                     value = new List<TargetGradedAnswerDataV1>();
                 }
 
-                _targetScore = value;
+                _targetPoints = value;
                 OnPropertyChanged("TargetPoints");
                 SetNormalizedScore();
             }
@@ -579,8 +578,7 @@ PropertyChangedNotificationInterceptor.Intercept(this, onPropertyChanged, proper
         }
 
         public virtual void OnPropertyChanged(string propertyName) {
-            Action onPropertyChanged = () => this.InnerOnPropertyChanged(propertyName);
-PropertyChangedNotificationInterceptor.Intercept(this, onPropertyChanged, propertyName);
+            PropertyChangedNotificationInterceptor.Intercept(this, () => this.InnerOnPropertyChanged(propertyName), propertyName);
         }
 
         #endregion  // INotifyPropertyChanged Implementation
@@ -791,8 +789,7 @@ PropertyChangedNotificationInterceptor.Intercept(this, onPropertyChanged, proper
         }
 
         public virtual void OnPropertyChanged(string propertyName) {
-            Action onPropertyChanged = () => this.InnerOnPropertyChanged(propertyName);
-PropertyChangedNotificationInterceptor.Intercept(this, onPropertyChanged, propertyName);
+            PropertyChangedNotificationInterceptor.Intercept(this, () => this.InnerOnPropertyChanged(propertyName), propertyName);
         }
 
         #endregion  // INotifyPropertyChanged Implementation

@@ -161,7 +161,7 @@ namespace Reef
 
             OnExpandedChanged();
 
-            App.GatewayClient.GatewayEvent += OnInstructorRemoveEvent;
+            App.GatewayClient.GatewayEvent += OnInstructorRemoteEvent;
         }
 
         private void Window_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -178,7 +178,7 @@ namespace Reef
                 oldContext.SessionClosedEvent -= MyContext_SessionClosed;
                 oldContext.TakeScreenshot = null;
                 oldContext.ActiveSessionErrorEvent -= MyContext_Error;
-                oldContext.SessionReconnectErrorEvent -= SessionReconnectErrorEvent;
+                oldContext.SessionReconnectErrorEvent -= MyContext_SessionReconnectError;
                 oldContext.EndSessionRequestDidFail -= MyContext_EndSessionRequestFailure;
                 oldContext.EndSessionRequestDidStart -= MyContext_EndSessionRequestStart;
                 oldContext.CourseAttendanceInfoUpdatedEvent -= MyContext_CourseAttendanceSessionStatusUpdatedEvent;
@@ -198,7 +198,7 @@ namespace Reef
                 newContext.SessionClosedEvent += MyContext_SessionClosed;
                 newContext.TakeScreenshot = TakeScreenshot;
                 newContext.ActiveSessionErrorEvent += MyContext_Error;
-                newContext.SessionReconnectErrorEvent += SessionReconnectErrorEvent;
+                newContext.SessionReconnectErrorEvent += MyContext_SessionReconnectError;
                 newContext.EndSessionRequestDidFail += MyContext_EndSessionRequestFailure;
                 newContext.EndSessionRequestDidStart += MyContext_EndSessionRequestStart;
                 newContext.CourseAttendanceInfoUpdatedEvent += MyContext_CourseAttendanceSessionStatusUpdatedEvent;
@@ -256,7 +256,7 @@ namespace Reef
             }
         }
 
-        private void SessionReconnectErrorEvent()
+        private void MyContext_SessionReconnectError()
         {
             deferClose = true;
             System.Windows.Forms.MessageBox.Show("Please check your network connection. Your previous session may still appear open to participants until you start a new session.", "Lost Network Connection", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error, System.Windows.Forms.MessageBoxDefaultButton.Button1, TaskModalOption);
@@ -402,7 +402,7 @@ namespace Reef
             }
 
             this.AttendeesWindow = null;
-            App.GatewayClient.GatewayEvent -= OnInstructorRemoveEvent;
+            App.GatewayClient.GatewayEvent -= OnInstructorRemoteEvent;
             this.DataContext = null;
             if (SessionClosed != null)
             {
@@ -611,14 +611,14 @@ namespace Reef
         #endregion
 
         #region HandleRemoteEvents
-        public void OnInstructorRemoveEvent(object source, GatewayEventArgs e)
+        public void OnInstructorRemoteEvent(object source, GatewayEventArgs e)
         {
             if (MyContext.IgnoreInstructorRemoteEvents || MyContext.DeleteWindowOpen || MyContext.IsCourseSettingsWindowOpen)
             {
                 return;
             }
 
-            uint[] p_questionTypes = new uint[] { 1, 3, 2, 5 };
+            uint[] p_questionTypes = new uint[] { POLLING_QUESTION_TYPE.MULTIPLE_CHOICE, POLLING_QUESTION_TYPE.SHORT_ANSWER, POLLING_QUESTION_TYPE.NUMERIC, POLLING_QUESTION_TYPE.TARGET };
 
             EventType type = e.GetInfo();
             switch (type)
@@ -702,7 +702,7 @@ namespace Reef
 
                                 List<String> list = new List<string>();
 
-                                if (viewModel.SelectedQuestionAnswerAdapter.QuestionType == 1)
+                                if (viewModel.SelectedQuestionAnswerAdapter.QuestionType == POLLING_QUESTION_TYPE.MULTIPLE_CHOICE)
                                 {
                                     list.AddRange(viewModel.SelectedQuestionAnswerAdapter.QuestionAnswers.Keys);
                                     list.Sort();
@@ -710,8 +710,8 @@ namespace Reef
                                     String correctAnswer = list[viewModel.SelectedQuestionHighlightedAnswerIndex];
                                     MyContext.ToggleCorrectAnswerForSelectedQuestion(MyContext_Error, viewModel.SelectedQuestionAnswerAdapter.QuestionId, correctAnswer);
                                 }
-                                else if (viewModel.SelectedQuestionAnswerAdapter.QuestionType == 3 ||
-                                         viewModel.SelectedQuestionAnswerAdapter.QuestionType == 2)
+                                else if (viewModel.SelectedQuestionAnswerAdapter.QuestionType == POLLING_QUESTION_TYPE.SHORT_ANSWER ||
+                                         viewModel.SelectedQuestionAnswerAdapter.QuestionType == POLLING_QUESTION_TYPE.NUMERIC)
                                 {
                                     PollingBucketedAnswerDataGridAdapter answer = viewModel.SelectedQuestionHighlightedAnswerItem;
                                     MyContext.ToggleCorrectAnswerForSelectedQuestion(MyContext_Error, viewModel.SelectedQuestionAnswerAdapter.QuestionId, answer.Answer);
