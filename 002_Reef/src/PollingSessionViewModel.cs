@@ -1104,7 +1104,7 @@ namespace Reef {
     #endregion
 
     #region Event Handlers/Callbacks
-    #region EZCommand
+    #region RelayCommand
 
     public void ToggleExpanded(object ignore) {
       Expanded = !Expanded;
@@ -1152,7 +1152,7 @@ namespace Reef {
       ExportModel.GetSupportedFormatsAndExport(formatsToExport, Session.Name, Course.Identifier, sessionIdList, Session.StartDate);
     }
     #endregion
-    //Functions needed by UI EZCommand
+    //Functions needed by UI RelayCommand
 
     public void DeleteQuestion(Guid questionId) {
       ResultsNetworkActivityCount += 1;
