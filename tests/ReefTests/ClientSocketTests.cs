@@ -60,7 +60,11 @@ namespace ReefTests
             try
             {
                 typeof(ReefSocket).GetMethod("Reconnect", Private).Invoke(socket, new object[] { 0 });
-                Assert.True(listener.AcceptTcpClientAsync().Wait(5000));
+                var accept = listener.AcceptTcpClientAsync();
+                Assert.True(accept.Wait(5000));
+                accept.Result.ReceiveTimeout = 5000;
+                // the handshake is sent before the socket is disposed, and asks for the connect url's path
+                Assert.StartsWith("GET /c ", new System.IO.StreamReader(accept.Result.GetStream()).ReadLine());
             }
             finally
             {
